@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using ZenteVel.Utility;
+
+namespace ZenteVel.DataHandlers
+{
+    public class PermissionCodesVal : Val, IValListSearch
+    {
+        readonly ReadOnlyCollection<int> _Value;
+        readonly bool _IsValid = true;
+
+        public PermissionCodesVal(ICollection<int> PermissionCodes)
+        {
+            // The codes are copied, so later changes to the caller's collection do not show here.
+            // A null collection throws ArgumentNullException.
+            _Value = new ReadOnlyCollection<int>(PermissionCodes.ToList());
+        }
+
+        public override ValType ValueType
+        {
+            get { return ValType.PermissionCodes; }
+        }
+
+        public override object ValueObj
+        {
+            get { return _Value; }
+        }
+        public ReadOnlyCollection<int> Value
+        {
+            get { return _Value; }
+        }
+
+        public override bool IsValid
+        {
+            get { return _IsValid; }
+        }
+        public override bool Equals(object obj)
+        {
+            if (!(obj is PermissionCodesVal))
+                return base.Equals(obj);
+            return Equals(obj as PermissionCodesVal);
+        }
+        public override int GetHashCode()
+        {
+            var hashCode = base.GetHashCode();
+            hashCode = hashCode * 152113 + EqualityComparer<ReadOnlyCollection<int>>.Default.GetHashCode(_Value);
+            return hashCode * 152113 + ValueType.GetHashCode();
+        }
+        public bool Equals(PermissionCodesVal other)
+        {
+            if (other is null)
+                return false;
+
+            // Left to ListSearch.ContainsAll with this list first, so the operand order decides
+            // the argument order.
+            return ListSearch.ContainsAll(_Value, other.Value);
+        }
+
+        public bool EqualToAny(Val desiredItems)
+        {
+            var other = desiredItems as PermissionCodesVal;
+
+            // A null or non-PermissionCodesVal argument gives false, and so NotEqualToAny gives
+            // true.
+            if (other is null)
+                return false;
+
+            return ListSearch.ContainsAny(_Value, other.Value);
+        }
+
+        public bool NotEqualToAny(Val desiredItems)
+        {
+            return !EqualToAny(desiredItems);
+        }
+    }
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Globalization;
+using EvlaLinDriverLib.Main;
+
+namespace ZenteVel.IntelHex
+{
+    /// <summary>
+    /// Converts data segments to and from Intel HEX text. Only type 00 data records with 16-bit
+    /// addresses are written.
+    /// </summary>
+    public class hex
+    {
+    
+        /// <summary>
+        /// Each segment becomes one record: ':', a 2-digit count, a 4-digit address, type 00, the
+        /// data and a checksum. A length above 0xFF or an address above 0xFFFF prints more digits
+        /// than these fixed widths.
+        /// </summary>
+        public string ConvertTo(List<DataSegment> Data)
+        {
+            string hexString = null;
+            foreach (DataSegment datum in Data)
+            {
+                hexString += ":" + datum.Length.ToString("X2", CultureInfo.InvariantCulture)
+                    + datum.StartAddress.ToString("X4", CultureInfo.InvariantCulture)
+                    + "00"
+                    + this.ConvertBytesToHexStr(datum.Bytes, datum.Length)
+                    + this.CalculateCrc(datum, 0) + System.Environment.NewLine;
+            }
+
+            // End-of-file record, with no trailing newline. An empty list yields only this record.
+            hexString += ":00000001FF";
+
+            return hexString;
+        }
+
+        public List<DataSegment> ConvertFrom(Stream Str)
+        {
+            using (StreamReader sReader = new StreamReader(Str))
+            {
+                List<DataSegment> data = new List<DataSegment>();
+                DataSegment datum;
+                do
+                {
+                    datum = this.ExtractRecord(sReader);
+                    DataSegment.Add(datum, data);
+                }
+                while (datum != null);
+
+                return data;
+            }
+        }
+
+        private string ConvertBytesToHexStr(Byte[] Data, int PacketLength)
+        {
+            string hexStr = null;
+
+            for (int i = 0; i < PacketLength; i++)
+            {
+                hexStr += Data[i].ToString("X2", CultureInfo.InvariantCulture);
+            }
+
+            return hexStr;
+        }
+
+        /// <summary>
+        /// Calculate CRC for HEX record
+        /// </summary>
+        private string CalculateCrc(DataSegment Datum, byte Record)
+        {
+            // Sums the count, the address high and low bytes, the record type and the data. For
+            // count 03, address 0x0030 and data 02 33 7A the sum is 0xE2, and 0x100 - 0xE2 = 0x1E.
+            int crc = Datum.Length + (int)(Datum.StartAddress / 256) + (int)(Datum.StartAddress & 0xFF) + Record;
+            foreach (Byte b in Datum.Bytes)
+            {
+                crc = crc + b;
+            }
+
+            crc = ((256 - (crc & 0xFF)) & 0xFF);
+
+            return crc.ToString("X2", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Returns null at end of stream and for every rejected line, so a bad record ends reading
+        /// and later records are not read.
+        /// </summary>
+        private DataSegment ExtractRecord(StreamReader Str)
+        {
+            //Return end of stream.
+            if (Str.Peek() < 0)
+            {
+                return null; //End of file
+            }
+
+            //Grab the record line
+            string s = Str.ReadLine(); //Get Record String
+
+            // An empty line throws here rather than returning null.
+            if (s[0] != ':')
+            {
+                return null; //Start Character not valid
+            }
+
+            byte crc = Convert.ToByte(s.Substring(s.Length - 2, 2), 16);
+            if (this.Checksum(s) != crc)
+            {
+                return null; //Checksum not equal
+            }
+
+            //Verfiy this is not end of file
+            if (s.Substring(7, 2) == "01") //Record Type
+            {
+                return null; //End of file record
+            }
+
+            DataSegment datum = new DataSegment();
+            datum.StartAddress = Convert.ToInt32(s.Substring(3, 4), 16); //Starting Address
+            datum.Length = Convert.ToInt32(s.Substring(1, 2), 16);
+            datum.Bytes = this.StringToBytes(s.Substring(9, datum.Length * 2));
+
+            return datum;
+
+        }
+
+        /// <summary>
+        /// Calculate CheckSum of a HEX Record
+        /// </summary>
+        private byte Checksum(string Record)
+        {
+            int check = 0;
+            // Sums the hex pairs after ':' up to but not including the checksum pair, so a good
+            // line reproduces its stored checksum.
+            for (int i = 1; i < Record.Length - 2; i = i + 2)
+            {
+                check += Convert.ToInt32(Record.Substring(i, 2), 16);
+            }
+            return (byte)((256 - (check & 0xFF)) & 0xFF);
+        }
+
+        private byte[] StringToBytes(string Str)
+        {
+            byte[] data = new byte[Str.Length / 2];
+            for (int i = 0; i < Str.Length; i = i + 2)
+            {
+                data[i / 2] = Convert.ToByte(Str.Substring(i, 2), 16);
+            }
+
+            return data;
+        }
+        
+    }
+}

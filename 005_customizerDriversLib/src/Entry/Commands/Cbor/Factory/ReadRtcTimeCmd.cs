@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using customizerDriversLib.Protocol.Responses;
+using customizerDriversLib.Tasks;
+
+namespace customizerDriversLib.Entry.Commands.Cbor.Factory
+{
+    /// <summary>
+    /// Sends a fixed byte sequence with no token. It does not take security access and never checks
+    /// authentication.
+    /// </summary>
+    public class ReadRtcTimeCmd : ICmd
+    {
+        private readonly byte[] _cbor = new byte[] { 0xA1, 0x63, 0x63, 0x6D, 0x64, 0x03 };
+        private IResponse? _msgResp;
+
+        public ReadRtcTimeCmd()
+        {
+        }
+
+        public DeviceMode Mode => DeviceMode.CBOR;
+
+        public int CmdId => (int)CmdMap.ReadRtcTime;
+
+        /// <summary>
+        /// Always yields exactly one command with the stored bytes unchanged.
+        /// </summary>
+        public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
+        {
+            yield return ( _cbor, CmdRespFilter.Create(deviceObs, CmdId) );
+        }
+
+        public void SetResponse(IResponse? response)
+        {
+            _msgResp = response ?? throw new ArgumentNullException(nameof(response));
+        }
+
+        public IResponse? GetResult()
+        {
+            return _msgResp;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using customizerDriversLib.Utility;
+
+namespace customizerDriversLib.Protocol.Responses.Errors
+{
+	/// <summary>
+	/// Carries no command id, so Result holds only the error code.
+	/// </summary>
+	public class DeviceDoesNotExistErrorResp : IResponse
+	{
+		public DeviceDoesNotExistErrorResp() {}
+
+		public ResponseType RType => ResponseType.error;
+
+		public int? CmdId => null;
+
+		public ResponseError Error => ResponseError.DeviceDoesNotExist;
+
+		public string Result => $"{{\"error\": {Error.ToInt()}}}";
+	}
+}
