@@ -1,0 +1,35 @@
+namespace customizerDriversLib.Protocol.Responses.Errors
+{
+    public enum ResponseError
+    {
+        NoError = 0,
+        NotAuthenticated,
+        Timeout,
+        NoComms,
+        DeviceDoesNotExist,
+        DeviceNotPresent,
+        DeviceNotReady,
+        CommandNotSupported,
+        InvalidCborFromDevice,
+        UnknownCborFromDevice,
+        ReadDatabaseFormat,
+        ElevateAccessRequestFormat,
+        ElevateAccessChallengeFormat,
+        DebugUnexpectedResponse,
+        DebugCrashProccessingCborTree,
+        GeneralDevice,
+        BusyDevice,
+        TrucatedDevice,
+        SyntaxDevice,
+        OutOfRangeDevice,
+        AccessDeniedDevice,
+        CommandNotImplementedDevice,
+        UnknownDeviceError,
+        PutDfuDeviceInNormalModeFailed,
+        ProgramDfuImageSetFailed,
+        ProgramDfuImageFailed,
+        DfuDeviceNotFound,
+        DeviceProgrammerFailed,
+        UserCanceled,
+    }
+}

@@ -1,0 +1,11 @@
+namespace customizerDriversLib.Protocol.Responses
+{
+    public enum ResponseType
+    {
+        ASCII,
+        CBOR,
+        error,
+        connection,
+        NonDevice,
+    }
+}

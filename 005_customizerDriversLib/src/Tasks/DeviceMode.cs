@@ -1,0 +1,8 @@
+namespace customizerDriversLib.Tasks
+{
+    public enum DeviceMode
+    {
+        ASCII,
+        CBOR,
+    }
+}

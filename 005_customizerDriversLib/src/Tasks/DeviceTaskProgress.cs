@@ -1,0 +1,9 @@
+namespace customizerDriversLib.Tasks
+{
+    public enum DeviceTaskProgress
+    {
+        Started,
+        CommandSentToDevice,
+        DeviceResponseRecieved,
+    }
+}
