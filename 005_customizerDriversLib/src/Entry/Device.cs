@@ -109,7 +109,7 @@ namespace customizerDriversLib.Entry
         .OfType<IConnectionResp>()
         .Select(r => r.MetadataProvider)
         .Scan(new MetadataRepository(), (acc, element) => acc.Update(element))
-        .DistinctUntilChanged(ReferenceEqualityComparer.Default)
+        .DistinctUntilChanged<MetadataRepository>(Utility.ReferenceEqualityComparer.Default)
         .Replay(1);
       ((IConnectableObservable<IMetadataProvider>)_metadataObserver).Connect();
 
@@ -122,7 +122,7 @@ namespace customizerDriversLib.Entry
           {
             // A response without device info leaves the accumulated info unchanged and emits
             // nothing.
-            var update = current.MetadataProvider.GetMetadata<IDeviceInfo>();
+            var update = current.MetadataProvider.GetMetadata<IDeviceInfo>(null);
             var updated = false;
             if (update != null)
               updated = acc.Info.IsThereAnUpdate(update);

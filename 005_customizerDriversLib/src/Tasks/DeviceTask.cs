@@ -101,12 +101,12 @@ namespace customizerDriversLib.Tasks
 
                         foreach (var observer in observers)
                         {
-                            var buffer = observer.Buffer;
+                            var buffer = observer.cmdData;
                             // The reply wait is set up before the write so a fast reply is not
                             // lost. Buffer closes after one reply or after ReplyTimeout
                             // milliseconds, whichever comes first, and an empty window becomes a
                             // TimeoutResp.
-                            var replyObservable = observer.Observer
+                            var replyObservable = observer.response
                                 .Buffer(TimeSpan.FromMilliseconds(this._config.ReplyTimeout), 1, this._scheduler)
                                 .Select(result =>
                                     {

@@ -5,6 +5,7 @@ namespace customizerDriversLib.Tasks
     using Entry.Commands;
     using Entry.Commands.Ascii;
     using Protocol.Responses;
+    using Protocol.Responses.Errors;
     using Responses;
     using Entry.DeviceConnect;
     using Security;
@@ -94,7 +95,7 @@ namespace customizerDriversLib.Tasks
                                 if (!(this._command is IdnAsciiCmd))
                                 {
                                     response = await this._deviceLink.ExecuteCommand(new IdnAsciiCmd(), this._cancel);
-                                    if (response.Error != DeviceTaskError.No_Error)
+                                    if (response.Error != ResponseError.NoError)
                                     {  // Did not send IDN, cannot ensure device is present, throw error
                                         sendCommand = false;
                                     }
@@ -107,7 +108,7 @@ namespace customizerDriversLib.Tasks
                                 // Leaving ASCII needs an explicit switch command, and its failure
                                 // stops the command from being sent.
                                 response = await this._deviceLink.ExecuteCommand(new EnterCborAsciiCmd(), this._cancel);
-                                if (response.Error != DeviceTaskError.No_Error)
+                                if (response.Error != ResponseError.NoError)
                                 {  // Did not send to CBOR mode, cannot ensure device is in CBOR mode, throw error
                                     sendCommand = false;
                                 }
@@ -136,7 +137,7 @@ namespace customizerDriversLib.Tasks
                                     // Access is requested anew for every such command, using the
                                     // stored password.
                                     response = await this._security.AccessTask(this._password, this._accessLevel, null, this._deviceLink, this._cancel).Start().ToTask();
-                                    if (response.Error != DeviceTaskError.No_Error)
+                                    if (response.Error != ResponseError.NoError)
                                     {  // Did not send Right Access level, cannot allow command to go through, throw error
                                         sendCommand = false;
                                     }

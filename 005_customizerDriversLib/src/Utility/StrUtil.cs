@@ -87,7 +87,7 @@ namespace customizerDriversLib.Utility
         /// Nested maps and lists recurse, byte arrays become hex strings, and every other value is
         /// quoted via its ToString. An empty map gives "{}".
         /// </summary>
-        public static string CborObjTreeToString(Dictionary<string, object> msg)
+        public static string CborObjTreeToString(this Dictionary<string, object> msg)
         {
             if (msg == null)
             {

@@ -1,4 +1,3 @@
-using customizerDriversLib.Logging;
 using customizerDriversLib.Protocol.Responses;
 using customizerDriversLib.Tasks;
 using System;
@@ -22,7 +21,7 @@ namespace customizerDriversLib.Entry.Commands
         /// <summary>
         /// Runs only when enumerated, and the frame is rebuilt on every enumeration.
         /// </summary>
-        public IEnumerable<(byte[] command, IObservable<IResponse> observable)> Execute(IObservable<IResponse> deviceObs)
+        public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
         {
             CborWriter writer = new CborWriter(conformanceMode: CborConformanceMode.Strict);
             // The declared count of 3 must match the entries written, or the writer throws when

@@ -20,7 +20,7 @@ namespace customizerDriversLib.Entry.Commands
         /// <summary>
         /// Runs only when enumerated, and the frame is rebuilt every time.
         /// </summary>
-        public IEnumerable<(byte[] command, IObservable<IResponse> observable)> Execute(IObservable<IResponse> deviceObs)
+        public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
         {
             CborWriter writer = new CborWriter(conformanceMode: CborConformanceMode.Strict);
             // The declared count of 2 must match the entries written, or the writer throws when

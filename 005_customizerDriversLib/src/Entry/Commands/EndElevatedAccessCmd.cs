@@ -52,7 +52,7 @@ namespace customizerDriversLib.Entry.Commands
         /// <summary>
         /// Every call yields the same prebuilt bytes.
         /// </summary>
-        public IEnumerable<(byte[] command, IObservable<IResponse> observable)> Execute(IObservable<IResponse> deviceObs)
+        public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
         {
             var obs = CmdRespFilter.Create(deviceObs, CmdId);
             yield return (_cbor, obs);

@@ -22,7 +22,7 @@ namespace customizerDriversLib.Entry.Commands
         public DeviceMode Mode => DeviceMode.CBOR;
         public int CmdId => 0x98;
 
-        public IEnumerable<(byte[] command, IObservable<IResponse> observable)> Execute(IObservable<IResponse> deviceObs)
+        public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
         {
             // If authentication fails, nothing is sent or yielded. The result is set to an
             // authentication error so the caller still gets a response.

@@ -25,7 +25,7 @@ namespace customizerDriversLib.Entry.Commands
         /// </summary>
         /// <param name="deviceObs">Device from where the result is received.</param>
         /// <returns>collection of data buffer and real response observables to be returned back.</returns>
-        IEnumerable<(byte[], IObservable<IResponse>)> Execute(IObservable<IResponse> deviceObs);
+        IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs);
 
         /// <summary>
         /// Device returns the command result and context calls the command to store it.

@@ -20,7 +20,7 @@ namespace customizerDriversLib.Entry.Commands
         /// <summary>
         /// Yields one frame. Responses are filtered by CmdId.
         /// </summary>
-        public IEnumerable<(byte[] command, IObservable<IResponse> observable)> Execute(IObservable<IResponse> deviceObs)
+        public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
         {
             yield return (_cbor, CmdRespFilter.Create(deviceObs, CmdId));
         }

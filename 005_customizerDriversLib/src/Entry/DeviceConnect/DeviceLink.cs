@@ -1,5 +1,4 @@
 using customizerDriversLib.Entry.Commands;
-using customizerDriversLib.Logging;
 using customizerDriversLib.Protocol.Responses;
 using customizerDriversLib.Protocol.Responses.Connections;
 using customizerDriversLib.Protocol.Responses.Errors;

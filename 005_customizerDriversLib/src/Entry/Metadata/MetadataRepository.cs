@@ -79,7 +79,7 @@ namespace customizerDriversLib.Entry.Metadata
                         }
                         else if(pageId.PType == typeof(IOsDriverMetadata))
                         {
-                            var newIDeviceInfo = new OsDriverMetadata(val as OsDriverMetadata);
+                            var newIDeviceInfo = new OsDriverMetadata(val as IOsDriverMetadata);
                             var update = metaData as IOsDriverMetadata;
 
                             if (newIDeviceInfo.IsThereAnUpdate(update))

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using customizerDriversLib.Protocol.Responses;
-using customizerDriversLib.Protocol.Responses.Commands;
 using customizerDriversLib.Tasks;
 
 namespace customizerDriversLib.Entry.Commands.Cbor.Factory
