@@ -88,7 +88,7 @@ namespace customizerDriversLib.Security
             // copied.
             var key = (byte[])this._algorithm.CalculateKey(level, password, (byte[])request.Data.Clone(), this._serialNumber).Clone();
             reply = await link.ExecuteCommand(new ElevateAccessChallengeCmd(level, key), cancel);
-            if (!(reply is ElevateAccessChallengeResp challenge) || challenge.Error != ResponseError.NoError)
+            if (!(reply is ElevateAccessChallengeResp challenge))
             {
                 return Failure(reply, 0xD1);
             }

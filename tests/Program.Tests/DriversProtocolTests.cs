@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Formats.Cbor;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using customizerDriversLib.Cbor;
+using customizerDriversLib.Entry.Commands;
+using customizerDriversLib.Entry.DeviceConnect;
+using customizerDriversLib.Entry.Metadata;
+using customizerDriversLib.Protocol;
+using customizerDriversLib.Protocol.Responses;
+using customizerDriversLib.Protocol.Responses.Connections;
+using customizerDriversLib.Protocol.Responses.Errors.DeviceErrs;
+using customizerDriversLib.Security;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class DriversProtocolTests
+    {
+        [Fact]
+        public void CborReadReplyBecomesReadDatabaseResp()
+        {
+            var writer = new CborWriter();
+            writer.WriteStartMap(3);
+            writer.WriteTextString("status");
+            writer.WriteInt32(0);
+            writer.WriteTextString("cmd");
+            writer.WriteUInt32(0);
+            writer.WriteTextString("data");
+            writer.WriteStartArray(3);
+            foreach (var (id, write) in new (uint, Action)[]
+            {
+                (1, () => writer.WriteUInt32(42)),
+                (2, () => writer.WriteInt32(-3)),
+                (5, () => writer.WriteByteString(new byte[] { 1, 2 })),
+            })
+            {
+                writer.WriteStartMap(2);
+                writer.WriteTextString("id");
+                writer.WriteUInt32(id);
+                writer.WriteTextString("data");
+                write();
+                writer.WriteEndMap();
+            }
+            writer.WriteEndArray();
+            writer.WriteEndMap();
+            // Erased flash padding after the map is ignored.
+            var bytes = writer.Encode().Concat(new byte[] { 0xFF, 0xFF }).ToArray();
+
+            var cbor = new CborLib();
+            var tree = cbor.Process(bytes);
+
+            Assert.False(cbor.Error);
+            var items = Assert.IsType<List<object>>(tree["data"]);
+            Assert.Equal(42u, ((Dictionary<string, object>)items[0])["data"]);
+            Assert.Equal(-3, ((Dictionary<string, object>)items[1])["data"]);
+            var resp = Assert.IsType<ReadDatabaseResp>(RespFactory.CreateCborResponse(tree));
+            Assert.Equal("{\"error\":0,\"cmd\":0,\"data\":[{\"id\":1,\"data\":42},{\"id\":2,\"data\":-3},{\"id\":5,\"data\":\"0102\"}]}", resp.Result);
+        }
+
+        [Fact]
+        public void CborLibRejectsAsciiAndTruncatedBytesAndFlagsTags()
+        {
+            var cbor = new CborLib();
+            // CBorProt falls back to ASCII on these throws.
+            Assert.Throws<InvalidOperationException>(() => cbor.Process(Encoding.ASCII.GetBytes("CBOR\r\n")));
+            Assert.Throws<CborContentException>(() => cbor.Process(new byte[] { 0xA2, 0x63, 0x63, 0x6D }));
+
+            // {"cmd": 1(0)}: a tagged value decodes but cannot be represented.
+            cbor.Process(new byte[] { 0xA1, 0x63, 0x63, 0x6D, 0x64, 0xC1, 0x00 });
+            Assert.True(cbor.Error);
+        }
+
+        [Fact]
+        public void AsciiRepliesBecomeModeAndIdentityResponses()
+        {
+            Assert.IsType<EnterCborModeResp>(RespFactory.CreateAsciiResponse(Encoding.ASCII.GetBytes("CBOR\r\n")));
+            var idn = Assert.IsAssignableFrom<IDeviceInfo>(RespFactory.CreateAsciiResponse(Encoding.ASCII.GetBytes("Maker,12_34,123456,1.2.3_1.0\r\n")));
+            Assert.Equal("123456", idn.SerialNumber.Value);
+            Assert.Equal(new Version(1, 0), idn.UsbVersion.Value);
+        }
+
+        [Fact]
+        public async Task DeviceAccessGainsTokenWithTs200KeyAndLosesItOnRefusalOrDetach()
+        {
+            var identity = (IDeviceInfo)IdnAsciiResp.Create("Maker,12_34,123456,1.2.3_1.0");
+            var responses = new Subject<IResponse>();
+            var link = new KeyCheckingLink();
+            var access = new DeviceAccess(responses, Observable.Return(identity), new TS200Security.Ts200SecurityOrig(), System.Reactive.Concurrency.Scheduler.Default);
+
+            var granted = await access.AccessTask(1234, 3, null, link, CancellationToken.None).Start().ToTask();
+
+            Assert.IsType<ElevateAccessChallengeResp>(granted);
+            Assert.True(access.GetAuthentication(out var token));
+            Assert.True(token.IsRequired && token.GetToken(out var bytes) && bytes.SequenceEqual(new byte[] { 0xAA, 0x05 }));
+
+            // A wrong code: the held token is ended on the device, then the device refuses the key.
+            var refused = await access.AccessTask(1, 3, null, link, CancellationToken.None).Start().ToTask();
+
+            Assert.IsType<AccessDeviceErrorResp>(refused);
+            Assert.Equal(new[] { 0xD0, 0xD1, 0xDD, 0xD0, 0xD1 }, link.Sent);
+            Assert.False(access.GetAuthentication(out _));
+
+            await access.AccessTask(1234, 3, null, link, CancellationToken.None).Start().ToTask();
+            responses.OnNext(new TerminatedConnectionResp());
+            Assert.False(access.GetAuthentication(out _));
+        }
+
+        /// <summary>
+        /// Answers access commands like a device of serial 123456 with access code 1234 and seed
+        /// 01020304; the expected key is the one Ts200SecurityOrig gives for them.
+        /// </summary>
+        private class KeyCheckingLink : IDeviceLink
+        {
+            public List<int> Sent { get; } = new List<int>();
+
+            public int Id => 1;
+
+            public int? AccessLevel => null;
+
+            public Task<IResponse> ExecuteCommand(ICmd command) => ExecuteCommand(command, CancellationToken.None);
+
+            public Task<IResponse> ExecuteCommand(ICmd command, CancellationToken cancelToken)
+            {
+                var frame = command.Execute(Observable.Never<IResponse>()).Single().cmdData;
+                var request = new CborLib().Process(frame);
+                var cmd = (uint)request["cmd"];
+                Sent.Add((int)cmd);
+                var reply = new Dictionary<string, object> { ["status"] = 0, ["cmd"] = cmd };
+                if (cmd == 0xD0)
+                {
+                    reply["id"] = request["id"];
+                    reply["data"] = new byte[] { 1, 2, 3, 4 };
+                }
+                else if (cmd == 0xD1)
+                {
+                    var expected = Convert.FromHexString("5e9a7e68ba33fdc9042dfaa48cd2e9ca");
+                    reply["status"] = ((byte[])request["key"]).SequenceEqual(expected) ? 0 : -6;
+                    reply["id"] = request["id"];
+                    reply["t"] = 60u;
+                    reply["token"] = new byte[] { 0xAA, 0x05 };
+                }
+
+                return Task.FromResult(RespFactory.CreateCborResponse(reply));
+            }
+        }
+    }
+}
