@@ -111,7 +111,7 @@ namespace customizerDriversLib.Dfu
                 // The image set's platform must match the platform reported by the running
                 // application. Because this check runs before EnterDfuCmd, a mismatched set leaves
                 // the device in normal operation.
-                if (appImage.Metadata.GetMetadata<IFwHeaderMetadata>().ImgPlatform != header.PlatformId)
+                if (appImage.Metadata.GetMetadata<IFwHeaderMetadata>(null).ImgPlatform != header.PlatformId)
                 {
                     return new DeviceProgrammerErrResp(DeviceProgrammerError.ImageSetIncompatible);
                 }

@@ -87,13 +87,13 @@ namespace customizerDriversLib.Dfu
         /// File metadata information predefined for the firmware system.
         /// </summary>
         [Obsolete("This property is obsolete and will be removed in the next version.  Use the GetMetadata<IFwHeaderMetadata>(null) method instead.")]
-        public IFwHeaderMetadata? Header => _metadata?.GetMetadata<IFwHeaderMetadata>();
+        public IFwHeaderMetadata? Header => _metadata?.GetMetadata<IFwHeaderMetadata>(null);
 
         /// <summary>
         /// User specified metadata.
         /// </summary>
         [Obsolete("This property is obsolete and will be removed in the next version.  Use the GetMetadata<IHexImageSpecMetadata>(null) method instead.")]
-        public DfuImageSpec? Spec => (DfuImageSpec?)_metadata?.GetMetadata<IHexImageSpecMetadata>();
+        public DfuImageSpec? Spec => (DfuImageSpec?)_metadata?.GetMetadata<IHexImageSpecMetadata>(null);
 
         /// <summary>
         /// Adds a segment to the image.

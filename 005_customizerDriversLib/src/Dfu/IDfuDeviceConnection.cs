@@ -6,8 +6,8 @@ namespace customizerDriversLib.Dfu
 {
     /// <summary>
     /// Connect takes an entry from GetDfuDevices, and genInfo may come back null. Memory reads,
-    /// writes, layout queries and Execute act on the device from the last successful Connect, and
-    /// each returns false on failure.
+    /// writes, layout queries and Execute act on the device from the last successful Connect.
+    /// Connect, ReadFile, reads, writes and Execute return true if they failed.
     /// </summary>
     public interface IDfuDeviceConnection
     {
@@ -28,7 +28,7 @@ namespace customizerDriversLib.Dfu
         /// </summary>
         /// <param name="device">Device info to connect</param>
         /// <param name="genInfo">Small info on connected device</param>
-        /// <returns>True if connected</returns>
+        /// <returns>True if it failed</returns>
         bool Connect(DfuDeviceListParameters device, out GeneralInfoParameters? genInfo);
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace customizerDriversLib.Dfu
         /// <param name="filePath">Memory image to read</param>
         /// <param name="spec">Specification of individual images</param>
         /// <param name="dfuFile">STM32 image</param>
-        /// <returns>True if reading successfully</returns>
+        /// <returns>True if it failed</returns>
         bool ReadFile(string filePath, IList<DfuImageSpec> spec, out DfuImageSet dfuFile);
 
         /// <summary>
@@ -63,27 +63,27 @@ namespace customizerDriversLib.Dfu
         /// <param name="address">where</param>
         /// <param name="size">Size to read</param>
         /// <param name="data">data</param>
-        /// <returns>True if successful</returns>
+        /// <returns>True if it failed</returns>
         bool ReadMemory(int address, int size, out DfuImageData? data, IProgress<double> progress);
 
         /// <summary>
         /// Writes to device memory
         /// </summary>
         /// <param name="data">what to write</param>
-        /// <returns>True if successful</returns>
+        /// <returns>True if it failed</returns>
         bool WriteMemory(DfuImageData data, IProgress<double> progress);
 
         /// <summary>
         /// Gets the memory structure
         /// </summary>
         /// <returns>(True if successful, memory structure)</returns>
-        (bool, StorageStructureHi) GetMemoryStructure();
+        (bool isValid, StorageStructureHi structure) GetMemoryStructure();
 
         /// <summary>
         /// jumps to an program address
         /// </summary>
         /// <param name="address">where</param>
-        /// <returns>True if successful</returns>
+        /// <returns>True if it failed</returns>
         bool Execute(int address);
     }
 }

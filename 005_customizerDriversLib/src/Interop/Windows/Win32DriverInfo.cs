@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using customizerDriversLib.Entry;
 using customizerDriversLib.Entry.Devices.Common;
 using customizerDriversLib.Interop.Windows.Win32;
-using customizerDriversLib.Interop.Windows.Win32.SetupApi;
+using static customizerDriversLib.Interop.Windows.Win32.SetupApi;
 using customizerDriversLib.Utility;
 
 namespace customizerDriversLib.Interop.Windows

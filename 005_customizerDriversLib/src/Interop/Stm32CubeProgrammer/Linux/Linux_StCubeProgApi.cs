@@ -103,6 +103,12 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer.Linux
             uint size
         );
         
+        [DllImport(@"CubeProgrammer_API.so", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int readMemory(uint address, ref IntPtr data, uint size);
+
+        [DllImport(@"CubeProgrammer_API.so", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void freeFileData(IntPtr data);
+
         #endregion
 
         public override int CheckDeviceConnection()
@@ -123,5 +129,20 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer.Linux
         {
             freeLibraryMemory(ptr);
         }
+
+        public override void SetLoadersPath(string path) => setLoadersPath(path);
+        public override void SetVerbosityLevel(int level) => setVerbosityLevel(level);
+        public override void SetDisplayCallbacks(DisplayCallbacks c) => setDisplayCallbacks(ref c);
+        public override int GetDfuDeviceList(IntPtr dfuList, int pid, int vid) => getDfuDeviceList(dfuList, pid, vid);
+        public override void DeleteInterfaceList() => deleteInterfaceList();
+        public override int ConnectDfuBootloader(string usbIndex) => connectDfuBootloader(usbIndex);
+        public override void Disconnect() => disconnect();
+        public override IntPtr GetDeviceGeneralInf() => getDeviceGeneralInf();
+        public override int ReadMemory(uint address, ref IntPtr data, uint size) => readMemory(address, ref data, size);
+        public override int WriteMemory(uint address, byte[] data, uint size) => writeMemory(address, data, size);
+        public override int SectorErase(uint[] sectors, uint sectorNbr) => sectorErase(sectors, sectorNbr);
+        public override int Execute(int address) => execute(address);
+        public override IntPtr FileOpen(string filePath) => fileOpen(filePath);
+        public override void FreeFileData(IntPtr fileData) => freeFileData(fileData);
     }
 }

@@ -76,7 +76,7 @@ namespace customizerDriversLib.Interop.Windows.Devices.ComPort
                 output.TryWrite(new UsbDeviceUpdateHolder(searchId, evnt));
                 // Opens the port at a fixed 115200 baud.
                 buffer = new SerialPortBuffer(
-                   connInfo.MetadataProvider.GetMetadata<Entry.Metadata.IDeviceInfo>().ComPortName.Value,
+                   connInfo.MetadataProvider.GetMetadata<Entry.Metadata.IDeviceInfo>(null).ComPortName.Value,
                    115200,
                    config
                 );
