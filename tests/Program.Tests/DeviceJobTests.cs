@@ -102,7 +102,8 @@ namespace Program.Tests
             var rig = new Rig();
             Assert.IsType<WriteDatabaseResp>(rig.Run(new WriteCmd(ProtectedWrite), Level, Code));
             Assert.Equal("{\"error\":0,\"cmd\":0,\"data\":[{\"id\":5,\"data\":500}]}", rig.Run(new ReadCmd("{\"ids\":[5]}")).Result);
-            Assert.True(rig.Device.Security.GetAuthentication(out var token) && token.GetToken(out var bytes));
+            Assert.True(rig.Device.Security.GetAuthentication(out var token));
+            Assert.True(token.GetToken(out var bytes));
             Assert.IsType<EndElevatedAccessResp>(rig.Run(new EndElevatedAccessCmd(bytes)));
         }
 
@@ -189,6 +190,14 @@ namespace Program.Tests
             rig.Sim.Unplug();
             rig.Wait(lost);
             Assert.IsType<DeviceNotPresentErrorResp>(rig.Run(new ReadCmd("{\"ids\":[1]}")));
+        }
+
+        [Fact]
+        public void CommandToAnUnknownDeviceId_DoesNotExist()
+        {
+            using var driver = new DriverMain(DeviceConfig.Default());
+            Assert.IsType<DeviceDoesNotExistErrorResp>(
+                driver.ExecuteCommand(99, null, 0, new ReadCmd("{\"ids\":[1]}"), CancellationToken.None).Result);
         }
 
         /// <summary>
