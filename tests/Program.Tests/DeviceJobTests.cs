@@ -9,9 +9,9 @@ using customizerDriversLib.Entry.Commands;
 using customizerDriversLib.Entry.Commands.Ascii;
 using customizerDriversLib.Entry.Commands.Cbor;
 using customizerDriversLib.Entry.Commands.Cbor.Factory;
+using customizerDriversLib.Entry.Metadata;
 using customizerDriversLib.Protocol;
 using customizerDriversLib.Protocol.Responses;
-using customizerDriversLib.Protocol.Responses.Cbor;
 using customizerDriversLib.Protocol.Responses.Cbor.Factory;
 using customizerDriversLib.Protocol.Responses.Cbor.Headers;
 using customizerDriversLib.Protocol.Responses.Connections;
@@ -39,12 +39,12 @@ namespace Program.Tests
         public void Identify_ThenEnterCborMode()
         {
             var rig = new Rig();
-            var idn = Assert.IsType<IdnAsciiResp>(rig.Run(new IdnAsciiCmd()));
+            Assert.IsType<IdnAsciiResp>(rig.Run(new IdnAsciiCmd()));
+            var app = rig.Device.GetMetadata().GetMetadata<IAppMetadata>(null);
             Assert.Equal(("SimMaker", 12, 34, "123456", "1.2.3", new Version(1, 0)),
-                (idn.ManufacturerName.Value, idn.Platform, idn.Product, idn.SerialNumber.Value, idn.FirmwareVersion.Value, idn.UsbVersion.Value));
+                (app.AppManufacturer.Value, app.AppPlatform, app.AppProduct, app.AppSerial.Value, app.AppFirmwareVersion.Value, app.AppUsbProtVersion.Value));
             var info = rig.Device.GetDeviceInfo();
-            Assert.Equal((7, "123456", "1.2.3", new Version(1, 0)),
-                (info.DeviceId, info.SerialNumber.Value, info.FirmwareVersion.Value, info.UsbVersion.Value));
+            Assert.Equal((7, "123456", new Version(1, 0)), (info.DeviceId, info.SerialNumber.Value, info.UsbVersion.Value));
             Assert.IsType<EnterCborModeResp>(rig.Run(new EnterCborAsciiCmd()));
         }
 
