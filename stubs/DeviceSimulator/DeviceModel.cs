@@ -161,21 +161,22 @@ namespace DeviceSimulator
         /// </summary>
         private Dictionary<string, object> Write(long cmd, Dictionary<string, object> request, List<object> entries)
         {
-            var changes = new List<(DataItem Item, object Value, Dictionary<string, object> Entry)>();
+            var changes = new List<(DataItem Item, object Value, uint? Ttl, uint? Priority)>();
             foreach (Dictionary<string, object> entry in entries)
             {
                 if (!Items.TryGetValue(checked((uint)(long)entry["id"]), out var item)) return Fail(cmd, -5, $"unknown id {entry["id"]}");
                 if (item.Level > 0 && !HasAccess(request, item.Level)) return Fail(cmd, -6, $"id {item.Id} is protected");
                 var value = ToValue(item, entry["v"], out var size);
                 if (size < item.Min || size > item.Max) return Fail(cmd, -5, $"value out of range for id {item.Id}");
-                changes.Add((item, value, entry));
+                changes.Add((item, value, entry.TryGetValue("t", out var t) ? checked((uint)(long)t) : null,
+                             entry.TryGetValue("p", out var p) ? checked((uint)(long)p) : null));
             }
 
             foreach (var change in changes)
             {
                 change.Item.Value = change.Value;
-                if (change.Entry.TryGetValue("t", out var t)) change.Item.Ttl = checked((uint)(long)t);
-                if (change.Entry.TryGetValue("p", out var p)) change.Item.Priority = checked((uint)(long)p);
+                change.Item.Ttl = change.Ttl ?? change.Item.Ttl;
+                change.Item.Priority = change.Priority ?? change.Item.Priority;
             }
             return Reply(cmd);
         }
