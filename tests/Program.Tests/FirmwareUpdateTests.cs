@@ -21,8 +21,11 @@ namespace Program.Tests
 {
     /// <summary>
     /// Firmware update through DriverMain, over the native stand-ins in stubs/StCubeProg (one
-    /// simulated DFU device, 1 MiB of flash at 0x08000000) and stubs/User32.
+    /// simulated DFU device, 1 MiB of flash at 0x08000000) and stubs/User32. The simulated device
+    /// is one per process, so these tests run alone.
     /// </summary>
+    [CollectionDefinition(nameof(FirmwareUpdateTests), DisableParallelization = true)]
+    [Collection(nameof(FirmwareUpdateTests))]
     public class FirmwareUpdateTests : IDisposable
     {
         private const int Boot = 0x08000000, App = 0x08020000, HeaderOffset = 0x200, HeaderSize = 0x80;
