@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using RapidCoreDriverLib.Device.Application.Applications.Bootloader;
-using RapidCoreDriverLib.Device.Base;
 using customizerDriversLib.Dfu;
 using ZenteVel.Dfu;
 using ZenteVel.GeneralUtilities;

@@ -51,11 +51,11 @@ namespace ZenteVel.DFU
             var retVal = new List<DfuImageType>();
             if (_imageSet.Images.Count == 1)
             {
-                retVal = new List<DfuImageType>() { DfuImageType.App };
+                retVal = new List<DfuImageType>() { DfuImageType.Application };
             }
             else if (_imageSet.Images.Count == 2)
             {
-                retVal = new List<DfuImageType>() { DfuImageType.Bootloader, DfuImageType.App };
+                retVal = new List<DfuImageType>() { DfuImageType.NormalBootloader, DfuImageType.Application };
             }
             return retVal;
         }

@@ -58,6 +58,7 @@ namespace ZenteVel.IntelHex
             if (data == null)
             {
                 _Error = 9000;
+                _Result = TaskResult.Error;
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. Settings not in previous task.");
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -67,6 +68,7 @@ namespace ZenteVel.IntelHex
             if (!data.IsDsAvailable())
             {
                 _Error = 9010;
+                _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. DS Settings not available.");
                 return;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Globalization;
-using EvlaLinDriverLib.Main;
+using RapidCoreDriverLib.Main;
 
 namespace ZenteVel.IntelHex
 {

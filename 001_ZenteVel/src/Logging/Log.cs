@@ -1,5 +1,5 @@
 using ZenteVel.FileAccess;
-using ZenteVel.FileAccess.FileSystemAccess;
+using static ZenteVel.FileAccess.FileSystemAccess;
 
 namespace ZenteVel.Logging
 {

@@ -4,6 +4,14 @@ using System.Threading;
 
 namespace ZenteVel.Tasks
 {
+    public enum TaskResult
+    {
+        NotStarted,
+        InProgress,
+        Finished,
+        Error
+    }
+
     public delegate void TaskUpdateEventHandler(object sender, TaskUpdateEventArgs e);
 
     public delegate void TaskHmiUpdateEventHandler(object sender, TaskHmiUpdateEventArgs e);

@@ -42,7 +42,6 @@ namespace ZenteVel.GUI.SyncContext
                 this._Result = TaskResult.Error;
                 this._Error = 100;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "WaitForUiContextInitTask>StartTask: Sync not obtained.");
-                OnUpdate(TaskUpdateType.Finished);
             }
 
             OnUpdate(Tasks.TaskUpdateType.Finished);

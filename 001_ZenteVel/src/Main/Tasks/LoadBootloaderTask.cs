@@ -138,7 +138,7 @@ namespace ZenteVel.Main.Tasks
             DfuImage finalImage = null;
             if (dfuFile != null)
             {
-                using (DfuFileParser parser = new DfuFileParser(dfuFile, DfuImageType.SingleImage))
+                using (DfuFileParser parser = new DfuFileParser(dfuFile, DfuImageType.NormalBootloader))
                 {
                     // Image is taken only when Parse returns false. Otherwise finalImage stays
                     // null and is reported below as 3040.

@@ -10,7 +10,7 @@ namespace ZenteVel.Memory.Checksum
         /// Recomputes a TgChecksum with no locations, since only the calculation is needed.
         /// WordLength below 1 or a negative Diff throws ArgumentOutOfRangeException.
         /// </summary>
-        public static bool IsTgCheckSumOk(byte[] DataToValidate, long ChksumToCheckAgainst, int WordLength, int Diff)
+        public static bool IsTgCheckSumOk(this byte[] DataToValidate, long ChksumToCheckAgainst, int WordLength = 1, int Diff = 0)
         {
             if (DataToValidate == null)
             {

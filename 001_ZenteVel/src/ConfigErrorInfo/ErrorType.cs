@@ -1,0 +1,9 @@
+namespace ZenteVel.ConfigErrorInfo
+{
+    public enum ErrorType
+    {
+        Info,
+        Warning,
+        Failure
+    }
+}

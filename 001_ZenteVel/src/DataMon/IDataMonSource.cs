@@ -1,0 +1,9 @@
+namespace ZenteVel.DataMon
+{
+    public interface IDataMonSource
+    {
+        bool Add(DataFrame Frame);
+
+        string GetViewAsString();
+    }
+}

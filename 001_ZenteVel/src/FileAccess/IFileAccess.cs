@@ -1,0 +1,7 @@
+namespace ZenteVel.FileAccess
+{
+    public interface IFileAccess
+    {
+        string GetFullPath(ViewType BasePath, string RelativePath);
+    }
+}

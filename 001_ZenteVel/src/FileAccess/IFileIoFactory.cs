@@ -1,0 +1,9 @@
+namespace ZenteVel.FileAccess
+{
+    public interface IFileIoFactory
+    {
+        IFileIO Create();
+
+        IFileIO Create(string Url);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenteVel.FileAccess
+{
+    public interface IZipFactory
+    {
+        IZip Create();
+    }
+}

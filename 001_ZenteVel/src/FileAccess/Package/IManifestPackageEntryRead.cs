@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace ZenteVel.FileAccess.Package
+{
+    public interface IManifestPackageEntryRead
+    {
+        MemoryStream OpenSync();
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenteVel.GUI.Common
+{
+    public enum ListBoxCustomMode
+    {
+        SingleSelection,
+        MultipleSelection
+    }
+}

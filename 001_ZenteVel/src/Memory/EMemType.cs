@@ -1,0 +1,8 @@
+namespace ZenteVel.Memory
+{
+    public enum EMemType
+    {
+        Mem = 0,
+        ScPSideEffect
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenteVel.Package.Manifest
+{
+    public interface IFwInstallCompare
+    {
+        FwInstallCompareRetVal Compare(DeviceFwSpecs FwSpecs);
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenteVel.Package.Manifest
+{
+    public enum InstallType
+    {
+        Required,
+        Optional
+    }
+}

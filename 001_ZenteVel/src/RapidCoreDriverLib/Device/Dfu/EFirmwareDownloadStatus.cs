@@ -1,0 +1,12 @@
+namespace RapidCoreDriverLib.Device.Dfu
+{
+    public enum EFirmwareDownloadStatus
+    {
+        NoError,
+        CommunicationError,
+        VerificationError,
+        WriteError,
+        TimeoutError,
+        DeviceNotFound
+    }
+}

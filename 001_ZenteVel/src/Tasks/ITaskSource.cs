@@ -1,0 +1,9 @@
+using ZenteVel.ConfigMng;
+
+namespace ZenteVel.Tasks
+{
+    public interface ITaskSource
+    {
+        ConfigXmlInfo GetConfigInfo();
+    }
+}
