@@ -7,24 +7,31 @@ using RapidCoreDriverLib.Main;
 namespace ZenteVel.IntelHex
 {
     /// <summary>
-    /// Converts data segments to and from Intel HEX text. Only type 00 data records with 16-bit
-    /// addresses are written.
+    /// Converts data segments to and from Intel HEX text. Type 00 data records are written, each
+    /// run of addresses above 0xFFFF preceded by a type 04 extended linear address record.
     /// </summary>
     public class hex
     {
-    
+        private int _UpperAddress;
+
         /// <summary>
         /// Each segment becomes one record: ':', a 2-digit count, a 4-digit address, type 00, the
-        /// data and a checksum. A length above 0xFF or an address above 0xFFFF prints more digits
-        /// than these fixed widths.
+        /// data and a checksum. A length above 0xFF prints more digits than this fixed width.
         /// </summary>
         public string ConvertTo(List<DataSegment> Data)
         {
             string hexString = null;
+            int upper = 0;
             foreach (DataSegment datum in Data)
             {
+                if ((datum.StartAddress >> 16) != upper)
+                {
+                    upper = datum.StartAddress >> 16;
+                    DataSegment ext = new DataSegment(0, 2, new byte[] { (byte)(upper >> 8), (byte)upper });
+                    hexString += ":02000004" + this.ConvertBytesToHexStr(ext.Bytes, 2) + this.CalculateCrc(ext, 4) + System.Environment.NewLine;
+                }
                 hexString += ":" + datum.Length.ToString("X2", CultureInfo.InvariantCulture)
-                    + datum.StartAddress.ToString("X4", CultureInfo.InvariantCulture)
+                    + (datum.StartAddress & 0xFFFF).ToString("X4", CultureInfo.InvariantCulture)
                     + "00"
                     + this.ConvertBytesToHexStr(datum.Bytes, datum.Length)
                     + this.CalculateCrc(datum, 0) + System.Environment.NewLine;
@@ -42,6 +49,7 @@ namespace ZenteVel.IntelHex
             {
                 List<DataSegment> data = new List<DataSegment>();
                 DataSegment datum;
+                _UpperAddress = 0;
                 do
                 {
                     datum = this.ExtractRecord(sReader);
@@ -116,8 +124,16 @@ namespace ZenteVel.IntelHex
                 return null; //End of file record
             }
 
+            // Extended segment (02) and linear (04) address records set the upper address bits of
+            // the data records after them.
+            if (s.Substring(7, 2) == "02" || s.Substring(7, 2) == "04")
+            {
+                _UpperAddress = Convert.ToInt32(s.Substring(9, 4), 16) << (s.Substring(7, 2) == "04" ? 16 : 4);
+                return this.ExtractRecord(Str);
+            }
+
             DataSegment datum = new DataSegment();
-            datum.StartAddress = Convert.ToInt32(s.Substring(3, 4), 16); //Starting Address
+            datum.StartAddress = _UpperAddress + Convert.ToInt32(s.Substring(3, 4), 16); //Starting Address
             datum.Length = Convert.ToInt32(s.Substring(1, 2), 16);
             datum.Bytes = this.StringToBytes(s.Substring(9, datum.Length * 2));
 
