@@ -9,7 +9,7 @@ namespace ZenteVel.DataHandlers
     /// </summary>
     public static class ValConvert
     {
-        public static Double ToDouble(Val Val)
+        public static Double ToDouble(this Val Val)
         {
             // A null Val throws NullReferenceException. ValueType decides the cast, so for
             // ValType.Double the ValueObj must really be a boxed double.
@@ -35,7 +35,7 @@ namespace ZenteVel.DataHandlers
             throw new InvalidOperationException("Can't convert to a integer.");
         }
 
-        public static byte[] ToByteArray(Val Val)
+        public static byte[] ToByteArray(this Val Val)
         {
             if (Val.ValueType == ValType.ByteArray)
                 return (byte[])Val.ValueObj;

@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using RapidCoreDriverLib.SerialInterface;
-using RapidCoreDriverLib.SerialInterface.CommPort;
-using ZenteVel.Sender.Coefficients;
 using ZenteVel.Sender.Table;
-using RapidCoreDriverLib.SerialInterface.DeviceInterface;
 using ZenteVel.Units;
 using ZenteVel.Utility;
 using ZenteVel.Sender.YvalSpec;
 using System.Globalization;
 using System.Linq;
 using ZenteVel.Sender.InputType;
-using RapidCoreDriverLib.SerialInterface.CommandItem.SenderTableAccess.PK393;
 using ZenteVel.Memory.Checksum;
 
 namespace ZenteVel.Sender.Factory

@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
-using RapidCoreDriverLib.SerialInterface;
-using RapidCoreDriverLib.SerialInterface.CommPort;
-using ZenteVel.Sender.Coefficients;
 using ZenteVel.Sender.Table;
-using RapidCoreDriverLib.SerialInterface.DeviceInterface;
 using ZenteVel.Units;
 using ZenteVel.Utility;
 using ZenteVel.Sender.YvalSpec;
 using System.Globalization;
 using System.Linq;
 using ZenteVel.Sender.InputType;
-using RapidCoreDriverLib.SerialInterface.CommandItem.SenderTableAccess.PK393;
 using ZenteVel.Memory.Checksum;
 
 namespace ZenteVel.Sender.Factory
@@ -122,7 +117,7 @@ namespace ZenteVel.Sender.Factory
             int resistance = Get4to20mAOhms(SenderData[77], SenderData[79]);
             // This sets Resistance on the object returned by the config, and only for current-type
             // circuit inputs.
-            if (inputtype.InputType == SenderType.Current && inputtype as CircuitAnalogType != null)
+            if (inputtype.InputType == SenderType.Circuit && inputtype as CircuitAnalogType != null)
             {
                 (inputtype as CircuitAnalogType).Resistance = resistance;
             }
@@ -284,7 +279,7 @@ namespace ZenteVel.Sender.Factory
         /// Gives the fixed unit used in stored records for each unit type. Unknown types throw, and
         /// CreateTable catches that as a failure.
         /// </summary>
-        string rGetEepromYUnit(string YUnitType)
+        internal static string rGetEepromYUnit(string YUnitType)
         {
             switch (YUnitType)
             {

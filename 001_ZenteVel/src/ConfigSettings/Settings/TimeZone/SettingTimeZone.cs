@@ -4,7 +4,6 @@ using ZenteVel.ConfigSettings.Settings.TimeZone.Ui;
 using ZenteVel.DataHandlers;
 using ZenteVel.Memory;
 using ZenteVel.Setting;
-using ZenteVel.Cultures;
 using ZenteVel.Logging;
 using System;
 using System.Collections.Generic;
@@ -52,7 +51,7 @@ namespace ZenteVel.ConfigSettings.Settings.TimeZone
             _timezone = useOsTimeZone ? null : timezone;
         }
 
-        public void Init(IConfigUiHost Host, ConfigUiItem Parent, ISettingSourceCommon DataSource)
+        public override void Init(IConfigUiHost Host, ConfigUiItem Parent, ISettingSourceCommon DataSource)
         {
             //get source for UI strings (localization)
             this._util = (ISetTimeZoneUtil)DataSource;

@@ -1,0 +1,9 @@
+namespace ZenteVel.ConfigMng
+{
+    /// <summary>
+    /// A device configuration source.
+    /// </summary>
+    public interface IConfigSource
+    {
+    }
+}
