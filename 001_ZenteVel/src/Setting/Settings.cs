@@ -65,7 +65,8 @@ namespace ZenteVel.Setting
 
         /// <summary>
         /// Writes the settings as XML: the header's fields as attributes of the root, and one
-        /// Setting element per key whose attributes are the dictionary's entries.
+        /// Setting element per key whose attributes are the dictionary's entries (null values and
+        /// null dictionaries are left out, and read back as absent).
         /// </summary>
         public void Save(Stream Output)
         {
@@ -79,15 +80,12 @@ namespace ZenteVel.Setting
                 SetAttr(root, "MemMapVersions", _Info.MemMapVersions == null ? null : string.Join(",", CVersion.Create(_Info.MemMapVersions)));
                 SetAttr(root, "DeviceKeys", _Info.DeviceKeys == null ? null : string.Join(",", _Info.DeviceKeys));
             }
-            foreach (KeyValuePair<string, Dictionary<string, string>> setting in Data)
+            foreach (KeyValuePair<string, Dictionary<string, string>> setting in Data.Where(s => s.Value != null))
             {
                 XElement element = new XElement("Setting", new XAttribute("Key", setting.Key));
-                if (setting.Value != null)
+                foreach (KeyValuePair<string, string> value in setting.Value.Where(v => v.Key != "Key"))
                 {
-                    foreach (KeyValuePair<string, string> value in setting.Value.Where(v => v.Key != "Key"))
-                    {
-                        SetAttr(element, value.Key, value.Value);
-                    }
+                    SetAttr(element, value.Key, value.Value);
                 }
                 root.Add(element);
             }

@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using customizerLib;
+using Xunit;
+using ZenteVel.ConfigMng;
+using ZenteVel.ConfigSettings;
+using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.ConfigSettings.Settings.Text;
+using ZenteVel.DataHandlers;
+using ZenteVel.Memory.Checksum;
+using ZenteVel.Sender.Factory;
+using ZenteVel.Sender.InputType;
+using ZenteVel.Sender.YvalSpec;
+using ZenteVel.Setting;
+using ZenteVel.Units;
+
+namespace Program.Tests
+{
+    public class ZenteVelSettingsTests
+    {
+        public ZenteVelSettingsTests()
+        {
+            Units units = new Units();
+            units.Load();
+            UnitConverter.Init(units);
+        }
+
+        [Fact]
+        public void ValuesConvertAndCompare()
+        {
+            Assert.Equal(5d, new IntVal(5).ToDouble());
+            Assert.Equal(new byte[] { 3, 0, 0, 0 }, new DoubleVal(2.6).ToByteArray());
+            Assert.Equal(0x1234, ValConvert.ToInt(new ByteArrayVal(new byte[] { 0x34, 0x12 })));
+            Assert.Throws<InvalidOperationException>(() => new StringVal("x").ToDouble());
+            Assert.Throws<InvalidCastException>(() => ValConvert.ToActions(new StringVal("x")));
+            Assert.Equal(new List<string> { "[Value][=][1]" }, ValConvert.ToActions(new ActionsVal("[Value][=][1]")));
+
+            Assert.True(new BoolVal(false) == (Val)new BoolVal(false));
+            Assert.False(new DoubleVal(5) == (Val)new IntVal(5));
+            Assert.Equal(100, new QuantityVal(212, "F").GetValueAs("C"), 9);
+
+            J1939DtcVal dtc = new J1939DtcVal(new byte[] { 0x34, 0x12, 0xA5, 0x83 });
+            Assert.Equal(new[] { 332340, 5, 3 }, new[] { dtc.Spn, dtc.Fmi, dtc.Oc });
+            Assert.False(new J1939DtcVal(new byte[] { 1, 2, 3 }).IsValid);
+
+            List<ModifyListItem> mods = new ModifySetListVal("M(Hide;Check)Key1,X(UnCheck)Key2").ToList();
+            Assert.Equal(new[] { "Key1", "Key2" }, mods.Select(m => m.Key));
+            Assert.Equal(new[] { "Hide", "Check" }, mods[0].Modifiers());
+        }
+
+        [Fact]
+        public void UnitsConvertWithinAQuantityOnly()
+        {
+            double r;
+            Assert.True(UnitConverter.ConvertUnits(212, "F", "C", out r));
+            Assert.Equal(100, r, 9);
+            Assert.True(UnitConverter.ConvertUnits(100, "kPa", "PSI", out r));
+            Assert.Equal(14.5038, r, 4);
+            Assert.True(UnitConverter.ConvertUnits(500, "mA", "A", out r));
+            Assert.Equal(0.5, r, 9);
+            Assert.False(UnitConverter.ConvertUnits(7, "F", "PSI", out r));
+            Assert.Equal(7, r);
+
+            Assert.Equal("m", UnitConverter.GetEquivalent(UnitSystem.Metric, "ft"));
+            Assert.Equal("%", UnitConverter.GetEquivalent(UnitSystem.US, "%"));
+            Assert.Equal("base", UnitConverter.GetEquivalent(UnitSystem.US, "furlong", "base"));
+        }
+
+        [Fact]
+        public void MemMapVersionCompatibility()
+        {
+            ConfigXmlInfo info = new ConfigXmlInfo { MemMapVersions = new List<CVersion> { new CVersion("1.0"), new CVersion("2.0") } };
+
+            Assert.True(info.SupportsMemMapVersion(new CVersion("2.0")));
+            Assert.False(info.SupportsMemMapVersion(new CVersion("3.0")));
+            Assert.True(info.SupportsMemMapVersion(new List<CVersion> { new CVersion("3.0"), new CVersion("1.0") }));
+            Assert.True(info.DoesNotSupportAnyOfTheseMemMapVersions(new List<CVersion> { new CVersion("3.0") }));
+            Assert.False(info.MemMapVersionsGreaterThanThis(new CVersion("1.0")));
+            Assert.True(info.MemMapVersionsGreaterThanOrEqualToThis(new CVersion("1.0")));
+            Assert.True(info.MemMapVersionsLessThanThese(new List<CVersion> { new CVersion("2.1") }));
+            Assert.False(new ConfigXmlInfo().MemMapVersionsLessThanOrEqualToThis(new CVersion("1.0")));
+        }
+
+        [Fact]
+        public void TgCircuitSenderRecordRoundTrips()
+        {
+            byte[] record = new byte[80];
+            record[0] = 3;
+            record[1] = 1;
+            WriteName(record, 3, 2);
+            WriteWords(record, 16, 0, 250, 500, 1000);
+            WriteWords(record, 46, 1000, 2000, 3500, 5000);
+            record[76] = 7;
+            record[77] = 250;
+            record[78] = 2 | (1 << 4);
+
+            TgSenderFactory factory = new TgSenderFactory(Specs(), UnitSystem.US, new FactoryConfig());
+
+            Assert.False(factory.CreateTable(record));
+            Assert.Equal("kPa", factory.Table.YUnit);
+            Assert.Equal(new double[] { 4, 8, 14, 20 }, factory.Table.XValues);
+            Assert.Equal(250, factory.Table.CurrentResistorOhms);
+            Assert.Equal(172.369, factory.Table.YValues[1], 3);
+            Assert.False(factory.CreateData(factory.SenderName, record[2]));
+            Assert.Equal(record, factory.SenderData);
+        }
+
+        [Fact]
+        public void TgProSenderRecordRoundTripsWithYOffset()
+        {
+            byte[] record = new byte[84];
+            record[0] = 9;
+            record[1] = 4;
+            Encoding.ASCII.GetBytes("F").CopyTo(record, 2);
+            WriteName(record, 7, 6);
+            WriteWords(record, 20, 20);
+            WriteWords(record, 22, 0, 70, 140, 270);
+            WriteWords(record, 52, 50, 100, 200, 400);
+            record[82] = 1;
+            record[83] = 5;
+
+            TgProSenderFactory factory = new TgProSenderFactory(Specs(), UnitSystem.US, new FactoryConfig(), 4);
+
+            Assert.False(factory.CreateTable(record));
+            Assert.Equal(new double[] { -20, 50, 120, 250 }, factory.Table.YValues);
+            Assert.Equal(new double[] { 0.5, 1, 2, 4 }, factory.Table.XValues);
+            Assert.False(factory.CreateData(factory.SenderName, record[6]));
+            Assert.Equal(record, factory.SenderData);
+        }
+
+        [Fact]
+        public void SenderRecordWithWrongChecksumIsRefused()
+        {
+            byte[] record = new byte[80];
+            WriteName(record, 3, 2);
+            WriteWords(record, 46, 1000, 2000);
+            record[77] = 250;
+            record[78] = 2;
+            record[2]++;
+
+            TgSenderFactory factory = new TgSenderFactory(Specs(), UnitSystem.US, new FactoryConfig());
+
+            Assert.True(factory.CreateTable(record));
+            Assert.Null(factory.Table);
+        }
+
+        [Fact]
+        public void SettingsSavedToFileRestoreEqual()
+        {
+            SettingText saved = new SettingText { Key = "UnitName" };
+            saved.Init(null, null, new TextUtil());
+            saved.UserText = "PUMP 1";
+            Settings settings = new Settings();
+            settings.Add(new SettingsXmlInfo
+            {
+                Key = "CFG_A",
+                Version = new CVersion("1.2"),
+                Rank = 10,
+                MemoryMap = "MM_A",
+                MemMapVersions = new List<CVersion> { new CVersion("1.0"), new CVersion("2.0") },
+                DeviceKeys = new List<string> { "DEV1", "DEV2" }
+            });
+            saved.GetSettingsDictionary(settings);
+            settings.AddSetting("Empty", null);
+
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (FileStream file = File.Create(path))
+                {
+                    settings.Save(file);
+                }
+                SettingsFactory factory = new SettingsFactory();
+                using (FileStream file = File.OpenRead(path))
+                {
+                    factory.CreateSettingsFromXmlStream(file);
+                }
+                Settings restored = factory.Settings;
+
+                SettingText target = new SettingText { Key = "UnitName" };
+                target.Init(null, null, new TextUtil());
+                target.Update(restored["UnitName"], restored, new UpdateMode(true));
+                Assert.Equal("PUMP 1", target.DisplayValueString);
+                Assert.Equal(settings.Data["UnitName"], restored.Data["UnitName"]);
+                Assert.True(restored["Empty"].IsEmpty);
+                Assert.Null(restored["Missing"].Dict);
+                SettingsXmlInfo info = restored.GetInfo;
+                Assert.Equal(new object[] { "CFG_A", new CVersion("1.2"), 10, "MM_A", "DEV1,DEV2" },
+                    new object[] { info.Key, info.Version, info.Rank, info.MemoryMap, string.Join(",", info.DeviceKeys) });
+                Assert.True(info.SupportsMemMapVersion(new CVersion("2.0")));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+
+            SettingsFactory invalid = new SettingsFactory();
+            invalid.CreateSettingsFromXmlStream(new MemoryStream(Encoding.ASCII.GetBytes("not xml")));
+            Assert.Null(invalid.Settings);
+        }
+
+        private static SenderYValSpecs Specs()
+        {
+            return new SenderYValSpecs(new Dictionary<string, List<RoYValSpec>>
+            {
+                { "Pressure", new List<RoYValSpec> { new RoYValSpec("PSI", 0.1, 0, 0, 200) } },
+                { "Temperature", new List<RoYValSpec> { new RoYValSpec("F", 1, 0, -40, 300) } }
+            });
+        }
+
+        /// <summary>Writes "SENDER" padded to 13 bytes at NameAt and its checksum at SumAt.</summary>
+        private static void WriteName(byte[] Record, int NameAt, int SumAt)
+        {
+            byte[] name = Encoding.ASCII.GetBytes("SENDER".PadRight(13));
+            name.CopyTo(Record, NameAt);
+            Record[SumAt] = (byte)new TgChecksum(1, 0, null, null).CalculateChecksum(name);
+        }
+
+        /// <summary>Little-endian words from At, the last one repeated up to 15.</summary>
+        private static void WriteWords(byte[] Record, int At, params int[] Words)
+        {
+            int count = Words.Length == 1 ? 1 : 15;
+            for (int i = 0; i < count; i++)
+            {
+                int word = Words[Math.Min(i, Words.Length - 1)];
+                Record[At + 2 * i] = (byte)word;
+                Record[At + 2 * i + 1] = (byte)(word >> 8);
+            }
+        }
+
+        private class FactoryConfig : ISenderFactoryConfig
+        {
+            private readonly string[] _UnitTypes = { "None", "Pressure", "Temperature" };
+
+            public AnalogInputType GetInputTypeForSender(byte Key)
+            {
+                switch (Key)
+                {
+                    case 2:
+                        return new CircuitAnalogType(3, 2, 0.001, 4, 20);
+                    case 5:
+                        return new AnalogInputType(SenderType.Voltage, 9, 5, 0.01, 0, 5);
+                    default:
+                        return null;
+                }
+            }
+
+            public string GetYaxisUnitTypeAsKey(byte Code)
+            {
+                if (Code >= _UnitTypes.Length)
+                {
+                    throw new ArgumentException("Unknown unit type code.");
+                }
+                return _UnitTypes[Code];
+            }
+
+            public int GetYaxisUnitTypeAsInt(string UnitType)
+            {
+                return Array.IndexOf(_UnitTypes, UnitType);
+            }
+        }
+
+        private class TextUtil : ISettingTextUtil
+        {
+            public int GetMaxLength() { return 12; }
+            public ITextCharMaxWidth GetTextLen() { return new TextCharNoMaxWidth(); }
+            public string GetDefaultEnabledSel() { return ""; }
+            public void UpdateDisplayIndex(string Index) { }
+            public IDataHandler GetDataHandler() { return null; }
+            public bool GetCanStore() { return true; }
+            public bool GetVisibility() { return true; }
+            public RWType GetRwType() { return RWType.WRITEABLE; }
+        }
+    }
+}
