@@ -16,7 +16,6 @@ using PelvaVio.UiCore.ConfigMng;
 using PelvaVio.UiCore.ConfigMng.Abilities;
 using ZenteVel.Culture.SenderText.Table;
 using PelvaVio.UiCore.Settings;
-using ZenteVel.ConfigMng.ValueTable;
 
 namespace PelvaVio.UiCore
 {

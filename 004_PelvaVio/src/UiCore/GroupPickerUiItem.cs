@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using ZenteVel.UnitConversion.Common;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Action;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Linq;
 using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
-using ZenteVel.ConfigSettings.Management;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Repeat;
 using ZenteVel.GUI;

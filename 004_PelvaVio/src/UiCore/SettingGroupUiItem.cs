@@ -6,7 +6,6 @@ using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings;
-using ZenteVel.ConfigSettings.Management;
 using ZenteVel.ConfigSettings.Settings.Bool;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings.Text;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenteVel.UnitConversion.Common;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigMng;

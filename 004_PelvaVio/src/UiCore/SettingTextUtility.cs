@@ -2,7 +2,6 @@ using System;
 using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
-using ZenteVel.ConfigSettings.Management;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Text;
 using ZenteVel.ConfigSettings.Settings.TextVisual;

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
-using ZenteVel.ConfigSettings.Management;
 using ZenteVel.ConfigSettings.Settings.Text;
 using ZenteVel.GUI;
 using System.Globalization;

@@ -8,7 +8,6 @@ using PelvaVio.UiCore.DataHandlers;
 using ZenteVel.Memory.Checksum;
 using ZenteVel.Memory.Setting;
 using ZenteVel.ConfigSettings.Settings.Constant;
-using ZenteVel.ConfigSettings.Settings.BytesToWord;
 using ZenteVel.ConfigSettings.Settings.Checksum;
 using ZenteVel.ConfigSettings.Settings.TimeZone;
 using ZenteVel.GUI;
