@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using ZenteVel.FileAccess;
-using ZenteVel.FileAccess.Package;
 using ZenteVel.Logging;
 
 namespace ZenteVel.Setting
