@@ -1,3 +1,4 @@
+using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Checksum;
 
