@@ -1,19 +1,29 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Hashing;
 using System.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
+using customizerDriversLib.Dfu;
+using customizerDriversLib.Dfu.Image.Parsers;
+using customizerDriversLib.Entry;
+using customizerDriversLib.Entry.Metadata;
 using customizerLib;
 using RapidCoreDriverLib.Main;
 using Xunit;
 using ZenteVel;
 using ZenteVel.Culture;
 using ZenteVel.Devices;
+using ZenteVel.DFU;
 using ZenteVel.FileAccess;
+using ZenteVel.FileAccess.Package;
 using ZenteVel.GUI.SyncContext;
 using ZenteVel.IntelHex;
+using ZenteVel.Main.Tasks;
 using ZenteVel.Memory;
 using ZenteVel.Memory.Checksum;
 using ZenteVel.Package.Manifest;
@@ -21,8 +31,19 @@ using ZenteVel.Tasks;
 
 namespace Program.Tests
 {
+    /// <summary>
+    /// The firmware update test writes into the one simulated DFU device of stubs/StCubeProg, so
+    /// this class shares the firmware-update tests' collection and runs apart from them.
+    /// </summary>
+    [Collection(nameof(FirmwareUpdateTests))]
     public class ZenteVelCoreTests
     {
+        private const int Boot = 0x08000000, App = 0x08020000;
+
+        /// <summary>The stand-in's switch: the device enters DFU mode (1) or is gone (0).</summary>
+        [DllImport("CubeProgrammer_API.so")]
+        private static extern void simSetDfuDevice(int present);
+
         [Fact]
         public void IntelHexReadsExtendedAddressesAndWritesThemBack()
         {
@@ -93,6 +114,57 @@ namespace Program.Tests
             // A rule with a revision against an app version without one, equal apart from it.
             List<FwManifestFindRetVal> noRevision = Bootloaders(new CVersion(2, 0, 1)).Find(FwType.Bootloader, "A", InstallType.Required, new DeviceFwSpecs("A", FwType.App, new CVersion(2, 0)));
             Assert.True(Assert.Single(noRevision).IsError);
+        }
+
+        [Fact]
+        public void BootloaderDecisionFindsTheImageOrStops()
+        {
+            ImageHandler images = new ImageHandler();
+            LoadBootloaderTask notNeeded = new LoadBootloaderTask(new DeviceIdent("A", 1), new CVersion(2, 0), new DeviceIdent("A", 1), new CVersion(2, 1), Bootloaders(new CVersion(1, 5), new byte[] { 1 }), images);
+            LoadBootloaderTask badImage = new LoadBootloaderTask(new DeviceIdent("A", 1), new CVersion(1, 0), new DeviceIdent("A", 1), new CVersion(2, 0), Bootloaders(new CVersion(1, 5), new byte[] { 1 }), images);
+            LoadBootloaderTask noFile = new LoadBootloaderTask(new DeviceIdent("A", 1), new CVersion(1, 0), new DeviceIdent("A", 1), new CVersion(2, 0), Bootloaders(new CVersion(1, 5), null), images);
+
+            foreach (LoadBootloaderTask task in new[] { notNeeded, badImage, noFile })
+            {
+                task.Start(null, CancellationToken.None);
+            }
+
+            Assert.Equal(TaskResult.Finished, notNeeded.TaskStatus());
+            Assert.Equal(3040, badImage.GetError);
+            Assert.Equal(3055, noFile.GetError);
+        }
+
+        [Fact]
+        public void FirmwareUpdateLoadsTheBootloaderAndProgramsBothImagesOverDfu()
+        {
+            byte[] boot = Enumerable.Range(0, 64).Select(i => (byte)(i + 100)).ToArray();
+            byte[] app = Enumerable.Range(0, 64).Select(i => (byte)(3 * i)).ToArray();
+            ImageHandler images = new ImageHandler();
+            using (DfuFileParser parser = new DfuFileParser(new MemoryStream(DfuSe(App, app)), DfuImageType.Application))
+            {
+                Assert.False(parser.Parse());
+                images.AddAppImage(parser.Image);
+            }
+            simSetDfuDevice(1);
+
+            Dfu dfu = new Dfu(images, new RawProgFactory());
+            TaskGroup group = new TaskGroup(null);
+            group.AddTask(new LoadBootloaderTask(new DeviceIdent("A", 1), new CVersion(1, 0), new DeviceIdent("A", 1), new CVersion(2, 0), Bootloaders(new CVersion(1, 5), DfuSe(Boot, boot)), images), null);
+            group.AddTask(dfu, null);
+            Run(group);
+
+            Assert.Equal(TaskResult.Finished, dfu.TaskStatus());
+            simSetDfuDevice(1);
+            using (DriverMain driver = new DriverMain(DeviceConfig.Default()))
+            {
+                List<DfuImageSpec> specs = new List<DfuImageSpec> { new DfuImageSpec(Boot, 64, Boot, 16, DfuImageType.NormalBootloader), new DfuImageSpec(App, 64, App, 16, DfuImageType.Application) };
+                List<DfuImage> flash = driver.GetProgrammer(null).DfuRawRead(specs, CancellationToken.None).ToTask().Result.ToList();
+                byte[] read;
+                Assert.True(flash[0].Find(Boot, 64, out read));
+                Assert.Equal(boot, read);
+                Assert.True(flash[1].Find(App, 64, out read));
+                Assert.Equal(app, read);
+            }
         }
 
         [Fact]
@@ -190,10 +262,15 @@ namespace Program.Tests
             return finished;
         }
 
-        private static FwManifestMng Bootloaders(CVersion AppVersionAbove)
+        /// <summary>
+        /// One bootloader for device A, required by app versions above AppVersionAbove, whose
+        /// package entry holds DfuFile (null: the entry is missing).
+        /// </summary>
+        private static FwManifestMng Bootloaders(CVersion AppVersionAbove, byte[] DfuFile = null)
         {
             FwManifestDef def = new FwManifestDef { Key = "BL", FirmwareType = FwType.Bootloader, DeviceKeys = new List<string> { "A" } };
             def.AddInstallTip(new InstallReq(InstallType.Required, new FwInstallCompare("A", FwType.App, AppVersionAbove)));
+            def.AddFileAccess(new PackageEntry(DfuFile));
             FwManifestMng mng = new FwManifestMng();
             mng.Add(def);
             return mng;
@@ -202,6 +279,43 @@ namespace Program.Tests
         private static ICultureSource Culture(int Rank, params XElement[] Texts)
         {
             return new XmlCultureSource(new XElement("Culture", new XAttribute("Type", "en-US"), new XAttribute("Rank", Rank), Texts));
+        }
+
+        /// <summary>
+        /// A DfuSe file of one target with one element: prefix, target prefix, element, suffix
+        /// (device 0x0102, PID 0xDF11, VID 0x2695, DFU 1.1a) and the CRC-32 register over the rest.
+        /// </summary>
+        private static byte[] DfuSe(int Address, byte[] Data)
+        {
+            MemoryStream file = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(file);
+            w.Write(Encoding.ASCII.GetBytes("DfuSe\u0001"));
+            w.Write(11 + 274 + 8 + Data.Length);
+            w.Write(Encoding.ASCII.GetBytes("\u0001Target"));
+            w.Write(new byte[260]);
+            foreach (int field in new[] { 8 + Data.Length, 1, Address, Data.Length })
+            {
+                w.Write(field);
+            }
+            w.Write(Data);
+            w.Write(new byte[] { 0x02, 0x01, 0x11, 0xDF, 0x95, 0x26, 0x1A, 0x01, (byte)'U', (byte)'F', (byte)'D', 16 });
+            w.Write(~Crc32.HashToUInt32(file.ToArray()));
+            return file.ToArray();
+        }
+
+        private class PackageEntry : IManifestPackageEntryRead
+        {
+            private readonly byte[] _Data;
+
+            public PackageEntry(byte[] Data)
+            {
+                _Data = Data;
+            }
+
+            public MemoryStream OpenSync()
+            {
+                return _Data == null ? null : new MemoryStream(_Data);
+            }
         }
 
         /// <summary>
