@@ -14,7 +14,6 @@ using PelvaVio.UiCore.Culture;
 using ZenteVel.Memory;
 using PelvaVio.UiCore.ConfigMng;
 using PelvaVio.UiCore.ConfigMng.Abilities;
-using ZenteVel.Culture.SenderText.Table;
 using PelvaVio.UiCore.Settings;
 
 namespace PelvaVio.UiCore

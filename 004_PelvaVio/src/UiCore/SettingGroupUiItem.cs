@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZenteVel.Controls;
 using ZenteVel.DataHandlers;
 using ZenteVel.GUI;
 using PelvaVio.UiCore.ConfigMng;

@@ -7,7 +7,6 @@ using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.List;
 using ZenteVel.DataHandlers;
-using ZenteVel.DeviceAccess;
 using ZenteVel.GUI;
 using ZenteVel.Memory;
 using ZenteVel.Setting;

@@ -4,7 +4,6 @@ using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigMng;
 using ZenteVel.Memory;
-using ZenteVel.NumericalFormatConversion;
 using ZenteVel.Setting;
 using System.Globalization;
 using PelvaVio.UiCore.ConfigMng;

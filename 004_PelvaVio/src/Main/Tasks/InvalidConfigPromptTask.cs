@@ -1,7 +1,6 @@
 using PelvaVio.UiCore;
 using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
-using ZenteVel.Data;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
 using ZenteVel.Memory;

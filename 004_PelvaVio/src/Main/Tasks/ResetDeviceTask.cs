@@ -1,6 +1,5 @@
 using PelvaVio.Main.Entity;
 using ZenteVel;
-using ZenteVel.Data;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
 using ZenteVel.Memory;

@@ -3,7 +3,6 @@ using PelvaVio.GUI.Manager;
 using PelvaVio.GUI.Manager.DeviceView;
 using PelvaVio.Main.Entity;
 using ZenteVel;
-using ZenteVel.Data;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
 using ZenteVel.Tasks;
