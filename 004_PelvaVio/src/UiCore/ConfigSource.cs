@@ -14,9 +14,7 @@ using PelvaVio.UiCore.Culture;
 using ZenteVel.Memory;
 using PelvaVio.UiCore.ConfigMng;
 using PelvaVio.UiCore.ConfigMng.Abilities;
-using ZenteVel.Culture.SenderText.Table;
 using PelvaVio.UiCore.Settings;
-using ZenteVel.ConfigMng.ValueTable;
 
 namespace PelvaVio.UiCore
 {

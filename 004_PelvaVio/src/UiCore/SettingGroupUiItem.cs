@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using ZenteVel.Controls;
 using ZenteVel.DataHandlers;
 using ZenteVel.GUI;
 using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings;
-using ZenteVel.ConfigSettings.Management;
 using ZenteVel.ConfigSettings.Settings.Bool;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings.Text;

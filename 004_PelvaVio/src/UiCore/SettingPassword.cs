@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ZenteVel.UnitConversion.Common;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigMng;
 using ZenteVel.Memory;
-using ZenteVel.NumericalFormatConversion;
 using ZenteVel.Setting;
 using System.Globalization;
 using PelvaVio.UiCore.ConfigMng;
