@@ -13,6 +13,7 @@ using ZenteVel.DataHandlers;
 using ZenteVel.Memory.Checksum;
 using ZenteVel.Sender.Factory;
 using ZenteVel.Sender.InputType;
+using ZenteVel.Sender.Table;
 using ZenteVel.Sender.YvalSpec;
 using ZenteVel.Setting;
 using ZenteVel.Units;
@@ -145,6 +146,32 @@ namespace Program.Tests
 
             Assert.True(factory.CreateTable(record));
             Assert.Null(factory.Table);
+        }
+
+        [Fact]
+        public void SenderTableValidationRules()
+        {
+            List<AnalogInputType> inputs = new List<AnalogInputType> { new FactoryConfig().GetInputTypeForSender(5) };
+            Func<double[], double[], ValidationError> check = (x, y) =>
+            {
+                SenderTable table = new SenderTable(SenderType.Voltage, "Pressure", "V", "kPa", x, y, x.Length, inputs);
+                table.Process(Specs());
+                return table.Error;
+            };
+
+            Assert.Equal(ValidationError.NoError, check(new double[] { 1, 2 }, new double[] { 0, 1378 }));
+            Assert.Equal(ValidationError.EmptyTable, check(new double[0], new double[0]));
+            Assert.Equal(ValidationError.OnlyOneDatumPair, check(new double[] { 1 }, new double[] { 0 }));
+            Assert.Equal(ValidationError.InputNotGreaterThanZero, check(new double[] { -1, 2 }, new double[] { 0, 1 }));
+            Assert.Equal(ValidationError.InputNotUnique, check(new double[] { 2, 2 }, new double[] { 0, 1 }));
+            Assert.Equal(ValidationError.NotEnoughInputToFitIn, check(new double[] { 1, 6 }, new double[] { 0, 1 }));
+            Assert.Equal(ValidationError.OutputTooLarge, check(new double[] { 1, 2 }, new double[] { 0, 1380 }));
+            Assert.Equal(ValidationError.OutputTooSmall, check(new double[] { 1, 2 }, new double[] { -1, 0 }));
+
+            int ohms;
+            Assert.Equal(ValidationError.ResistorNotNumber, SenderTable.CurResistorValidate("ten", out ohms));
+            Assert.Equal(ValidationError.ResistorTooSmall, SenderTable.CurResistorValidate("0", out ohms));
+            Assert.Equal(ValidationError.ResistorTooLarge, SenderTable.CurResistorValidate("1001", out ohms));
         }
 
         [Fact]
