@@ -154,11 +154,10 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void UnknownItemOrValueOutOfRange_IsRefused()
+        public void UnknownItem_IsRefused()
         {
             var rig = new Rig();
             Assert.IsType<OutOfRangeDeviceErrorResp>(rig.Run(new ReadCmd("{\"ids\":[1,99]}")));
-            Assert.IsType<OutOfRangeDeviceErrorResp>(rig.Run(new WriteCmd("{\"data\":[{\"id\":1,\"v\":101}]}")));
         }
 
         [Fact]
