@@ -1,10 +1,10 @@
 namespace customizerDriversLib.Interop.Stm32CubeProgrammer
 {
     /// <summary>
-    /// General information of the connected device.
+    /// Handed back by a successful Connect; nothing reads the device's general information, so it
+    /// holds none.
     /// </summary>
     public class GeneralInfoParameters
     {
-        public ushort DeviceId { get; set; }
     }
 }

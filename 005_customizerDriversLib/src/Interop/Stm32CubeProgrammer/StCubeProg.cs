@@ -103,21 +103,8 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer
 
         public bool Connect(string usbIndex, out GeneralInfoParameters genInfo)
         {
-            GeneralInfoParameters info = null;
-            bool failed = Native(true, null, () =>
-            {
-                if (_api.ConnectDfuBootloader(usbIndex) != 0)
-                {
-                    return true;
-                }
-
-                // generalInf starts with "unsigned short deviceId"; later fields differ between
-                // library versions.
-                IntPtr general = _api.GetDeviceGeneralInf();
-                info = new GeneralInfoParameters { DeviceId = general == IntPtr.Zero ? (ushort)0 : (ushort)Marshal.ReadInt16(general) };
-                return false;
-            });
-            genInfo = info;
+            bool failed = Native(true, null, () => _api.ConnectDfuBootloader(usbIndex) != 0);
+            genInfo = failed ? null : new GeneralInfoParameters();
             return failed;
         }
 

@@ -27,8 +27,6 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer
 
         public abstract void Disconnect();
 
-        public abstract IntPtr GetDeviceGeneralInf();
-
         public abstract int GetStorageStructure(ref IntPtr deviceStorageStruct);
 
         public abstract void FreeLibraryMemory(IntPtr ptr);

@@ -137,7 +137,6 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer.Linux
         public override void DeleteInterfaceList() => deleteInterfaceList();
         public override int ConnectDfuBootloader(string usbIndex) => connectDfuBootloader(usbIndex);
         public override void Disconnect() => disconnect();
-        public override IntPtr GetDeviceGeneralInf() => getDeviceGeneralInf();
         public override int ReadMemory(uint address, ref IntPtr data, uint size) => readMemory(address, ref data, size);
         public override int WriteMemory(uint address, byte[] data, uint size) => writeMemory(address, data, size);
         public override int SectorErase(uint[] sectors, uint sectorNbr) => sectorErase(sectors, sectorNbr);

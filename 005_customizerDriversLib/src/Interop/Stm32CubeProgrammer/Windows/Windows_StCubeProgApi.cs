@@ -37,9 +37,6 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer.Windows
         private static extern void disconnect();
 
         [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr getDeviceGeneralInf();
-
-        [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
         private static extern int getStorageStructure(ref IntPtr deviceStorageStruct);
 
         [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
@@ -71,7 +68,6 @@ namespace customizerDriversLib.Interop.Stm32CubeProgrammer.Windows
         public override int ConnectDfuBootloader(string usbIndex) => connectDfuBootloader(usbIndex);
         public override int CheckDeviceConnection() => checkDeviceConnection();
         public override void Disconnect() => disconnect();
-        public override IntPtr GetDeviceGeneralInf() => getDeviceGeneralInf();
         public override int GetStorageStructure(ref IntPtr deviceStorageStruct) => getStorageStructure(ref deviceStorageStruct);
         public override void FreeLibraryMemory(IntPtr ptr) => freeLibraryMemory(ptr);
         public override int ReadMemory(uint address, ref IntPtr data, uint size) => readMemory(address, ref data, size);
