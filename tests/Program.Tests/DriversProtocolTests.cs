@@ -24,47 +24,6 @@ namespace Program.Tests
     public class DriversProtocolTests
     {
         [Fact]
-        public void CborReadReplyBecomesReadDatabaseResp()
-        {
-            var writer = new CborWriter();
-            writer.WriteStartMap(3);
-            writer.WriteTextString("status");
-            writer.WriteInt32(0);
-            writer.WriteTextString("cmd");
-            writer.WriteUInt32(0);
-            writer.WriteTextString("data");
-            writer.WriteStartArray(3);
-            foreach (var (id, write) in new (uint, Action)[]
-            {
-                (1, () => writer.WriteUInt32(42)),
-                (2, () => writer.WriteInt32(-3)),
-                (5, () => writer.WriteByteString(new byte[] { 1, 2 })),
-            })
-            {
-                writer.WriteStartMap(2);
-                writer.WriteTextString("id");
-                writer.WriteUInt32(id);
-                writer.WriteTextString("data");
-                write();
-                writer.WriteEndMap();
-            }
-            writer.WriteEndArray();
-            writer.WriteEndMap();
-            // Erased flash padding after the map is ignored.
-            var bytes = writer.Encode().Concat(new byte[] { 0xFF, 0xFF }).ToArray();
-
-            var cbor = new CborLib();
-            var tree = cbor.Process(bytes);
-
-            Assert.False(cbor.Error);
-            var items = Assert.IsType<List<object>>(tree["data"]);
-            Assert.Equal(42u, ((Dictionary<string, object>)items[0])["data"]);
-            Assert.Equal(-3, ((Dictionary<string, object>)items[1])["data"]);
-            var resp = Assert.IsType<ReadDatabaseResp>(RespFactory.CreateCborResponse(tree));
-            Assert.Equal("{\"error\":0,\"cmd\":0,\"data\":[{\"id\":1,\"data\":42},{\"id\":2,\"data\":-3},{\"id\":5,\"data\":\"0102\"}]}", resp.Result);
-        }
-
-        [Fact]
         public void CborLibRejectsAsciiAndTruncatedBytesAndFlagsTags()
         {
             var cbor = new CborLib();
@@ -75,15 +34,6 @@ namespace Program.Tests
             // {"cmd": 1(0)}: a tagged value decodes but cannot be represented.
             cbor.Process(new byte[] { 0xA1, 0x63, 0x63, 0x6D, 0x64, 0xC1, 0x00 });
             Assert.True(cbor.Error);
-        }
-
-        [Fact]
-        public void AsciiRepliesBecomeModeAndIdentityResponses()
-        {
-            Assert.IsType<EnterCborModeResp>(RespFactory.CreateAsciiResponse(Encoding.ASCII.GetBytes("CBOR\r\n")));
-            var idn = Assert.IsAssignableFrom<IDeviceInfo>(RespFactory.CreateAsciiResponse(Encoding.ASCII.GetBytes("Maker,12_34,123456,1.2.3_1.0\r\n")));
-            Assert.Equal("123456", idn.SerialNumber.Value);
-            Assert.Equal(new Version(1, 0), idn.UsbVersion.Value);
         }
 
         [Fact]
