@@ -219,7 +219,7 @@ namespace ZenteVel.Memory
             {
                 if (Find(Address + i) == null)
                 {
-                    Add(new DataSegment(Address, Data.Length));
+                    Add(new DataSegment(Address, Data.Length, (byte[])Data.Clone()));
                     break;
                 }
             }
