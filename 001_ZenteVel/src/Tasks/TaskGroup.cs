@@ -17,7 +17,6 @@ namespace ZenteVel.Tasks
 
         private static int _NumOfGroupsInBuffer = 0;
 
-        private readonly List<DeviceIdent> _Devices;
         private readonly List<ITask> _Tasks = new List<ITask>();
         private readonly CancellationTokenSource _Cancel = new CancellationTokenSource();
         private int _Current = -1;
@@ -28,11 +27,10 @@ namespace ZenteVel.Tasks
         #region Constructor
 
         /// <summary>
-        /// Devices are the devices the group works on; null is allowed.
+        /// Devices are the devices the group works on; null is allowed. They are not used.
         /// </summary>
         public TaskGroup(List<DeviceIdent> Devices)
         {
-            _Devices = Devices;
         }
 
         #endregion
@@ -51,11 +49,6 @@ namespace ZenteVel.Tasks
         /// A hidden group is kept out of the progress display.
         /// </summary>
         public bool Hidden { get; set; }
-
-        public List<DeviceIdent> Devices
-        {
-            get { return _Devices; }
-        }
 
         /// <summary>
         /// Overall progress, 0 to 100: the finished tasks plus the running task's own progress.
