@@ -20,11 +20,6 @@ namespace ZenteVel.ConfigSettings.Settings.Number.Errors
             _Format = Format;
         }
 
-        public decimal SuggestedUserValue
-        {
-            get { return _Suggested; }
-        }
-
         public string Message
         {
             get
