@@ -95,7 +95,8 @@ namespace ZenteVel.Tasks
         }
 
         /// <summary>
-        /// Signals the running task and makes every later task end as cancelled.
+        /// Cancels the token every task of the group is started with; a task that then ends in
+        /// Error stops the group, and the later tasks are not started.
         /// </summary>
         public void Cancel()
         {
