@@ -9,6 +9,7 @@ using System.Threading;
 using RapidCoreDriver.Main.Logging;
 using System.Threading.Tasks;
 using RapidCoreDriver.Main;
+using ZenteVel.Logging;
 
 namespace RapidCoreDriver.AddRemove_Detection
 {

@@ -7,6 +7,7 @@ using RapidCoreDriver.Main.Sch;
 using RapidCoreDriver.Main.Entry_Point;
 using RapidCoreDriverLib.Main;
 using ZenteVel.Memory;
+using ZenteVel.Logging;
 
 namespace RapidCoreDriver.Device.FtdiUsb
 {

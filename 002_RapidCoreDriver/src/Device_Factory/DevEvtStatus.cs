@@ -1,0 +1,9 @@
+namespace RapidCoreDriver.Device_Factory
+{
+    public enum DevEvtStatus
+    {
+        Added,
+        Update,
+        Removed
+    }
+}

@@ -1,0 +1,9 @@
+namespace RapidCoreDriver.Main.Entry_Point
+{
+    public enum RequestTypeEnum
+    {
+        ReadMem,
+        WriteMem,
+        Reset
+    }
+}
