@@ -97,7 +97,7 @@ namespace PelvaVio.UiCore {
         /// </summary>
         void DisableChildSettings(string ChildKey) {
             foreach (var key in _groupPickerUtil.GetDisableGroupSettings(ChildKey)) {
-                (_Host.GetIFindControl().FindControl(key) as ISetVal).SetVal(PropertyId.Value, null);
+                (_Host.GetIFindControl().FindControl(key) as ISetVal).SetVal(PropertyId.Standard_Value, null);
             }
         }
         /// <summary>

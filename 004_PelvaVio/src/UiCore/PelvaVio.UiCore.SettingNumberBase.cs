@@ -649,17 +649,14 @@ namespace PelvaVio.UiCore
             string NewUnits = ZenteVel.Units.UnitConverter.GetEquivalent(System, _InternalUnits, SetSrc.GetSettingNumberInternalUnits());
             if (_InternalUnits != NewUnits)
             {
+                // The value is taken in user units while _InternalUnits still holds the old units,
+                // then goes through the same validation as user input against the new units.
+                string UserValueText = CalculateUserValueFromGivenValue(this._Value).ToString();
+                _InternalUnits = NewUnits;
                 if (DoConvert)
                 {
-                    double ConvertedValue;
-                    ZenteVel.Units.UnitConverter.ConvertUnits(
-                        Convert.ToDouble(this._Value), 
-                        _InternalUnits, NewUnits, out ConvertedValue);
-                    // The conversion runs while _InternalUnits still holds the old units. The
-                    // result then goes through the same validation as user input.
-                    UpdateInternalValue(ConvertedValue.ToString());
+                    UpdateInternalValue(UserValueText);
                 }
-                _InternalUnits = NewUnits;
                 //  The GUI needs to update the UserUnits property
                 ChangeUserUnitSystem(Main.UnitTypeChooser.GetUnitSystem(), false);
                 return true;
@@ -689,7 +686,7 @@ namespace PelvaVio.UiCore
         {
             switch (Property)
             {
-                case PropertyId.Visibility:
+                case PropertyId.Standard_Visibility:
                     // Returns null for properties this class does not answer.
                     return new VisibilityVal(_IsVisible ? ZenteVel.DataHandlers.Visibility.Visible : ZenteVel.DataHandlers.Visibility.Hidden);
                 case PropertyId.VisibilityDefaultValueCachecValue:

@@ -4,7 +4,6 @@ using ZenteVel.Logging;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using System.Windows.Controls;
 using System;
 using ZenteVel.ConfigSettings.Settings.List;
 using ZenteVel.Memory;
@@ -239,30 +238,30 @@ namespace PelvaVio.UiCore
 
         /// <summary>
         /// Anything other than the exact text "Multiple", including a missing key element or Type
-        /// attribute, gives Single.
+        /// attribute, gives Exclusive.
         /// </summary>
-        public SelectionMode GetSelListType()
+        public SelectionListType GetSelListType()
         {
             // Get the Key element from the xml file
             XElement keyXml = _KeySrc.GetKeyXml(_Key);
             if (keyXml == null)
             {
-                return SelectionMode.Single;
+                return SelectionListType.Exclusive;
             }
 
             XElement selectionListElem = keyXml.Element("SelectionList");
             string selType = ConfigSource.GetAttribute(selectionListElem, "Type");
             if (selType == null)
             {
-                return SelectionMode.Single;
+                return SelectionListType.Exclusive;
             }
 
             if (selType == "Multiple")
             {
-                return SelectionMode.Multiple;
+                return SelectionListType.Multiple;
             }
 
-            return SelectionMode.Single;
+            return SelectionListType.Exclusive;
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace PelvaVio.UiCore
             List<String> keyList = new List<string>();
             foreach (XElement element in groupItemsUiItemConfig.Descendants())
             {
-                String key = PelvaVio.UiCore.ConfigMng.ConfigSource.GetAttribute(element, "Key");
+                String key = ConfigSource.GetAttribute(element, "Key");
 
                 if (key != null)
                 {

@@ -175,7 +175,7 @@ namespace PelvaVio.UiCore
         {
             switch (Property)
             {
-                case PropertyId.Visibility:
+                case PropertyId.Standard_Visibility:
                     return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Collapsed);
                 case PropertyId.AdvModeIsActive:
                     return new BoolVal(Host.IsAdvancedModeActive);

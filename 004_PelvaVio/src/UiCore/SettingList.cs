@@ -1,5 +1,5 @@
-using PelvaVio.UiCore.Settings.FileSetting;
 using PelvaVio.UiCore.Settings.List.Errors;
+using ZenteVel.ConfigErrorInfo;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Action;
@@ -246,15 +246,6 @@ namespace PelvaVio.UiCore
 
             List<string> CurrentSelectedItems = new List<string>(_SelectedItems);
 
-            if (IsSelected)
-            {
-                CurrentSelectedItems.Add(ItemKey);
-            }
-            else
-            {
-                CurrentSelectedItems.Remove(ItemKey);
-            }
-
             if (NoErrors(CheckAndMakeSelection(ItemKey, IsSelected, CurrentSelectedItems)))
             {
                 CommitSelection(CurrentSelectedItems);
@@ -438,7 +429,7 @@ namespace PelvaVio.UiCore
 
         private void EmptySelections(ICollection<string> CurrentSelections)
         {
-            List<string> LonerSel = _SelLst.GetEmptySelection();
+            IList<string> LonerSel = _SelLst.GetEmptySelection();
             foreach (string s in LonerSel)
             {
                 CurrentSelections.Add(s);
@@ -736,9 +727,7 @@ namespace PelvaVio.UiCore
                 case PropertyId.SettingsListCollectionValue:
                     if (value != null && value.ValueType == ValType.Key)
                     {
-                        // ValueObj must be a comma-separated string, or the cast throws
-                        // InvalidCastException.
-                        List<String> Vals = new List<string>(((String)value.ValueObj).Split(','));
+                        List<String> Vals = new List<string>(((KeyVal)value).Value);
                         return CommitSelection(Vals);
                     }
                     return false;
