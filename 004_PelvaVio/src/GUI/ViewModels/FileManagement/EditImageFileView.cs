@@ -55,11 +55,6 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			get { return _FilePath; }
 		}
 
-		public bool IsPathValid
-		{
-			get { return _PackIo != null; }
-		}
-
 		/// <summary>
 		/// The firmware's USB ids and version, or null when the image has none.
 		/// </summary>
@@ -165,7 +160,6 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			_CSave.CanExecute = true;
 
 			NotifyPropertyChanged("FilePath");
-			NotifyPropertyChanged("IsPathValid");
 			NotifyPropertyChanged("Firmware");
 			NotifyPropertyChanged("SettingsParts");
 			SelectedSettingsPart = null;
