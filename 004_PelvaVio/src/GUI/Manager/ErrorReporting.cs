@@ -82,9 +82,9 @@ namespace PelvaVio.GUI.Manager
                         _ErrorReport += "User Comments: \n\n";
                         _ErrorReport += _UserComments;
 
-                        // With no host set, SmtpClient takes host and port from the application's
-                        // mail settings configuration.
-                        SmtpClient client = new SmtpClient();
+                        // .NET reads no <mailSettings>, so host and port are App.config's appSettings
+                        // SmtpHost and SmtpPort.
+                        SmtpClient client = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                         // Timeout is in milliseconds and applies to the synchronous Send.
                         client.Timeout = 15000; // 15 second timeout
                         string subject;
@@ -286,7 +286,7 @@ namespace PelvaVio.GUI.Manager
         {
             try
             {
-                System.Diagnostics.Process.Start(Log.LogsFolder);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Log.LogsFolder) { UseShellExecute = true });
             }
             catch (Exception)
             {

@@ -232,7 +232,7 @@ namespace PelvaVio.GUI.Manager
 
         /// <summary>
         /// Task that opens the event history tab. If cancellation is already requested, it reports
-        /// CANCELED with error 10 and creates no view. END is raised either way.
+        /// Error with error 10 and creates no view. Finished is raised either way.
         /// </summary>
         internal class ViewTask : TaskBase
         {
@@ -253,22 +253,22 @@ namespace PelvaVio.GUI.Manager
 
             public override void Start(ITask Source, CancellationToken Token)
             {
-                Log.Logger.LogEvent(LogEventType.FINEST, 0, "EventLOgView>Start. Entered Method.");
+                Log.Logger.LogEvent(LogEventType.Trace, 0, "EventLOgView>Start. Entered Method.");
 
                 if (Token.IsCancellationRequested == true)
                 {
-                    _Result = TaskResult.CANCELED;
+                    _Result = TaskResult.Error;
                     _Error = 10;
-                    Log.Logger.LogEvent(LogEventType.FINEST, 0, "EventLOgView>User Canceled.");
-                    base.OnUpdate(TaskUpdateType.END);
+                    Log.Logger.LogEvent(LogEventType.Trace, 0, "EventLOgView>User Canceled.");
+                    base.OnUpdate(TaskUpdateType.Finished);
                 }
                 else
                 {
-                    Log.Logger.LogEvent(LogEventType.FINEST, 0, "EventLOgView>Start. Executing task.");
+                    Log.Logger.LogEvent(LogEventType.Trace, 0, "EventLOgView>Start. Executing task.");
                     // Create already adds the tab; the view is then passed to SelectSettingsView.
                     GuiMng.SelectSettingsView(EventLogView.Create(_Handler, _DeviceId));
-                    _Result = TaskResult.COMPLETED;
-                    base.OnUpdate(TaskUpdateType.END);
+                    _Result = TaskResult.Finished;
+                    base.OnUpdate(TaskUpdateType.Finished);
                 }
             }
         }

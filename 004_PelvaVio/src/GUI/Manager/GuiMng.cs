@@ -16,12 +16,11 @@ using ZenteVel.GUI;
 using ZenteVel.Setting;
 using ZenteVel.Logging;
 using ZenteVel.Units;
-using PelvaVio.Utility.Units;
 using System.Reflection;
 
 namespace PelvaVio.GUI.Manager
 {
-    internal class GuiMng : ViewBase, IGuiView
+    internal class GuiMng : ZenteVel.GUI.ViewBase, IGuiView, IUiPrompt
     {
         #region private declarations...
 
@@ -435,6 +434,10 @@ namespace PelvaVio.GUI.Manager
             _PopupInViewNow = null;
             PopupViewUpdate();
         }
+
+        public void ShowPrompt(object ViewModel) => AddPopup(ViewModel);
+
+        public void ClosePrompt() => RemovePopup();
         #endregion
 
         #region Class helper functions & events...

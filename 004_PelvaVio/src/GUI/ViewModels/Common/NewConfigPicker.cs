@@ -177,7 +177,7 @@ namespace PelvaVio.GUI.ViewModels.Common
 				}
 			);
 			
-			_deviceList = new ListBoxCustom<string>(displayList, ControllerSelectionChanged, ListBoxCustomMode.MultiSelectOneOnly);
+			_deviceList = new ListBoxCustom<string>(displayList, ControllerSelectionChanged, ListBoxCustomMode.SingleSelection);
 			NotifyPropertyChanged("ControllerListItems");
 
 			DeviceMng.PreLoadAll();

@@ -6,7 +6,6 @@ using customizerDriversLib.Dfu;
 using PelvaVio.GUI.Manager;
 using PelvaVio.GUI.Support;
 using PelvaVio.GUI.ViewModels.Common;
-using PelvaVio.GUI.ViewModels.MainWindow;
 using PelvaVio.GUI.ViewModels.TaskGroupGui;
 using PelvaVio.Library.IO;
 using PelvaVio.Main;
@@ -259,7 +258,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			ICultureSource culture = CultureMng.Get().Factory().GetCulture();
 			string imgFileDesc = culture.GetUserName("com.ralsanix.rapidcore.shell.gui.FileFilterImageName");
 			string allFilesDesc = culture.GetUserName("com.ralsanix.rapidcore.shell.gui.FileFilterAllName");
-			OpenFileDialog openFileDlg = new OpenFileDialog($".{Settings.GetExtension()}", $"{imgFileDesc}|*.image|{allFilesDesc}|*.*");
+			OpenFileDialog openFileDlg = new OpenFileDialog(Settings.GetExtension(), $"{imgFileDesc}|*.image|{allFilesDesc}|*.*");
 			string filepath = openFileDlg.Open();
 			if (filepath == null)
 			{
@@ -322,7 +321,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				Stream image = _PackIo.GetFirmware();
 				if(image != null)
 				{
-					using (customizerDriversLib.Dfu.Image.Parsers.DfuFileParser p = new customizerDriversLib.Dfu.Image.Parsers.DfuFileParser(image, customizerDriversLib.Entry.Metadata.DfuImageType.UnMapped))
+					using (customizerDriversLib.Dfu.Image.Parsers.DfuFileParser p = new customizerDriversLib.Dfu.Image.Parsers.DfuFileParser(image, customizerDriversLib.Entry.Metadata.DfuImageType.Application))
 					{
 						if (!p.Parse())
 						{
