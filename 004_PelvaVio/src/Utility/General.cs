@@ -7,6 +7,14 @@ namespace PelvaVio.Utility
     public static class General
     {
         /// <summary>
+        /// Called first at start-up, before any URL is read. What it set up is not known, and
+        /// nothing in the program relies on a setting from it, so it changes nothing.
+        /// </summary>
+        public static void AllowUrlQueryOperator()
+        {
+        }
+
+        /// <summary>
         /// The size, in device-independent pixels, of the text set in one line in the given font.
         /// </summary>
         public static Size MeasureText(string Text, FontFamily Family, FontStyle Style, FontWeight Weight, FontStretch Stretch, double EmSize)

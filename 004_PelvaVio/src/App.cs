@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using PelvaVio.GUI.Manager;
+using PelvaVio.Library;
+using PelvaVio.Main.AppEntry;
+using PelvaVio.Main.AppEntry.CmdArgs;
+using WindowsRecipes.TaskbarSingleInstance;
+using ZenteVel;
+using ZenteVel.FileAccess;
+using ZenteVel.Logging;
+using ZenteVel.Notification;
+
+namespace PelvaVio
+{
+    /// <summary>
+    /// The program. App.xaml holds the application resources.
+    /// </summary>
+    public partial class App : Application
+    {
+        private const string APP_ID = "PelvaVio";
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            // .NET reads App.config's trace sources only once this is registered.
+            TraceConfiguration.Register();
+            Log.SetLogger(new Logger());
+            FileSystemAccess.Init(AppPaths.GetInterface());
+            // The log file's folder; a trace listener whose folder is missing stays silent.
+            Directory.CreateDirectory(Log.LogsFolder);
+
+            // A later instance hands its arguments to the first one and ends here.
+            SingleInstanceManager instance = SingleInstanceManager.Initialize(new SingleInstanceManagerSetup(APP_ID)
+            {
+                ArgumentsHandler = CmdLineArgsHandler.SecondInstanceOnly,
+                ArgumentsHandlerInvoker = new ApplicationDispatcherInvoker()
+            });
+            if (instance == null)
+            {
+                return;
+            }
+
+            using (instance)
+            {
+                // A command for a running instance (/cn) has none to go to.
+                if (CmdLineArgsHandler.IsSecondInstanceCommand(args))
+                {
+                    return;
+                }
+                CmdLineArgsHandler.FirstInstance(args);
+
+                App app = new App();
+                app.InitializeComponent();
+                app.DispatcherUnhandledException += (s, e) => new ErrorReporting().ShowCrash(e.Exception);
+                AppDomain.CurrentDomain.UnhandledException += (s, e) => app.Dispatcher.Invoke(() => new ErrorReporting().ShowCrash((Exception)e.ExceptionObject));
+                app.Exit += (s, e) => GuiMng.Cleanup();
+                app.Startup += (s, e) => Start(args);
+                app.Run();
+            }
+        }
+
+        /// <summary>
+        /// On the UI thread: the start-up services, then the switch's window; no switch or an
+        /// unknown one opens the main window.
+        /// </summary>
+        private static void Start(string[] args)
+        {
+            UiContext.Init();
+            GuiMng.Create();
+
+            IGuiView view;
+            if (!CmdLineArgsHandler.Regular(args, out view))
+            {
+                CmdLineArgsHandler.Regular(new[] { "/so" }, out view);
+            }
+
+            // Popups reach the view through GuiMng.
+            GuiMng.Get.AttachView(view);
+        }
+    }
+}

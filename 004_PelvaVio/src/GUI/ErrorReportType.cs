@@ -1,0 +1,12 @@
+namespace PelvaVio.GUI
+{
+    /// <summary>
+    /// The kind of report ErrorReporting shows and sends.
+    /// </summary>
+    public enum ErrorReportType
+    {
+        Crash,
+        Hang,
+        Support
+    }
+}

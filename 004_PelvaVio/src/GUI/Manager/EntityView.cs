@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using PelvaVio.Main.Entity;
+using PelvaVio.UiCore;
+using PelvaVio.UiCore.ConfigMng;
+using ZenteVel.Culture;
+using ZenteVel.Devices;
+using ZenteVel.GUI;
+using ZenteVel.Setting;
+
+namespace PelvaVio.GUI.Manager
+{
+    /// <summary>
+    /// The tab of one open settings document. It is linked to a ready device of its
+    /// configuration while one is connected, the first found, kept while it stays ready.
+    /// </summary>
+    public class EntityView : ViewBase, GuiMng.IGuiTab
+    {
+        private readonly DeviceCollection _Devices;
+        private readonly string _Name;
+
+        private EntityView(ConfigUiHost Host, string Name)
+        {
+            this.Host = Host;
+            _Name = Name;
+            CClose = new Command(Close);
+
+            _Devices = new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Host.ConfigInfo.DeviceKeys));
+            _Devices.DeviceSelAllowed = DeviceSelectionStates.Ready;
+            _Devices.Update += DevicesUpdate;
+            DevicesUpdate(null, null);
+        }
+
+        /// <summary>
+        /// Opens a tab for the configuration, showing the settings when given (else its
+        /// defaults), named Name or, without one, by the configuration.
+        /// </summary>
+        internal static EntityView Open(string ConfigKey, Settings SettingsOrNull, string Name)
+        {
+            ConfigSource source = ConfigSource.GetConfig(ConfigKey);
+            CultureFactory cultures = CultureMng.Get().Factory();
+            ICultureSource culture = cultures.GetCulture(source.ConfigInfo.MemoryMap, source.GetCultureSrc(cultures.CultureType));
+            ConfigUiHost host = (ConfigUiHost)ConfigUiHostFactory.Create(source, new UiCulture(culture, GuiMng.Get), null, -1);
+
+            if (SettingsOrNull != null)
+            {
+                host.Update(SettingsOrNull);
+            }
+
+            EntityView view = new EntityView(host, Name ?? culture.GetUserName(source.GetConfigNameCultureKey()));
+            GuiMng.CreateTabView(view, true);
+            return view;
+        }
+
+        public ConfigUiHost Host { get; }
+
+        /// <summary>
+        /// The linked device; null when none.
+        /// </summary>
+        public DeviceIdent LinkedDeviceId { get; private set; }
+
+        public bool IsDeviceAvailable
+        {
+            get { return LinkedDeviceId != null; }
+        }
+
+        public Command CClose { get; }
+
+        /// <summary>
+        /// Raised when a link is made where there was none, or lost.
+        /// </summary>
+        public event EventHandler<LinkAvailabilityEventArgs> LinkAvailability;
+
+        public string GetTabName()
+        {
+            return _Name;
+        }
+
+        private void DevicesUpdate(object sender, DeviceView.DeviceViewUpdateEventArgs e)
+        {
+            List<DeviceIdent> ready = _Devices.GetReadyDevices();
+            DeviceIdent link = ready.Find(d => LinkedDeviceId != null && d.IsMatch(LinkedDeviceId)) ?? (ready.Count > 0 ? ready[0] : null);
+            bool changed = (link == null) != (LinkedDeviceId == null);
+
+            LinkedDeviceId = link;
+            if (changed)
+            {
+                NotifyPropertyChanged("IsDeviceAvailable");
+                LinkAvailability?.Invoke(this, new LinkAvailabilityEventArgs(link != null));
+            }
+        }
+
+        private void Close()
+        {
+            _Devices.Update -= DevicesUpdate;
+            _Devices.Dispose();
+            GuiMng.RemoveTabFromList(this);
+        }
+
+        public class LinkAvailabilityEventArgs : EventArgs
+        {
+            public LinkAvailabilityEventArgs(bool IsLinkAvailable)
+            {
+                this.IsLinkAvailable = IsLinkAvailable;
+            }
+
+            public bool IsLinkAvailable { get; }
+        }
+    }
+}
