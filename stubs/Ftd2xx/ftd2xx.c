@@ -13,8 +13,9 @@
  *
  * Not part of the library, for tests only: simAddUnit plugs a unit in (a new serial gets a new
  * image, a known one keeps its own), simRemoveUnit unplugs it (its opens fail, and the open
- * connection's transfers fail with FT_IO_ERROR until it is closed), and simFailNextTransfer makes
- * the unit's next FT_Write or FT_Read fail with FT_IO_ERROR.
+ * connection's transfers fail with FT_IO_ERROR until it is closed), simFailNextTransfer makes
+ * the unit's next FT_Write or FT_Read fail with FT_IO_ERROR, and simResets counts the resets it
+ * acknowledged.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -44,6 +45,7 @@ typedef struct
     int open;       /* the generation of the open connection, 0 when closed */
     int dead;       /* the open connection was unplugged */
     int failNext;
+    int resets;
     uint32_t readTimeout;
     unsigned char image[IMAGE_SIZE];
     unsigned char in[MAX_FRAME];
@@ -130,6 +132,8 @@ static void decode(unit *u)
         {
             if (command == 'W')
                 memcpy(u->image + address, u->in + 5, length);
+            else if (command == 'X')
+                u->resets++;
             reply(u, command, 0, NULL, 0);
         }
 
@@ -318,4 +322,13 @@ void simFailNextTransfer(const char *serial)
     if (u != NULL)
         u->failNext = 1;
     pthread_mutex_unlock(&lock);
+}
+
+int simResets(const char *serial)
+{
+    pthread_mutex_lock(&lock);
+    unit *u = findSerial(serial);
+    int resets = u != NULL ? u->resets : 0;
+    pthread_mutex_unlock(&lock);
+    return resets;
 }
