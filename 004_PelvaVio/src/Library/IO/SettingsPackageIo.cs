@@ -114,7 +114,7 @@ namespace PelvaVio.Library.IO
         /// </summary>
         public void LoadPackage(Stream PackageStream)
         {
-            _MemStream.Position = 0;
+            _MemStream = new MemoryStream();
             PackageStream.CopyTo(_MemStream);
 
             _Fio = null;
@@ -280,10 +280,10 @@ namespace PelvaVio.Library.IO
                     }                    
 
                     dfuData = new MemoryStream();
-                    // After SetLength the position stays 0, so the returned stream is ready to
-                    // read. The int cast limits the part to int.MaxValue bytes.
-                    dfuData.SetLength(firmPart.GetStream().Length);
-                    firmPart.GetStream().Read(dfuData.GetBuffer(), 0, (int)dfuData.Length);
+                    // The part is opened once (a ReadWrite package refuses a second open) and
+                    // copied whole; rewound, the returned stream is ready to read.
+                    using (Stream s = firmPart.GetStream()) s.CopyTo(dfuData);
+                    dfuData.Position = 0;
                     break;
                 }
             });
@@ -430,7 +430,7 @@ namespace PelvaVio.Library.IO
                 // Basic settings file requires this, since the plugin does not force this. 
                 if (_Fio.FileExtension == Settings.GetExtension())
                 {
-                    FileIO.SaveTo(_MemStream, _Fio.Directory + '\\' + _Fio.FileName  + ".image");
+                    FileIO.SaveTo(_MemStream, Path.Combine(_Fio.Directory, _Fio.FileName + ".image"));
                 }
                 else
                 {

@@ -75,7 +75,8 @@ namespace PelvaVio.Main.AppEntry
 
         /// <summary>
         /// The AppData root is resolved once and cached. AppData joins relativePath with no
-        /// separator, while Addons and Localization insert one. Any other ViewType gives null.
+        /// separator, while Addons and Localization insert one. Root is the AppData folder itself
+        /// and Extract its Extract folder. Any other ViewType gives null.
         /// </summary>
         public string GetFullPath(ViewType basePath, string relativePath)
         {
@@ -95,6 +96,14 @@ namespace PelvaVio.Main.AppEntry
             else if (basePath == ViewType.Localization)
             {
                 return AppPath + "\\Cultures\\" + relativePath;
+            }
+            else if (basePath == ViewType.Root)
+            {
+                return GetFullPath(ViewType.AppData, relativePath);
+            }
+            else if (basePath == ViewType.Extract)
+            {
+                return GetFullPath(ViewType.AppData, "Extract\\" + relativePath);
             }
 
             return null;
