@@ -38,7 +38,7 @@ namespace PelvaVio.Main.Programmer
             }
 
             //Start State Machine. IE Call Check Timer, wait for callback.
-            _Result = TaskResult.Busy;
+            _Result = TaskResult.InProgress;
             // Checks the device status using 1000 and WAIT_DFU_DELAY (120000 ms). A false result
             // is reported as DeviceInConfigMode.
             ZenteVel.Utility.CheckTimer tmrCheck = new ZenteVel.Utility.CheckTimer(1000,
@@ -62,7 +62,7 @@ namespace PelvaVio.Main.Programmer
                 }
                 else if (prevTask.Result) //Success.
                 {
-                    _Result = TaskResult.Done;
+                    _Result = TaskResult.Finished;
                     Log.Logger.LogEvent(LogEventType.Trace, 0, "LeaveDfuModeTask>Start: Device is now in HID mode.");
                 }
                 else //Failure.

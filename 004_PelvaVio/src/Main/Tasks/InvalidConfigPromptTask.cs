@@ -52,7 +52,7 @@ namespace PelvaVio.Main.Tasks
                 && ConfigUiHostFactory.Create(settingsSrc.GetConfigInfo().Key) != null)
             {
                 _Settings = dataSrc.GetSettings();
-                _Result = TaskResult.Done;
+                _Result = TaskResult.Finished;
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "InvalidConfigPromptTask>Start: Passthrough.");
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -85,7 +85,7 @@ namespace PelvaVio.Main.Tasks
             _Settings = configHost.GetSettings();
 
             Log.Logger.LogEvent(LogEventType.Trace, 0, "InvalidConfigPromptTask>Start: Success.");
-            _Result = TaskResult.Done;
+            _Result = TaskResult.Finished;
             OnUpdate(TaskUpdateType.Finished);
         }
 

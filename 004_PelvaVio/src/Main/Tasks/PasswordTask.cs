@@ -55,7 +55,7 @@ namespace PelvaVio.Main.Tasks
             if (triesTemp == 255)
             {
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "PasswordTask>PasswordTaskGroupFinished. Password is disabled.");
-                _Result = TaskResult.Done;
+                _Result = TaskResult.Finished;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
             }
@@ -76,7 +76,7 @@ namespace PelvaVio.Main.Tasks
             if (Result == AuthenticationResult.Authenticated)
             {
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "PasswordTask>PasswordAuthenticationFinished. Authenticated OK.");
-                _Result = TaskResult.Done;
+                _Result = TaskResult.Finished;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
             }
@@ -133,6 +133,7 @@ namespace PelvaVio.Main.Tasks
                 _Result = TaskResult.Error;
                 _Error = (int)DataReturnError.TaskCancelled;
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "PasswordTask>Start: cancelled.");
+                OnUpdate(TaskUpdateType.Finished);
                 return;
             }
 
@@ -146,7 +147,7 @@ namespace PelvaVio.Main.Tasks
                 Log.Logger.LogEvent(LogEventType.Trace, 
                     0, 
                     "PasswordTask>Start. No password support. Skip.");
-                _Result = TaskResult.Done;
+                _Result = TaskResult.Finished;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
             }
@@ -157,7 +158,7 @@ namespace PelvaVio.Main.Tasks
 
             Log.Logger.LogEvent(LogEventType.Trace, 0, "PasswordTask>Start. Get password information from device.");
             _ReadTask.Start(null, _Cancel);
-            _Result = TaskResult.Busy;
+            _Result = TaskResult.InProgress;
         }
     }
 }

@@ -9,7 +9,7 @@ using System.Threading;
 namespace PelvaVio.Main.Tasks
 {
     /// <summary>
-    /// Sends a reset command to one device and reports Done, or ResetDeviceError, when the device
+    /// Sends a reset command to one device and reports Finished, or ResetDeviceError, when the device
     /// task finishes.
     /// </summary>
     class ResetDeviceTask : TaskBase
@@ -40,7 +40,7 @@ namespace PelvaVio.Main.Tasks
             }
             else
             {
-                _Result = TaskResult.Done;
+                _Result = TaskResult.Finished;
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "ResetDeviceTask>ResetDeviceFinished: Success.");
             }
 
@@ -63,12 +63,12 @@ namespace PelvaVio.Main.Tasks
             }
 
             Log.Logger.LogEvent(LogEventType.Trace, 0, "ResetDeviceTask>Start: Send command to reset device.");
-            // The result stays Busy until ResetDeviceFinished handles the device task's Finished
+            // The result stays InProgress until ResetDeviceFinished handles the device task's Finished
             // update.
             _DeviceEntityTask = DeviceEntity.CreateTask(_DeviceId, ITaskType.Reset, null);
             _DeviceEntityTask.Update += new TaskUpdateEventHandler(this.ResetDeviceFinished);
             _DeviceEntityTask.Start(null, _Cancel);
-            _Result = TaskResult.Busy;
+            _Result = TaskResult.InProgress;
         }
     }
 }

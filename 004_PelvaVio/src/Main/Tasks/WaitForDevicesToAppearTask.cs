@@ -1,6 +1,6 @@
 using customizerLib;
 using PelvaVio.GUI.Manager;
-using PelvaVio.GUI.Manager.DeviceView;
+using static PelvaVio.GUI.Manager.DeviceView;
 using PelvaVio.Main.Entity;
 using ZenteVel;
 using ZenteVel.Devices;
@@ -81,7 +81,7 @@ namespace PelvaVio.Main.Tasks
         {
             // The timer, device updates and cancellation can each arrive after the task has
             // finished. Only the first event that finishes it has any effect.
-            if (_Result != TaskResult.Busy)
+            if (_Result != TaskResult.InProgress)
             {
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "WaitForDevicesToAppearTask>Callback: Task already complete. Exit.");
                 return;
@@ -111,7 +111,7 @@ namespace PelvaVio.Main.Tasks
 
                 _After.SerialNumber = ready.SerialNumber;
 
-                _Result = TaskResult.Done;
+                _Result = TaskResult.Finished;
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "WaitForDevicesToAppearTask>Callback: One valid device detected.");
                 OnUpdate(TaskUpdateType.Finished);
             }
@@ -127,7 +127,7 @@ namespace PelvaVio.Main.Tasks
             }
 
             // The timer and the collection are released when Callback ends the task.
-            if(_Result != TaskResult.Busy)
+            if(_Result != TaskResult.InProgress)
             {
                 _TimeoutTimer.Dispose();
                 _AvailableDevices.Dispose();
@@ -144,7 +144,7 @@ namespace PelvaVio.Main.Tasks
         {
             Log.Logger.LogEvent(LogEventType.Trace, 0, "WaitForDevicesToAppearTask>CancelledCallback: Started.");
 
-            if (_Result != TaskResult.Busy)
+            if (_Result != TaskResult.InProgress)
             {
                 Log.Logger.LogEvent(LogEventType.Trace, 0, "WaitForDevicesToAppearTask>CancelledCallback: Task already complete. Exit.");
                 return;
@@ -190,7 +190,7 @@ namespace PelvaVio.Main.Tasks
             // One-shot timeout of 10000 ms; Timeout.Infinite disables repeats.
             _TimeoutTimer = new Timer(TimeOutTimer_Callback, null, 10000, Timeout.Infinite);    //Or we hit our timeout.
 
-            _Result = TaskResult.Busy;
+            _Result = TaskResult.InProgress;
         }
     }
 }
