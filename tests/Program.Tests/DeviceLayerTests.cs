@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using PelvaVio.GUI.Manager;
+using PelvaVio.Main.Entity;
+using PelvaVio.Main.Programmer;
+using PelvaVio.Main.Tasks;
+using PelvaVio.UiCore;
+using PelvaVio.UiCore.ConfigMng;
+using RapidCoreDriverLib.Main;
+using Xunit;
+using ZenteVel;
+using ZenteVel.Devices;
+using ZenteVel.Memory;
+using ZenteVel.Package.Manifest;
+using ZenteVel.Tasks;
+using ZenteVel.Units;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The device layer (DeviceBuffer, DeviceEntity, DeviceCollection) and the device tasks over
+    /// the D2XX stand-in's simulated units (USB 0403:6001; hardware 2.05, firmware 3.01.04, serial
+    /// 1212079), with packages holding that device type and, for Ready, a configuration. The
+    /// static device list and the stand-in's units are shared, so these tests run alone.
+    /// </summary>
+    [CollectionDefinition(nameof(DeviceLayerTests), DisableParallelization = true)]
+    [Collection(nameof(DeviceLayerTests))]
+    public class DeviceLayerTests : IDisposable
+    {
+        private const string Key = "GSC400";
+        private const string Config = @"
+<Config Key='GSC_CFG' Version='1.0' Rank='1' MemMapKey='MM' DeviceKeys='GSC400'>
+  <Groups><SettingGroupUiItem Key='Main'><SettingNumber Key='Level'/></SettingGroupUiItem></Groups>
+  <SettingMenuHooks><Password Key='Password'/></SettingMenuHooks>
+  <Key Key='Level'>
+    <Displays><Display Index='0' CanStore='True' RWType='WRITEABLE' Format='0' EnabledDefaultValue='42'><MmiEntry Min='0' Max='1000'/></Display></Displays>
+    <MemoryMaps><MemoryMap Index='0'><Mem Address='256' NumOfBytes='2'/></MemoryMap></MemoryMaps>
+  </Key>
+</Config>";
+
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        private static readonly UiThread Ui = new UiThread();
+        // Held so the weak-reference buffer of ConfigSource keeps the configuration.
+        private readonly ConfigSource _Config = new ConfigSource(XElement.Parse(Config));
+        private readonly List<string> _Serials = new List<string>();
+
+        [DllImport("ftd2xx")]
+        private static extern void simAddUnit(string serial);
+
+        [DllImport("ftd2xx")]
+        private static extern void simRemoveUnit(string serial);
+
+        public DeviceLayerTests()
+        {
+            Units units = new Units();
+            units.Load();
+            UnitConverter.Init(units);
+            OnUi(() => { UiContext.Init(); return 0; });
+            Packages(true);
+        }
+
+        public void Dispose()
+        {
+            DeviceEntity.TerminateDevices();
+            _Serials.ForEach(simRemoveUnit);
+        }
+
+        [Fact]
+        public void PresentUnitIsListedReadyWithItsKeyAndIdentity_NoConfigWithoutAConfiguration()
+        {
+            Plug("GSC-E1");
+            DeviceBuffer.Init();
+
+            DeviceEntity entity = Listed();
+            Assert.Equal((Key, 1212079, "3.01.04", "2.05"), (entity.DeviceIdent.Key, entity.SerialNumber, entity.FirmwareVersion, entity.HardwareVersion));
+            Assert.Equal(DeviceStatus.Ready, DeviceEntity.GetStatus(new DeviceIdent(Key, 1212079)));
+            Assert.Same(_Config, DeviceEntity.GetDeviceEntity2(entity.DeviceIdent).ConfigSrc);
+
+            DeviceEntity.TerminateDevices();
+            Packages(false);
+            DeviceBuffer.Init();
+            entity = Listed();
+            Assert.Equal(DeviceStatus.NoConfig, DeviceEntity.GetStatus(entity.DeviceIdent));
+            Assert.Null(DeviceEntity.GetDeviceEntity2(entity.DeviceIdent).ConfigSrc);
+            using (DeviceCollection views = OnUi(() => new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Key))))
+            {
+                Assert.Equal(0, OnUi(views.GetNumOfReadyDevices));
+                OnUi(() => views.DeviceSelAllowed = DeviceSelectionStates.Ready | DeviceSelectionStates.NoConfig);
+                Assert.Equal(new[] { entity.DeviceIdent.DeviceId }, OnUi(() => views.GetReadyDevices().Select(d => d.DeviceId).ToArray()));
+            }
+        }
+
+        [Fact]
+        public void DefaultsImageWrittenInIsReadBackOut_RefusedReadFails_ResetIsSentOnlyToAListedUnit()
+        {
+            Plug("GSC-E2");
+            DeviceBuffer.Init();
+            DeviceIdent device = Listed().DeviceIdent;
+
+            ITask write = DeviceEntity.CreateTask(device, ITaskType.In, null);
+            TaskGroup group = new TaskGroup(null);
+            group.AddTask(DeviceEntity.CreateReadTask(device, _Config.ConfigInfo), null);
+            group.AddTask(ConfigUiHost.CreateDefaultTask("GSC_CFG"), null);
+            group.AddTask(write, null);
+            TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
+            group.Finished += (s, e) => done.TrySetResult(true);
+            Ui.Post(_ => group.Start(), null);
+            Assert.True(done.Task.Wait(Wait));
+            Assert.Equal(TaskResult.Finished, write.TaskStatus());
+
+            ITask read = DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(256, 2)));
+            Assert.Equal(TaskResult.Finished, Run(read));
+            Assert.Equal(new byte[] { 42, 0 }, DataSegment.GetBytes(((ITaskData)read).GetOutputDs().GetSectionData(), 256, 2));
+            Assert.Equal(TaskResult.Error, Run(DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(0x3FF0, 0x20)))));
+
+            Assert.Equal(TaskResult.Finished, Run(new ResetDeviceTask(device)));
+            ResetDeviceTask absent = new ResetDeviceTask(new DeviceIdent(Key, 1));
+            Assert.Equal(TaskResult.Error, Run(absent));
+            Assert.Equal((int)DataReturnError.ResetDeviceError, absent.GetError);
+        }
+
+        [Fact]
+        public void WaitEndsWhenAMatchingUnitArrives_LeaveDfuModeEndsWhenTheUnitIsBack()
+        {
+            DeviceBuffer.Init();
+            WaitForDevicesToAppearTask wait = new WaitForDevicesToAppearTask(new DeviceCollectionFilter(Key), null, true);
+            Task<TaskResult> waiting = Start(wait);
+            Plug("GSC-E3");
+            DeviceEntity.Factory.OnDeviceDetect(true, PathOf("GSC-E3"));
+
+            Assert.Equal(TaskResult.Finished, Await(waiting));
+            Assert.Equal((Key, 1212079, Key, 1212079), (wait.DeviceToUpgrade.Key, wait.DeviceToUpgrade.SerialNumber, wait.DeviceAfterUpgrade.Key, wait.DeviceAfterUpgrade.SerialNumber));
+            Assert.Equal("3.01.04", wait.DeviceToUgradeVersion.ToString());
+
+            simRemoveUnit("GSC-E3");
+            DeviceEntity.Factory.OnDeviceDetect(false, PathOf("GSC-E3"));
+            Task<TaskResult> leaving = Start(new LeaveDfuModeTask(wait.DeviceAfterUpgrade));
+            // Past one check of the task, which looks every second.
+            Assert.False(leaving.Wait(1500));
+            simAddUnit("GSC-E3");
+            DeviceEntity.Factory.OnDeviceDetect(true, PathOf("GSC-E3"));
+            Assert.Equal(TaskResult.Finished, Await(leaving));
+        }
+
+        private static void Packages(bool WithConfig)
+        {
+            ConfigManifestMng packages = new ConfigManifestMng();
+            DeviceManifestDef device = new DeviceManifestDef { Key = Key };
+            device.Add(new HidHwId(0x0403, 0x6001));
+            packages.Add(device);
+            if (WithConfig)
+            {
+                packages.Add(new ConfigManifestDef { Key = "GSC_CFG", Devices = new List<string> { Key } });
+            }
+            packages.InitFinished();
+            ConfigManifestMng.Set(packages);
+        }
+
+        private static string PathOf(string serial)
+        {
+            return @"\\?\USB#VID_0403&PID_6001#" + serial + "#{219d0508-57a8-4ff5-97a1-bd86587c6c7e}";
+        }
+
+        private void Plug(string serial)
+        {
+            _Serials.Add(serial);
+            simAddUnit(serial);
+        }
+
+        /// <summary>
+        /// The one listed device, once its identity is read.
+        /// </summary>
+        private static DeviceEntity Listed()
+        {
+            Assert.True(SpinWait.SpinUntil(() => DeviceEntity.DeviceList.GetEntities().Count == 1, Wait));
+            DeviceEntity entity = DeviceEntity.DeviceList.GetEntities()[0];
+            Assert.NotEqual(DeviceStatus.Unknown, DeviceEntity.GetStatus(entity.DeviceIdent));
+            return entity;
+        }
+
+        private static Task<TaskResult> Start(ITask task)
+        {
+            TaskCompletionSource<TaskResult> done = new TaskCompletionSource<TaskResult>();
+            task.Update += (s, e) =>
+            {
+                if (e.Reason == TaskUpdateType.Finished)
+                {
+                    done.TrySetResult(task.TaskStatus());
+                }
+            };
+            Ui.Post(_ => task.Start(null, CancellationToken.None), null);
+            return done.Task;
+        }
+
+        private static TaskResult Await(Task<TaskResult> finished)
+        {
+            Assert.True(finished.Wait(Wait));
+            return finished.Result;
+        }
+
+        private static TaskResult Run(ITask task)
+        {
+            return Await(Start(task));
+        }
+
+        private static T OnUi<T>(Func<T> work)
+        {
+            TaskCompletionSource<T> done = new TaskCompletionSource<T>();
+            Ui.Post(_ => done.SetResult(work()), null);
+            return done.Task.Result;
+        }
+
+        /// <summary>
+        /// The program's UI thread: runs what is posted to it one at a time, in order.
+        /// </summary>
+        private sealed class UiThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _Queue = new BlockingCollection<Action>();
+
+            public UiThread()
+            {
+                Thread thread = new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action work in _Queue.GetConsumingEnumerable())
+                    {
+                        work();
+                    }
+                });
+                thread.IsBackground = true;
+                thread.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _Queue.Add(() => d(state));
+            }
+        }
+    }
+}
