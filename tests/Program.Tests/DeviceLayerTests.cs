@@ -97,11 +97,12 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void DefaultsImageWrittenInIsReadBackOut_RefusedReadFails_ResetIsSentOnlyToAListedUnit()
+        public void PasswordOffPasses_DefaultsImageWrittenInIsReadBackOut_RefusedReadFails_ResetIsSentOnlyToAListedUnit()
         {
             Plug("GSC-E2");
             DeviceBuffer.Init();
             DeviceIdent device = Listed().DeviceIdent;
+            Assert.Equal(TaskResult.Finished, Run(new PasswordTask(device, null)));
 
             ITask write = DeviceEntity.CreateTask(device, ITaskType.In, null);
             TaskGroup group = new TaskGroup(null);
