@@ -14,8 +14,8 @@
  * Not part of the library, for tests only: simAddUnit plugs a unit in (a new serial gets a new
  * image, a known one keeps its own), simRemoveUnit unplugs it (its opens fail, and the open
  * connection's transfers fail with FT_IO_ERROR until it is closed), simFailNextTransfer makes
- * the unit's next FT_Write or FT_Read fail with FT_IO_ERROR, and simResets counts the resets it
- * acknowledged.
+ * the unit's next FT_Write or FT_Read fail with FT_IO_ERROR, and simResets and simRefusals count
+ * the resets it acknowledged and the requests it refused.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -46,6 +46,7 @@ typedef struct
     int dead;       /* the open connection was unplugged */
     int failNext;
     int resets;
+    int refusals;
     uint32_t readTimeout;
     unsigned char image[IMAGE_SIZE];
     unsigned char in[MAX_FRAME];
@@ -125,7 +126,10 @@ static void decode(unit *u)
         if (sum != 0)
             reply(u, command, 2, NULL, 0);
         else if ((!memory && command != 'X') || (memory && address + length > IMAGE_SIZE))
+        {
+            u->refusals++;
             reply(u, command, 1, NULL, 0);
+        }
         else if (command == 'R')
             reply(u, command, 0, u->image + address, length);
         else
@@ -266,15 +270,16 @@ uint32_t FT_Read(void *handle, unsigned char *buffer, uint32_t count, uint32_t *
     pthread_mutex_lock(&lock);
     unit *u = fromHandle(handle);
     *returned = 0;
-    if (u != NULL && transferFault(u) == FT_OK && u->outLength < count)
+    uint32_t status = u == NULL ? FT_INVALID_HANDLE : transferFault(u);
+    if (status == FT_OK && u->outLength < count)
     {
         uint32_t timeout = u->readTimeout;
         pthread_mutex_unlock(&lock);
         usleep(timeout * 1000);
         pthread_mutex_lock(&lock);
         u = fromHandle(handle);
+        status = u == NULL ? FT_INVALID_HANDLE : transferFault(u);
     }
-    uint32_t status = u == NULL ? FT_INVALID_HANDLE : transferFault(u);
     if (status == FT_OK)
     {
         *returned = count < u->outLength ? count : u->outLength;
@@ -324,11 +329,21 @@ void simFailNextTransfer(const char *serial)
     pthread_mutex_unlock(&lock);
 }
 
-int simResets(const char *serial)
+static int counted(const char *serial, int refusals)
 {
     pthread_mutex_lock(&lock);
     unit *u = findSerial(serial);
-    int resets = u != NULL ? u->resets : 0;
+    int count = u == NULL ? 0 : refusals ? u->refusals : u->resets;
     pthread_mutex_unlock(&lock);
-    return resets;
+    return count;
+}
+
+int simResets(const char *serial)
+{
+    return counted(serial, 0);
+}
+
+int simRefusals(const char *serial)
+{
+    return counted(serial, 1);
 }

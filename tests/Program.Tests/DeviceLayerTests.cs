@@ -16,6 +16,7 @@ using RapidCoreDriverLib.Main;
 using Xunit;
 using ZenteVel;
 using ZenteVel.Devices;
+using ZenteVel.GeneralUtilities;
 using ZenteVel.Memory;
 using ZenteVel.Package.Manifest;
 using ZenteVel.Tasks;
@@ -118,7 +119,9 @@ namespace Program.Tests
             ITask read = DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(256, 2)));
             Assert.Equal(TaskResult.Finished, Run(read));
             Assert.Equal(new byte[] { 42, 0 }, DataSegment.GetBytes(((ITaskData)read).GetOutputDs().GetSectionData(), 256, 2));
-            Assert.Equal(TaskResult.Error, Run(DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(0x3FF0, 0x20)))));
+            ITask refused = DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(0x3FF0, 0x20)));
+            Assert.Equal(TaskResult.Error, Run(refused));
+            Assert.Equal(KnownError.CommunicationFailed, ((TaskBase)refused).GetError);
 
             Assert.Equal(TaskResult.Finished, Run(new ResetDeviceTask(device)));
             ResetDeviceTask absent = new ResetDeviceTask(new DeviceIdent(Key, 1));

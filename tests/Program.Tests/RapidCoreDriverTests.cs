@@ -38,6 +38,9 @@ namespace Program.Tests
         [DllImport("ftd2xx")]
         private static extern void simFailNextTransfer(string serial);
 
+        [DllImport("ftd2xx")]
+        private static extern int simRefusals(string serial);
+
         public RapidCoreDriverTests()
         {
             _factory = new DeviceFactory(this);
@@ -59,7 +62,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void WriteIsVerifiedAndReadBack_RefusedReadEndsInError_ResetIsAnswered()
+        public void WriteIsVerifiedAndReadBack_RefusedReadIsRetriedAndEndsInError_ResetIsAnswered()
         {
             int id = StartWith("GSC-M1");
             byte[] first = { 1, 2, 3, 4 }, second = { 0xA5, 0x5A };
@@ -73,6 +76,7 @@ namespace Program.Tests
             Assert.Equal(second, back[1].Bytes);
 
             Assert.Equal(MessageUpdateType.Error, Send(Request(id, RequestTypeEnum.ReadMem, new DataSegment(0x3FF0, 0x20))));
+            Assert.Equal(3, simRefusals("GSC-M1"));
             Assert.Equal(MessageUpdateType.OK, Send(Request(id, RequestTypeEnum.Reset)));
             Assert.Equal(State.Ready, _factory.GetDeviceInfo(id).DeviceState);
             Assert.False(_factory.SendMsg(Request(id + 100, RequestTypeEnum.Reset), CancellationToken.None));
@@ -109,7 +113,7 @@ namespace Program.Tests
             Plug("GSC-L1");
 
             _factory.OnDeviceDetect(true, PathOf("GSC-L1"));
-            int id = _factory.GetDevices().Single(d => d.DevicePath == PathOf("GSC-L1")).DeviceId;
+            int id = ReportedId("GSC-L1");
             Assert.True(SpinWait.SpinUntil(() => _factory.GetDeviceInfo(id).DeviceState == State.Ready, Wait));
             Assert.Contains(_events, e => e.Id == id && e.Status == DevEvtStatus.Added);
 
@@ -150,9 +154,17 @@ namespace Program.Tests
         {
             Plug(serial);
             _factory.Start();
-            int id = _factory.GetDevices().Single(d => d.DevicePath == PathOf(serial)).DeviceId;
+            int id = ReportedId(serial);
             Assert.True(SpinWait.SpinUntil(() => _factory.GetDeviceInfo(id).DeviceState == State.Ready, Wait));
             return id;
+        }
+
+        /// <summary>The id the factory reports the unit under.</summary>
+        private int ReportedId(string serial)
+        {
+            Func<int> added = () => _events.Where(e => _factory.GetDeviceInfo(e.Id)?.DevicePath == PathOf(serial)).Select(e => e.Id).FirstOrDefault();
+            Assert.True(SpinWait.SpinUntil(() => added() != 0, Wait));
+            return added();
         }
 
         private List<State?> States(int id)

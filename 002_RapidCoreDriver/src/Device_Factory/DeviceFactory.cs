@@ -66,7 +66,10 @@ namespace RapidCoreDriver.Device_Factory
                 _Devices.Clear();
             }
             foreach (UsbDevice device in devices)
+            {
+                device.DeviceInfo.DeviceState = sDeviceInfo.DeviceStateEnum.Removed;
                 device.Terminate();
+            }
         }
 
         /// <summary>
@@ -117,13 +120,6 @@ namespace RapidCoreDriver.Device_Factory
             return true;
         }
 
-        public List<sDeviceInfo> GetDevices()
-        {
-            lock (_Lock)
-            {
-                return _Devices.Values.Select(d => d.DeviceInfo).ToList();
-            }
-        }
 
         /// <summary>
         /// Null when no device has this id (never had, or removed).

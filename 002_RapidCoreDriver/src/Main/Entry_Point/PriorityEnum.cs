@@ -7,7 +7,6 @@ namespace RapidCoreDriver.Main.Entry_Point
     public enum PriorityEnum
     {
         Normal,
-        High,
         Driver
     }
 }

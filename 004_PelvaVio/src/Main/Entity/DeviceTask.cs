@@ -4,6 +4,7 @@ using System.Threading;
 using RapidCoreDriver.Main.Entry_Point;
 using ZenteVel;
 using ZenteVel.Devices;
+using ZenteVel.GeneralUtilities;
 using ZenteVel.Logging;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
@@ -90,6 +91,10 @@ namespace PelvaVio.Main.Entity
             if (Answer == MessageUpdateType.Cancelled)
             {
                 _Error = (int)DataReturnError.TaskCancelled;
+            }
+            else if (Answer == MessageUpdateType.Error)
+            {
+                _Error = KnownError.CommunicationFailed;
             }
             UiContext.CurrentContext.Post(_ => OnUpdate(TaskUpdateType.Finished), null);
         }
