@@ -349,6 +349,8 @@ namespace PelvaVio.GUI.Manager
         public void AttachWindow(Window Win)
         {
             _MainWindow = Win;
+            // The command exists before the window binds to it.
+            _CCloseStatusGui = new Command(CmdCloseStatusGui, true);
             _MainWindow.DataContext = _Singleton;
 
             Win.Loaded  += MainWindow_Loaded;
@@ -366,8 +368,6 @@ namespace PelvaVio.GUI.Manager
             
             Win.Activated   += Win_Activated;
             Win.Closed      += Win_Closed;
-
-            _CCloseStatusGui = new Command(CmdCloseStatusGui, true);
         }
 
         public void AttachView(IGuiView View)
@@ -387,6 +387,7 @@ namespace PelvaVio.GUI.Manager
         void GuiMng_RequestClose(object sender, EventArgs e)
         {
             ((IGuiView)sender).StatusMsg = null;
+            _PopupInViewNow = null;
         }
 
         void GuiMng_Closed(object sender, EventArgs e)
