@@ -26,6 +26,9 @@ namespace PelvaVio.Main.AppEntry.CmdArgs
     {
         public static void Start(string Path)
         {
+            // No window is open: a dialog of the chain closing must not end the program; every
+            // path below shuts it down itself.
+            Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             SettingsPackageIo pack = new SettingsPackageIo(Path);
             Settings main = pack.GetMainSettings();
             ConfigUiHost host = main == null ? null : ConfigUiHostFactory.Create(main.GetInfo.Key);
