@@ -54,7 +54,14 @@ namespace PelvaVio
                 App app = new App();
                 app.InitializeComponent();
                 app.DispatcherUnhandledException += (s, e) => new ErrorReporting().ShowCrash(e.Exception);
-                AppDomain.CurrentDomain.UnhandledException += (s, e) => app.Dispatcher.Invoke(() => new ErrorReporting().ShowCrash((Exception)e.ExceptionObject));
+                // The UI thread's crash was shown above; only another thread's is shown here.
+                AppDomain.CurrentDomain.UnhandledException += (s, e) =>
+                {
+                    if (!app.Dispatcher.CheckAccess())
+                    {
+                        app.Dispatcher.Invoke(() => new ErrorReporting().ShowCrash((Exception)e.ExceptionObject));
+                    }
+                };
                 app.Exit += (s, e) => GuiMng.Cleanup();
                 app.Startup += (s, e) => Start(args);
                 app.Run();
