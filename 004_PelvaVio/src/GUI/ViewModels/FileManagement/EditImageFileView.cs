@@ -196,7 +196,8 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			IDfuFileMetadata info = image.Metadata.GetMetadata<IDfuFileMetadata>(null);
 			using (MemoryStream firmware = new MemoryStream(File.ReadAllBytes(path)))
 			{
-				_PackIo.SaveFirmware(Path.GetFileName(path), firmware, $"fw_{info.UsbVid:X4}_{info.UsbPid:X4}_{info.FirmwareVersion.Value}");
+				// A relationship id takes no '+', so the version's build part is left out.
+				_PackIo.SaveFirmware(Path.GetFileName(path), firmware, $"fw_{info.UsbVid:X4}_{info.UsbPid:X4}_{info.FirmwareVersion.Value.ToString().Split('+')[0]}");
 			}
 
 			Refresh();
