@@ -2,6 +2,7 @@ using System;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.GUI;
 using ZenteVel.Memory;
 using ZenteVel.Memory.Checksum;
 using ZenteVel.Sender.Factory;
@@ -18,6 +19,16 @@ namespace PelvaVio.UiCore
     public class SettingSender : ConfigUiItem, ISettingInit, ISettingsGetData, ISettingsUpdate
     {
         private ISenderTableFactory _Factory;
+
+        public SettingSender()
+        {
+            COpenSenderUtility = new Command(CmdOpenSenderUtility, false);
+        }
+
+        /// <summary>
+        /// Edits the table in the sender dialog; enabled once a table was read.
+        /// </summary>
+        public Command COpenSenderUtility { get; }
 
         /// <summary>
         /// The table last read from the device, or null.
@@ -79,9 +90,25 @@ namespace PelvaVio.UiCore
             if (!factory.CreateTable(Data))
             {
                 _Factory = factory;
+                COpenSenderUtility.CanExecute = true;
                 NotifyPropertyChanged("Table");
                 _Host.ChangeNotification(this);
             }
+        }
+
+        /// <summary>
+        /// A table the dialog publishes (as the event's sender) replaces the one read.
+        /// </summary>
+        private void CmdOpenSenderUtility()
+        {
+            SenderUtilityView view = new SenderUtilityView();
+            view.Update += (s, e) =>
+            {
+                _Factory.Table = (SenderTable)s;
+                NotifyPropertyChanged("Table");
+                _Host.ChangeNotification(this);
+            };
+            view.Open(Table, Config.GetYValSpecs());
         }
 
         /// <summary>

@@ -24,11 +24,13 @@ namespace PelvaVio.GUI.Manager
             this.Host = Host;
             _Name = Name;
             CClose = new Command(Close);
+            CDataLogging = new Command(() => DataLoggingView.Create(LinkedDeviceId), false);
 
             _Devices = new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Host.ConfigInfo.DeviceKeys));
             _Devices.DeviceSelAllowed = DeviceSelectionStates.Ready;
             _Devices.Update += DevicesUpdate;
             DevicesUpdate(null, null);
+            FactoryDefaults = new LoadFactoryDefaults(this, Host.Settings);
         }
 
         /// <summary>
@@ -67,6 +69,16 @@ namespace PelvaVio.GUI.Manager
         public Command CClose { get; }
 
         /// <summary>
+        /// Opens the linked device's live data in a tab; enabled while linked.
+        /// </summary>
+        public Command CDataLogging { get; }
+
+        /// <summary>
+        /// Writes the configuration's defaults to the linked device.
+        /// </summary>
+        public LoadFactoryDefaults FactoryDefaults { get; }
+
+        /// <summary>
         /// Raised when a link is made where there was none, or lost.
         /// </summary>
         public event EventHandler<LinkAvailabilityEventArgs> LinkAvailability;
@@ -86,6 +98,7 @@ namespace PelvaVio.GUI.Manager
             if (changed)
             {
                 NotifyPropertyChanged("IsDeviceAvailable");
+                CDataLogging.CanExecute = link != null;
                 LinkAvailability?.Invoke(this, new LinkAvailabilityEventArgs(link != null));
             }
         }

@@ -58,7 +58,8 @@ namespace PelvaVio.UiCore.ConfigMng
             string passwordKey = Source.GetSettingMenuHooks().GetPasswordKey();
             if (passwordKey != null)
             {
-                AddToIndex(new SettingPassword(passwordKey, this, Settings, Source));
+                Password = new SettingPassword(passwordKey, this, Settings, Source);
+                AddToIndex(Password);
             }
             Settings.SetUsabilityExpand();
 
@@ -70,6 +71,9 @@ namespace PelvaVio.UiCore.ConfigMng
 
         /// <summary>The root of the tree.</summary>
         public SettingGroupUiItem Settings { get; }
+
+        /// <summary>The password item, shown beside the tree; null when the configuration has none.</summary>
+        public SettingPassword Password { get; }
 
         #region IConfigUiHost
         public UiCulture UiCulture
