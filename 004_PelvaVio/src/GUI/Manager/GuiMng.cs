@@ -430,6 +430,12 @@ namespace PelvaVio.GUI.Manager
             PopupViewUpdate();
         }
 
+        /// <summary>The popup shown now, or null.</summary>
+        public object Popup
+        {
+            get { return _PopupInViewNow; }
+        }
+
         public void RemovePopup()
         {
             _PopupInViewNow = null;

@@ -46,7 +46,8 @@ namespace PelvaVio.GUI.ViewModels.TaskNotification
             _Groups.Remove(Group);
             NotifyPropertyChanged("RunningGroups");
 
-            if (_Groups.Count == 0)
+            // Another popup shown since (one the user edits) stays.
+            if (_Groups.Count == 0 && GuiMng.Get.Popup == this)
             {
                 GuiMng.Get.RemovePopup();
             }
