@@ -1,5 +1,4 @@
 using System;
-using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.GUI;
@@ -41,11 +40,6 @@ namespace PelvaVio.UiCore
         private SenderConfigXml Config
         {
             get { return (SenderConfigXml)_SetSrc; }
-        }
-
-        public override void Init(IConfigUiHost Host, ConfigUiItem Parent, ISettingSourceCommon DataSource)
-        {
-            base.Init(Host, Parent, DataSource);
         }
 
         /// <summary>
