@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using RapidCoreDriverLib.Buffers;
 using RapidCoreDriverLib.Main;
+using ZenteVel.Memory.Checksum;
 
 namespace RapidCoreDriver.Protocols
 {
@@ -19,6 +21,7 @@ namespace RapidCoreDriver.Protocols
         const byte CMD_WRITE = (byte)'W';
         const byte CMD_RESET = (byte)'X';
         const int MAX_ADDRESS = 0x10000;
+        static readonly GSC400Checksum Check = new GSC400Checksum(null);
 
         IBuffer _Buffer;
 
@@ -70,7 +73,8 @@ namespace RapidCoreDriver.Protocols
             request[4] = (byte)Length;
             if (Data != null)
                 Array.Copy(Data, 0, request, 5, Length);
-            request[request.Length - 1] = (byte)-Sum(request, request.Length - 1);
+            // The check byte is still 0 here, so the sum is the other bytes'.
+            request[request.Length - 1] = (byte)Check.CalculateChecksum(request);
             _Buffer.Write(request);
 
             byte[] head = new byte[2];
@@ -78,20 +82,12 @@ namespace RapidCoreDriver.Protocols
                 return null;
 
             byte[] rest = new byte[(head[1] == 0 && Command == CMD_READ ? Length : 0) + 1];
-            if (_Buffer.Read(rest) != rest.Length || (byte)(Sum(head, 2) + Sum(rest, rest.Length)) != 0 || head[1] != 0)
+            if (_Buffer.Read(rest) != rest.Length || (byte)Check.CalculateChecksum(head.Concat(rest).ToArray()) != 0 || head[1] != 0)
                 return null;
 
             byte[] reply = new byte[rest.Length - 1];
             Array.Copy(rest, reply, reply.Length);
             return reply;
-        }
-
-        static int Sum(byte[] Bytes, int Count)
-        {
-            int sum = 0;
-            for (int i = 0; i < Count; i++)
-                sum += Bytes[i];
-            return sum;
         }
     }
 }
