@@ -72,7 +72,7 @@ namespace PelvaVio.Main
             {
                 group.AddTask(new SettingsSourceTask(settings), null);
                 group.AddTask(new InvalidConfigPromptTask(), null);
-                group.AddTask(new MemoryImageTask(), null);
+                group.AddTask(new ConfigUiHost.DefaultsTask(null), null);
                 group.AddTask(DeviceEntity.CreateTask(Target, ITaskType.In, null), null);
             }
 
@@ -165,53 +165,6 @@ namespace PelvaVio.Main
             public ConfigXmlInfo GetConfigInfo()
             {
                 return _Settings.GetConfigInfo;
-            }
-        }
-
-        /// <summary>
-        /// Loads the settings of the task before it into a host of their configuration and
-        /// outputs the memory image they make, checksums included, for the task that writes it.
-        /// </summary>
-        private class MemoryImageTask : TaskBase, ITaskData
-        {
-            private Mem _Output;
-
-            public override void Start(ITask Source, CancellationToken Token)
-            {
-                Settings settings = (Source as ITaskData)?.GetSettings();
-                ConfigUiHost host = Token.IsCancellationRequested || settings == null ? null : ConfigUiHostFactory.Create(settings.GetInfo.Key);
-                if (host == null)
-                {
-                    _Result = TaskResult.Error;
-                    _Error = (int)(Token.IsCancellationRequested ? DataReturnError.TaskCancelled : DataReturnError.NoValidCds);
-                }
-                else
-                {
-                    host.Update(settings);
-                    _Output = host.GetInfoForWrite(null);
-                    _Result = TaskResult.Finished;
-                }
-                OnUpdate(TaskUpdateType.Finished);
-            }
-
-            public bool IsDsAvailable()
-            {
-                return _Output != null;
-            }
-
-            public Mem GetOutputDs()
-            {
-                return _Output;
-            }
-
-            public bool IsSettingsAvailable()
-            {
-                return false;
-            }
-
-            public Settings GetSettings()
-            {
-                return null;
             }
         }
 

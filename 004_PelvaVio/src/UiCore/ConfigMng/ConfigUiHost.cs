@@ -335,7 +335,12 @@ namespace PelvaVio.UiCore.ConfigMng
             Visitor.GroupEnded(Item);
         }
 
-        private class DefaultsTask : TaskBase, ITaskData
+        /// <summary>
+        /// With a key, writes that configuration's defaults over the source's image, which it needs.
+        /// With ConfigKey null, the source's settings (which it needs) give the configuration and are
+        /// applied, and the image starts empty.
+        /// </summary>
+        internal class DefaultsTask : TaskBase, ITaskData
         {
             private readonly string _ConfigKey;
             private Mem _Output;
@@ -348,16 +353,22 @@ namespace PelvaVio.UiCore.ConfigMng
             public override void Start(ITask Source, CancellationToken Token)
             {
                 _Cancel = Token;
-                ITaskData image = Source as ITaskData;
-                ConfigUiHost host = Token.IsCancellationRequested ? null : ConfigUiHostFactory.Create(_ConfigKey);
-                if (host == null || image == null || image.GetOutputDs() == null)
+                ITaskData source = Source as ITaskData;
+                ZenteVel.Setting.Settings settings = _ConfigKey == null ? source?.GetSettings() : null;
+                Mem image = _ConfigKey == null ? null : source?.GetOutputDs();
+                ConfigUiHost host = Token.IsCancellationRequested || (_ConfigKey == null && settings == null) ? null : ConfigUiHostFactory.Create(_ConfigKey ?? settings.GetInfo.Key);
+                if (host == null || (_ConfigKey != null && image == null))
                 {
                     _Result = TaskResult.Error;
                     _Error = (int)(Token.IsCancellationRequested ? DataReturnError.TaskCancelled : DataReturnError.NoValidCds);
                 }
                 else
                 {
-                    _Output = host.GetInfoForWrite(image.GetOutputDs());
+                    if (settings != null)
+                    {
+                        host.Update(settings);
+                    }
+                    _Output = host.GetInfoForWrite(image);
                     _Result = TaskResult.Finished;
                 }
                 OnUpdate(TaskUpdateType.Finished);
