@@ -1,7 +1,7 @@
 // Stand-in for WindowsRecipes.TaskbarSingleInstance, the single-instance library the program was
 // built with (not on NuGet; it handed the arguments over by .NET Remoting, which .NET lacks).
 // Here a named mutex picks the first instance and a named pipe carries a later instance's
-// arguments to it: UTF-8, an int32 count, then per argument an int32 byte length and the bytes.
+// arguments to it: an int32 count, then each argument as BinaryWriter writes a string (UTF-8).
 using System;
 using System.IO;
 using System.IO.Pipes;
@@ -101,9 +101,7 @@ namespace WindowsRecipes.TaskbarSingleInstance
 
                 foreach (string arg in args)
                 {
-                    byte[] bytes = Encoding.UTF8.GetBytes(arg);
-                    writer.Write(bytes.Length);
-                    writer.Write(bytes);
+                    writer.Write(arg);
                 }
 
                 writer.Flush();
@@ -152,15 +150,7 @@ namespace WindowsRecipes.TaskbarSingleInstance
 
             for (int i = 0; i < args.Length; i++)
             {
-                int length = reader.ReadInt32();
-                byte[] bytes = reader.ReadBytes(length);
-
-                if (bytes.Length != length)
-                {
-                    throw new EndOfStreamException();
-                }
-
-                args[i] = Encoding.UTF8.GetString(bytes);
+                args[i] = reader.ReadString();
             }
 
             return args;
