@@ -114,6 +114,11 @@ namespace Program.Tests
             // A rule with a revision against an app version without one, equal apart from it.
             List<FwManifestFindRetVal> noRevision = Bootloaders(new CVersion(2, 0, 1)).Find(FwType.Bootloader, "A", InstallType.Required, new DeviceFwSpecs("A", FwType.App, new CVersion(2, 0)));
             Assert.True(Assert.Single(noRevision).IsError);
+
+            // Only a rule of the asked level answers: a matching optional rule makes no required install.
+            FwManifestMng twoLevels = Bootloaders(new CVersion(9, 0));
+            twoLevels.Definitions[0].AddInstallTip(new InstallReq(InstallType.Optional, new FwInstallCompare("A", FwType.App, new CVersion(1, 0))));
+            Assert.Empty(twoLevels.Find(FwType.Bootloader, "A", InstallType.Required, new DeviceFwSpecs("A", FwType.App, new CVersion(3, 4))));
         }
 
         [Fact]

@@ -224,6 +224,16 @@ namespace Program.Tests
                 File.Delete(path);
             }
 
+            // Empty lists in the header come back empty.
+            Settings emptyLists = new Settings();
+            emptyLists.Add(new SettingsXmlInfo { Key = "CFG_B", MemMapVersions = new List<CVersion>(), DeviceKeys = new List<string>() });
+            MemoryStream emptyListsFile = new MemoryStream();
+            emptyLists.Save(emptyListsFile);
+            SettingsFactory reopened = new SettingsFactory();
+            reopened.CreateSettingsFromXmlStream(new MemoryStream(emptyListsFile.ToArray()));
+            Assert.Empty(reopened.Settings.GetInfo.MemMapVersions);
+            Assert.Empty(reopened.Settings.GetInfo.DeviceKeys);
+
             SettingsFactory invalid = new SettingsFactory();
             invalid.CreateSettingsFromXmlStream(new MemoryStream(Encoding.ASCII.GetBytes("not xml")));
             Assert.Null(invalid.Settings);

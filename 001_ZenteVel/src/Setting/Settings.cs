@@ -109,9 +109,9 @@ namespace ZenteVel.Setting
             info.Rank = Convert.ToInt32((string)root.Attribute("Rank"), CultureInfo.InvariantCulture);
             info.MemoryMap = (string)root.Attribute("MemMapKey");
             string memMapVersions = (string)root.Attribute("MemMapVersions");
-            info.MemMapVersions = memMapVersions != null ? new List<CVersion>(CVersion.Create(memMapVersions.Split(','))) : null;
+            info.MemMapVersions = memMapVersions != null ? new List<CVersion>(CVersion.Create(memMapVersions.Split(',', StringSplitOptions.RemoveEmptyEntries))) : null;
             string deviceKeys = (string)root.Attribute("DeviceKeys");
-            info.DeviceKeys = deviceKeys != null ? new List<string>(deviceKeys.Split(',')) : null;
+            info.DeviceKeys = deviceKeys != null ? new List<string>(deviceKeys.Split(',', StringSplitOptions.RemoveEmptyEntries)) : null;
 
             Settings settings = new Settings();
             settings.Add(info);

@@ -58,12 +58,17 @@ namespace ZenteVel.Package.Manifest
         throw new ArgumentNullException("Specs");
       }
 
-      // With no tips, the result is not applicable and marked as an error.
+      // Only tips of the asked level answer. With none of that level, the result is not
+      // applicable and marked as an error.
       FwInstallCompareRetVal retVal = new FwInstallCompareRetVal(false, true);
       foreach (InstallReq req in InstallTips)
       {
+        if (req.Type != Level)
+        {
+          continue;
+        }
         retVal = req.Comparer.Compare(Specs);
-        if (req.Type == Level && retVal.Value == true)
+        if (retVal.Value == true)
         {
           break;
         }
