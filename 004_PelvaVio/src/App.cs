@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using PelvaVio.GUI.Manager;
 using PelvaVio.Library;
 using PelvaVio.Main.AppEntry;
@@ -20,6 +22,8 @@ namespace PelvaVio
     public partial class App : Application
     {
         private const string APP_ID = "PelvaVio";
+        // How long the UI thread may not answer before it counts as hung, in ms.
+        private const int HANG_TIME = 5000;
 
         [STAThread]
         public static void Main(string[] args)
@@ -85,6 +89,32 @@ namespace PelvaVio
 
             // Popups reach the view through GuiMng.
             GuiMng.Get.AttachView(view);
+            WatchForHangs(Dispatcher.CurrentDispatcher);
+        }
+
+        /// <summary>
+        /// From a background thread, asks the UI thread every second to answer. When it answers
+        /// after HANG_TIME ms or more, the hang report is shown on the UI thread with the time it
+        /// hung, once per hang. The watch ends when the dispatcher shuts down, or with the program.
+        /// </summary>
+        private static void WatchForHangs(Dispatcher Ui)
+        {
+            Thread watch = new Thread(() =>
+            {
+                while (!Ui.HasShutdownStarted)
+                {
+                    Stopwatch answer = Stopwatch.StartNew();
+                    DispatcherOperationStatus status = Ui.BeginInvoke(new Action(() => { })).Wait();
+                    int hung = (int)answer.ElapsedMilliseconds;
+                    if (status == DispatcherOperationStatus.Completed && hung >= HANG_TIME)
+                    {
+                        Ui.BeginInvoke(new Action(() => new ErrorReporting().ShowHang(hung)));
+                    }
+                    Thread.Sleep(1000);
+                }
+            });
+            watch.IsBackground = true;
+            watch.Start();
         }
     }
 }
