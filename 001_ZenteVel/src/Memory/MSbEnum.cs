@@ -11,8 +11,7 @@ namespace ZenteVel.Memory
     }
 
     /// <summary>
-    /// Byte order in device memory: Last is little-endian, First big-endian. Kept in this file
-    /// because a file of its own would differ from this one only in case.
+    /// Byte order in device memory: Last is little-endian, First big-endian.
     /// </summary>
     public enum MSBEnum
     {

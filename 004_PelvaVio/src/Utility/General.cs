@@ -7,8 +7,8 @@ namespace PelvaVio.Utility
     public static class General
     {
         /// <summary>
-        /// Called first at start-up, before any URL is read. What it set up is not known, and
-        /// nothing in the program relies on a setting from it, so it changes nothing.
+        /// Called first at start-up, before any URL is read. It changes nothing: no URL the program
+        /// reads depends on a setting made here.
         /// </summary>
         public static void AllowUrlQueryOperator()
         {

@@ -188,8 +188,8 @@ namespace customizerDriversLib.Protocol
         private IObservable<IList<byte[]>> GapsBetweenBufferObs(IObservable<byte[]> observable, TimeSpan quietTime)
         {
             // Publish lets Buffer and Throttle share one subscription to the source. Each window
-            // closes once the source has been quiet for quietTime. The one Throttle sees every
-            // chunk; one subscribed anew per window missed a chunk landing as the last window closed.
+            // closes once the source has been quiet for quietTime. The one Throttle, subscribed for
+            // the whole sequence, sees every chunk, including one landing as a window closes.
             return observable.Publish(ps =>
                 ps.Buffer(ps.Throttle(quietTime, _scheduler)))
                 .Where(r => r.Count > 0); //r.Count > 0 is workaround - operator buffer returns empty results sometimes

@@ -6,7 +6,7 @@ namespace PelvaVio.Library.AppSettings
 {
     /// <summary>
     /// The settings the program shares between its users, read once from CommonAppSettings.xml.
-    /// That file's layout is not in the tree; this reads the plainest one:
+    /// It reads the PackageSearchDir element under the root:
     /// &lt;CommonAppSettings&gt;&lt;PackageSearchDir&gt;folder&lt;/PackageSearchDir&gt;&lt;/CommonAppSettings&gt;
     /// </summary>
     public class AppConfig

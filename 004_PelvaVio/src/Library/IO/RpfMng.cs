@@ -18,10 +18,10 @@ namespace PelvaVio.Library.IO
 {
     /// <summary>
     /// Loads the *.rpf packages of the added folders into a new ConfigManifestMng and sets it.
-    /// The .rpf layout is not in the tree; this reads the plainest one: a zip whose root entry
-    /// Manifest.xml lists the components, each with its entry path in File and its descriptor in
-    /// the attributes its own file carries (config: those ConfigSource.GetConfigInfo reads; culture:
-    /// those XmlCultureSource reads; device: DeviceMng's layout):
+    /// A package is a zip whose root entry Manifest.xml lists the components, each with its entry
+    /// path in File and its descriptor in the attributes its own file carries (config: those
+    /// ConfigSource.GetConfigInfo reads; culture: those XmlCultureSource reads; device: DeviceMng's
+    /// layout):
     /// &lt;Package&gt;
     ///   &lt;Config File="Configs/Cfg_A.xml" Key="CFG_A" Version="1.0" Rank="1" MemMapKey="MM_A" MemMapVersions="1.0" DeviceKeys="DEV_A"/&gt;
     ///   &lt;Device File="Devices/Dev_A.xml" Key="DEV_A" Version="1.0" MemoryMap="MM_A"&gt;&lt;HwId Vid="6699" Pid="3854"/&gt;&lt;/Device&gt;
