@@ -25,10 +25,6 @@ namespace RapidCoreDriver.Protocols
 
         IBuffer _Buffer;
 
-        public GSC400Com()
-        {
-        }
-
         public void Init(IBuffer Buffer)
         {
             _Buffer = Buffer;

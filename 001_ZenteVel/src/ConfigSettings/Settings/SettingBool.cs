@@ -39,16 +39,6 @@ namespace ZenteVel.ConfigSettings.Settings
             }
         }
 
-        public string FalseOptionKey
-        {
-            get { return Util?.GetOptionKey(false); }
-        }
-
-        public string TrueOptionKey
-        {
-            get { return Util?.GetOptionKey(true); }
-        }
-
         public override void Init(IConfigUiHost Host, ConfigUiItem Parent, ISettingSourceCommon DataSource)
         {
             base.Init(Host, Parent, DataSource);
