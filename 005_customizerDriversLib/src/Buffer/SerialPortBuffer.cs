@@ -54,11 +54,6 @@ namespace customizerDriversLib.Buffer
 
         public void ConnectionUpdate(IConnectionResp resp)
         {
-            if (resp == null)
-            {
-                throw new ArgumentNullException(nameof(resp));
-            }
-
             if (resp.ConnectionStatus == ConnectionStatusType.AttachedNew || resp.ConnectionStatus == ConnectionStatusType.Attached)
             {
                 _responseChannel.Writer.TryWrite(resp);
@@ -83,11 +78,6 @@ namespace customizerDriversLib.Buffer
         /// </summary>
         public async Task WriteAsync(byte[] data)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException(nameof(data));
-            }
-
             try
             {
                 var port = _serialPort ?? throw new IOException("The port is closed.");
@@ -115,7 +105,7 @@ namespace customizerDriversLib.Buffer
                 SerialPort port = null;
                 try
                 {
-                    port = new SerialPort(_port, _baudRate, Parity.None, 8, StopBits.One) { WriteTimeout = _config.WriteTimeout };
+                    port = new SerialPort(_port, _baudRate, Parity.None, 8, StopBits.One) { WriteTimeout = _config.WriteTimeout, DtrEnable = true, RtsEnable = true };
                     port.Open();
                 }
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is InvalidOperationException)
@@ -123,16 +113,6 @@ namespace customizerDriversLib.Buffer
                     Console.WriteLine("Cannot open " + _port + ": " + e.Message);
                     port?.Dispose();
                     return;
-                }
-
-                // Set after Open: a pseudo-terminal refuses the modem-control lines.
-                try
-                {
-                    port.DtrEnable = true;
-                    port.RtsEnable = true;
-                }
-                catch (IOException)
-                {
                 }
 
                 _serialPort = port;
