@@ -24,7 +24,9 @@ namespace RapidCoreDriver.Buffers
         {
             IntPtr handle;
             if (SerialNumber == null || Ftd2xx.FT_OpenEx(SerialNumber, Ftd2xx.FT_OPEN_BY_SERIAL_NUMBER, out handle) != Ftd2xx.FT_OK)
+            {
                 return true;
+            }
 
             if (Ftd2xx.FT_SetBaudRate(handle, BAUD_RATE) != Ftd2xx.FT_OK
                 || Ftd2xx.FT_SetDataCharacteristics(handle, Ftd2xx.FT_BITS_8, Ftd2xx.FT_STOP_BITS_1, Ftd2xx.FT_PARITY_NONE) != Ftd2xx.FT_OK
@@ -47,7 +49,9 @@ namespace RapidCoreDriver.Buffers
             IntPtr handle = _Handle;
             uint written;
             if (Ftd2xx.FT_Write(handle, Data, (uint)Data.Length, out written) != Ftd2xx.FT_OK || written != Data.Length)
+            {
                 ConnectionLost(handle);
+            }
         }
 
         public int Read(byte[] Data)
@@ -55,7 +59,9 @@ namespace RapidCoreDriver.Buffers
             IntPtr handle = _Handle;
             uint read;
             if (Ftd2xx.FT_Read(handle, Data, (uint)Data.Length, out read) == Ftd2xx.FT_OK)
+            {
                 return (int)read;
+            }
 
             ConnectionLost(handle);
             return 0;
@@ -80,19 +86,25 @@ namespace RapidCoreDriver.Buffers
             {
                 // Only the first failure on the open connection is reported.
                 if (Handle == IntPtr.Zero || Handle != _Handle)
+                {
                     return;
+                }
                 Close();
                 handler = SendError;
             }
 
             if (handler != null)
+            {
                 handler(this, new IBufferErrorEventArgs(BufPacketSendErr.IoErr));
+            }
         }
 
         void Close()
         {
             if (_Handle != IntPtr.Zero)
+            {
                 Ftd2xx.FT_Close(_Handle);
+            }
             _Handle = IntPtr.Zero;
         }
     }

@@ -40,13 +40,17 @@ namespace RapidCoreDriver.Device_Factory
         public void Start()
         {
             if (OperatingSystem.IsWindows())
+            {
                 _Detection = new UsbDetection(new[] { DeviceInterfaceGuids.FtdiD2xx, DeviceInterfaceGuids.DFU, DeviceInterfaceGuids.DfuCubeProg }, OnDeviceDetect);
+            }
 
             foreach (string path in FtdiD2xxQuery.DevicePaths())
             {
                 UsbDevice device = Create(path);
                 if (device != null)
+                {
                     device.UsbAddedExisted();
+                }
             }
         }
 
@@ -56,7 +60,9 @@ namespace RapidCoreDriver.Device_Factory
         public void Stop()
         {
             if (_Detection != null)
+            {
                 _Detection.Stop();
+            }
             _Detection = null;
 
             List<UsbDevice> devices;
@@ -82,7 +88,9 @@ namespace RapidCoreDriver.Device_Factory
             {
                 UsbDevice device = Create(DevicePath);
                 if (device != null)
+                {
                     device.UsbAdded();
+                }
                 return;
             }
 
@@ -91,7 +99,9 @@ namespace RapidCoreDriver.Device_Factory
             {
                 removed = _Devices.Values.FirstOrDefault(d => IsPath(d.DeviceInfo.DevicePath, DevicePath));
                 if (removed != null)
+                {
                     _Devices.Remove(removed.DeviceId);
+                }
             }
             if (removed != null)
             {
@@ -114,7 +124,9 @@ namespace RapidCoreDriver.Device_Factory
                 device = found as GSC400FtdiUsbDevice;
             }
             if (device == null)
+            {
                 return false;
+            }
 
             device.SendMsg(Request, CancelToken);
             return true;
@@ -154,7 +166,9 @@ namespace RapidCoreDriver.Device_Factory
             lock (_Lock)
             {
                 if (_Devices.Values.Any(d => IsPath(d.DeviceInfo.DevicePath, DevicePath)))
+                {
                     return null;
+                }
 
                 sDeviceInfo info = new sDeviceInfo();
                 info.DeviceId = ++_LastId;
@@ -162,11 +176,17 @@ namespace RapidCoreDriver.Device_Factory
 
                 UsbDevice device;
                 if (IsInterface(DevicePath, DeviceInterfaceGuids.FtdiD2xx))
+                {
                     device = new GSC400FtdiUsbDevice(info, this);
+                }
                 else if (IsInterface(DevicePath, DeviceInterfaceGuids.DFU) || IsInterface(DevicePath, DeviceInterfaceGuids.DfuCubeProg))
+                {
                     device = new DfuUsbDevice(info);
+                }
                 else
+                {
                     return null;
+                }
 
                 _Devices.Add(info.DeviceId, device);
                 return device;

@@ -34,7 +34,9 @@ namespace RapidCoreDriver.Protocols
         {
             byte[] data = Transfer(CMD_READ, Segment.StartAddress, Segment.Length, null);
             if (data == null)
+            {
                 return false;
+            }
 
             Array.Copy(data, Segment.Bytes, Segment.Length);
             return true;
@@ -58,7 +60,9 @@ namespace RapidCoreDriver.Protocols
         {
             // Two address bytes reach no further.
             if (Address < 0 || Length < 0 || Address + Length > MAX_ADDRESS)
+            {
                 return null;
+            }
 
             int dataLength = Data == null ? 0 : Length;
             byte[] request = new byte[6 + dataLength];
@@ -68,18 +72,24 @@ namespace RapidCoreDriver.Protocols
             request[3] = (byte)(Length >> 8);
             request[4] = (byte)Length;
             if (Data != null)
+            {
                 Array.Copy(Data, 0, request, 5, Length);
+            }
             // The check byte is still 0 here, so the sum is the other bytes'.
             request[request.Length - 1] = (byte)Check.CalculateChecksum(request);
             _Buffer.Write(request);
 
             byte[] head = new byte[2];
             if (_Buffer.Read(head) != head.Length || head[0] != Command)
+            {
                 return null;
+            }
 
             byte[] rest = new byte[(head[1] == 0 && Command == CMD_READ ? Length : 0) + 1];
             if (_Buffer.Read(rest) != rest.Length || (byte)Check.CalculateChecksum(head.Concat(rest).ToArray()) != 0 || head[1] != 0)
+            {
                 return null;
+            }
 
             byte[] reply = new byte[rest.Length - 1];
             Array.Copy(rest, reply, reply.Length);

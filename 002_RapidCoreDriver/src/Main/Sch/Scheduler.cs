@@ -96,7 +96,9 @@ namespace RapidCoreDriver.Main.Sch
             }
 
             if (_Worker != null && _Worker != Thread.CurrentThread)
+            {
                 _Worker.Join();
+            }
         }
 
         bool Serving
@@ -118,9 +120,13 @@ namespace RapidCoreDriver.Main.Sch
                 lock (_Lock)
                 {
                     while (!_Terminated && (!_Available || _Queue.Count == 0))
+                    {
                         Monitor.Wait(_Lock);
+                    }
                     if (_Terminated)
+                    {
                         return;
+                    }
 
                     t = _Queue[0];
                     _Queue.RemoveAt(0);
@@ -132,7 +138,9 @@ namespace RapidCoreDriver.Main.Sch
                 lock (_Lock)
                 {
                     if (_Terminated)
+                    {
                         return;
+                    }
                     if (result == null)
                     {
                         _Queue.Insert(0, t);
@@ -149,7 +157,9 @@ namespace RapidCoreDriver.Main.Sch
         MessageUpdateType? Serve(Tracker t)
         {
             if (t.Request.Type == RequestTypeEnum.Reset)
+            {
                 return Attempt(t, _Protocol.Reset);
+            }
 
             List<DataSegment> segments = t.Request.Data == null ? new List<DataSegment>() : t.Request.Data.GetSectionData();
             int total = segments.Sum(s => s.Length);
@@ -158,7 +168,9 @@ namespace RapidCoreDriver.Main.Sch
             {
                 MessageUpdateType? result = t.Request.Type == RequestTypeEnum.ReadMem ? Attempt(t, () => _Protocol.Read(segment)) : WriteVerified(t, segment);
                 if (result != MessageUpdateType.OK)
+                {
                     return result;
+                }
 
                 done += segment.Length;
                 CurrentProgress = total == 0 ? 100 : done * 100 / total;
@@ -174,11 +186,17 @@ namespace RapidCoreDriver.Main.Sch
                 DataSegment readBack = new DataSegment(Segment.StartAddress, Segment.Length);
                 MessageUpdateType? result = Attempt(t, () => _Protocol.Write(Segment));
                 if (result == MessageUpdateType.OK)
+                {
                     result = Attempt(t, () => _Protocol.Read(readBack));
+                }
                 if (result != MessageUpdateType.OK)
+                {
                     return result;
+                }
                 if (readBack.Bytes.SequenceEqual(Segment.Bytes))
+                {
                     return MessageUpdateType.OK;
+                }
             }
             return MessageUpdateType.Error;
         }
@@ -191,11 +209,17 @@ namespace RapidCoreDriver.Main.Sch
             for (int i = 0; i < t.RwAttempts; i++)
             {
                 if (t.Token.IsCancellationRequested)
+                {
                     return MessageUpdateType.Cancelled;
+                }
                 if (!Serving)
+                {
                     return null;
+                }
                 if (Step())
+                {
                     return MessageUpdateType.OK;
+                }
             }
             return Serving ? MessageUpdateType.Error : (MessageUpdateType?)null;
         }
