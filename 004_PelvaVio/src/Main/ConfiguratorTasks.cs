@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Windows;
 using customizerDriversLib.Dfu;
@@ -17,7 +18,9 @@ using ZenteVel;
 using ZenteVel.ConfigMng;
 using ZenteVel.DFU;
 using ZenteVel.Devices;
+using ZenteVel.FileAccess;
 using ZenteVel.GeneralUtilities;
+using ZenteVel.IntelHex;
 using ZenteVel.Main.Tasks;
 using ZenteVel.Memory;
 using ZenteVel.Package.Manifest;
@@ -121,6 +124,47 @@ namespace PelvaVio.Main
             group.AddTask(DeviceEntity.CreateTask(Device, ITaskType.In, null), null);
             TasksNotification.Add(group);
             group.Start();
+        }
+
+        /// <summary>
+        /// Saves the host's settings into an image file at Path, with their memory image as the
+        /// data dump. Returned unstarted.
+        /// </summary>
+        public static TaskGroup SaveImage(ConfigUiHost Host, string Path)
+        {
+            Settings settings = Host.GetSettings();
+            MemoryStream xml = new MemoryStream();
+            settings.Save(xml);
+            xml.Position = 0;
+            SettingsPackageIo package = new SettingsPackageIo();
+            package.AddMainSettings(xml);
+
+            TaskGroup group = new TaskGroup((List<DeviceIdent>)null);
+            group.AddTask(new SettingsSourceTask(settings), null);
+            group.AddTask(new ConfigUiHost.DefaultsTask(null), null);
+            group.AddTask(new CreateDumpFileTask(new FileIO(Path), package), null);
+            return group;
+        }
+
+        /// <summary>
+        /// After the password check, reads the device's configuration memory into the host; a
+        /// failed read leaves the host as it was. Returned unstarted.
+        /// </summary>
+        public static TaskGroup ReadIntoHost(ConfigUiHost Host, DeviceIdent Device)
+        {
+            ITask read = DeviceEntity.CreateReadTask(Device, Host.ConfigInfo);
+            TaskGroup group = new TaskGroup(new List<DeviceIdent> { Device });
+            group.AddTask(new PasswordTask(Device, Authenticator), null);
+            group.AddTask(read, null);
+            group.Finished += (s, e) =>
+            {
+                if (read.TaskStatus() == TaskResult.Finished)
+                {
+                    Host.Update(((ITaskData)read).GetOutputDs());
+                }
+            };
+            TasksNotification.Add(group);
+            return group;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PelvaVio.Main;
 using PelvaVio.Main.Entity;
 using PelvaVio.UiCore;
 using PelvaVio.UiCore.ConfigMng;
@@ -25,6 +26,9 @@ namespace PelvaVio.GUI.Manager
             _Name = Name;
             CClose = new Command(Close);
             CDataLogging = new Command(() => DataLoggingView.Create(LinkedDeviceId), false);
+            CSave = new Command(Save);
+            CWrite = new Command(() => ConfiguratorTasks.ProgramAndWriteSettings(LinkedDeviceId, null, LinkedDeviceId, null, new List<Settings> { Host.GetSettings() }, null).Start(), false);
+            CRead = new Command(() => ConfiguratorTasks.ReadIntoHost(Host, LinkedDeviceId).Start(), false);
 
             _Devices = new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Host.ConfigInfo.DeviceKeys));
             _Devices.DeviceSelAllowed = DeviceSelectionStates.Ready;
@@ -79,6 +83,22 @@ namespace PelvaVio.GUI.Manager
         public LoadFactoryDefaults FactoryDefaults { get; }
 
         /// <summary>
+        /// Saves the settings into an image file the user picks.
+        /// </summary>
+        public Command CSave { get; }
+
+        /// <summary>
+        /// Writes the settings into the linked device, as quick programming does; enabled while
+        /// linked.
+        /// </summary>
+        public Command CWrite { get; }
+
+        /// <summary>
+        /// Reads the linked device's configuration memory into the settings; enabled while linked.
+        /// </summary>
+        public Command CRead { get; }
+
+        /// <summary>
         /// Raised when a link is made where there was none, or lost.
         /// </summary>
         public event EventHandler<LinkAvailabilityEventArgs> LinkAvailability;
@@ -99,7 +119,21 @@ namespace PelvaVio.GUI.Manager
             {
                 NotifyPropertyChanged("IsDeviceAvailable");
                 CDataLogging.CanExecute = link != null;
+                CWrite.CanExecute = link != null;
+                CRead.CanExecute = link != null;
                 LinkAvailability?.Invoke(this, new LinkAvailabilityEventArgs(link != null));
+            }
+        }
+
+        private void Save()
+        {
+            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+            dlg.FileName = _Name;
+            dlg.DefaultExt = ".image";
+            dlg.Filter = "Image files|*.image";
+            if (dlg.ShowDialog() == true)
+            {
+                ConfiguratorTasks.SaveImage(Host, dlg.FileName).Start();
             }
         }
 
