@@ -306,7 +306,7 @@ namespace PelvaVio.GUI.Manager
                 string Date = null;
 
                 // The "Title" data point fills Date. A dynamic value is used as is; otherwise the
-                // culture name is looked up.
+                // value is a culture key, whose name is looked up.
                 EventLogItemDataPoint DateData = _ListItemData.Find("Title");
                 if (DateData != null)
                 {
@@ -316,7 +316,7 @@ namespace PelvaVio.GUI.Manager
                     }
                     else
                     {
-                        Date = _EventLogView.CultureSrc.GetUserName(Culture);
+                        Date = _EventLogView.CultureSrc.GetUserName(DateData._Value);
                     }
                 }
                 string Month;
