@@ -2,12 +2,15 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using PelvaVio.GUI.Manager;
+using PelvaVio.Main;
 using PelvaVio.Main.Entity;
+using PelvaVio.Main.EventLog;
 using PelvaVio.Main.Programmer;
 using PelvaVio.Main.Tasks;
 using PelvaVio.UiCore;
@@ -15,7 +18,9 @@ using PelvaVio.UiCore.ConfigMng;
 using RapidCoreDriverLib.Main;
 using Xunit;
 using ZenteVel;
+using ZenteVel.Culture;
 using ZenteVel.Devices;
+using ZenteVel.EventLog;
 using ZenteVel.GeneralUtilities;
 using ZenteVel.Memory;
 using ZenteVel.Package.Manifest;
@@ -152,6 +157,42 @@ namespace Program.Tests
             Assert.Equal(TaskResult.Finished, Await(leaving));
         }
 
+        [Fact]
+        public void EventLogIsReadFromTheUnitRecordByRecordInItsKindsLayout_AStaticTitleShowsItsOwnKeysName()
+        {
+            ConfigSource config = new ConfigSource(XElement.Parse(@"
+<Config Key='GSC_LOG' Version='1.0' MemMapKey='MM'><EventLog Address='512' Count='3' Size='10'>
+  <Record Code='1' Kind='WARNING'>
+    <Field Title='Title' Offset='1' Size='1'><Key Code='7' Key='OVERHEAT'/></Field>
+    <Field Title='Month' Offset='2' Size='1'/><Field Title='Date' Offset='3' Size='1'/>
+    <Field Title='Hour-12Hr' Offset='4' Size='1'/><Field Title='AmPm' Offset='5' Size='1'/><Field Title='Minute' Offset='6' Size='1'/>
+  </Record>
+  <Record Code='2' Kind='J1939'>
+    <Field Title='Month' Offset='1' Size='1'/><Field Title='Date' Offset='2' Size='1'/><Field Title='Hour' Offset='3' Size='1'/><Field Title='Minute' Offset='4' Size='1'/>
+    <Field Title='J1939-SPN' Offset='5' Size='3'/><Field Title='J1939-FMI' Offset='8' Size='1'/><Field Title='J1939-OC' Offset='9' Size='1'/>
+  </Record>
+</EventLog></Config>"));
+            Plug("GSC-EVENTS");
+            DeviceBuffer.Init();
+            DeviceIdent device = Listed().DeviceIdent;
+            // A warning and a J1939 record; the third stays erased (0xFF), a kind no Record has.
+            byte[] records = { 1, 7, 3, 14, 3, 1, 5, 0, 0, 0, 2, 3, 14, 15, 5, 0x00, 0xF0, 0x07, 1, 3 };
+            Assert.Equal(TaskResult.Finished, Run(DeviceEntity.CreateTask(device, ITaskType.In, null), DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(512, records.Length, records)))));
+
+            TaskCompletionSource<EventLogHandler> read = new TaskCompletionSource<EventLogHandler>();
+            TaskGroup group = ConfiguratorTasks.ReadEventLog(config, device, null, read.SetResult);
+            Ui.Post(_ => group.Start(), null);
+            Assert.True(read.Task.Wait(Wait));
+            List<EventLogListItem> items = read.Task.Result.EventLog;
+            Assert.Equal(new[] { "WARNING", "J1939", "Invalid" }, items.Select(i => i.ListTypeCulture));
+
+            EventLogView view = new EventLogView();
+            typeof(EventLogView).GetField("_CultureSrc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, new XmlCultureSource(XElement.Parse(
+                "<Culture><Text Key='WARNING' UserName='Warning'/><Text Key='OVERHEAT' UserName='Engine overheat'/><Text Key='J1939' UserName='Engine fault'/></Culture>")));
+            Assert.Equal("Warning - Engine overheat\nMarch 14  3:05 PM", new EventLogItemView(view, items[0], 1).Body);
+            Assert.Equal("Engine fault - \nMarch 14  15:05\nSPN 520192 FMI 1 OC 3", new J1939ItemView(view, items[1], 2).Body);
+        }
+
         private static void Packages(bool WithConfig)
         {
             ConfigManifestMng packages = new ConfigManifestMng();
@@ -188,7 +229,7 @@ namespace Program.Tests
             return entity;
         }
 
-        private static Task<TaskResult> Start(ITask task)
+        private static Task<TaskResult> Start(ITask task, ITask Source = null)
         {
             TaskCompletionSource<TaskResult> done = new TaskCompletionSource<TaskResult>();
             task.Update += (s, e) =>
@@ -198,7 +239,7 @@ namespace Program.Tests
                     done.TrySetResult(task.TaskStatus());
                 }
             };
-            Ui.Post(_ => task.Start(null, CancellationToken.None), null);
+            Ui.Post(_ => task.Start(Source, CancellationToken.None), null);
             return done.Task;
         }
 
@@ -208,9 +249,9 @@ namespace Program.Tests
             return finished.Result;
         }
 
-        private static TaskResult Run(ITask task)
+        private static TaskResult Run(ITask task, ITask Source = null)
         {
-            return Await(Start(task));
+            return Await(Start(task, Source));
         }
 
         private static T OnUi<T>(Func<T> work)

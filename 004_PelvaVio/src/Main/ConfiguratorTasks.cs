@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
@@ -10,8 +11,10 @@ using PelvaVio.GUI.ViewModels.TaskNotification;
 using PelvaVio.Library;
 using PelvaVio.Library.IO;
 using PelvaVio.Main.Entity;
+using PelvaVio.Main.EventLog;
 using PelvaVio.Main.Programmer;
 using PelvaVio.Main.Tasks;
+using PelvaVio.UiCore;
 using PelvaVio.UiCore.ConfigMng;
 using ZenteVel;
 using ZenteVel.ConfigMng;
@@ -121,6 +124,37 @@ namespace PelvaVio.Main
             group.AddTask(DeviceEntity.CreateTask(Device, ITaskType.In, null), null);
             TasksNotification.Add(group);
             group.Start();
+        }
+
+        /// <summary>
+        /// After the password check, reads the device's event log as the configuration lays it out
+        /// and opens it in a tab.
+        /// </summary>
+        public static void ViewEventLog(ConfigSource Config, DeviceIdent Device)
+        {
+            TaskGroup group = ReadEventLog(Config, Device, Authenticator, Handler => EventLogView.ViewTask.Create(Handler, Device).Start(null, CancellationToken.None));
+            TasksNotification.Add(group);
+            group.Start();
+        }
+
+        /// <summary>
+        /// The password check, then the read of the memory that holds the event log; Read gets the
+        /// records once read. Returned unstarted.
+        /// </summary>
+        internal static TaskGroup ReadEventLog(ConfigSource Config, DeviceIdent Device, PasswordAuthenticator Authentication, Action<EventLogHandler> Read)
+        {
+            ITask memory = DeviceEntity.CreateTask(Device, ITaskType.Out, EventLogHandler.Records(Config));
+            TaskGroup group = new TaskGroup(new List<DeviceIdent> { Device });
+            group.AddTask(new PasswordTask(Device, Authentication), null);
+            group.AddTask(memory, null);
+            group.Finished += (s, e) =>
+            {
+                if (memory.TaskStatus() == TaskResult.Finished)
+                {
+                    Read(EventLogHandler.Read(Config, ((ITaskData)memory).GetOutputDs()));
+                }
+            };
+            return group;
         }
 
         /// <summary>

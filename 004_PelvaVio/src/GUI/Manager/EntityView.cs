@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PelvaVio.Main;
 using PelvaVio.Main.Entity;
 using PelvaVio.UiCore;
 using PelvaVio.UiCore.ConfigMng;
@@ -25,6 +26,7 @@ namespace PelvaVio.GUI.Manager
             _Name = Name;
             CClose = new Command(Close);
             CDataLogging = new Command(() => DataLoggingView.Create(LinkedDeviceId), false);
+            CEventLog = new Command(() => ConfiguratorTasks.ViewEventLog(ConfigSource.GetConfig(Host.ConfigInfo.Key), LinkedDeviceId), false);
 
             _Devices = new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Host.ConfigInfo.DeviceKeys));
             _Devices.DeviceSelAllowed = DeviceSelectionStates.Ready;
@@ -79,6 +81,12 @@ namespace PelvaVio.GUI.Manager
         public LoadFactoryDefaults FactoryDefaults { get; }
 
         /// <summary>
+        /// Opens the linked device's event history in a tab; enabled while linked when the
+        /// configuration has an event log.
+        /// </summary>
+        public Command CEventLog { get; }
+
+        /// <summary>
         /// Raised when a link is made where there was none, or lost.
         /// </summary>
         public event EventHandler<LinkAvailabilityEventArgs> LinkAvailability;
@@ -99,6 +107,7 @@ namespace PelvaVio.GUI.Manager
             {
                 NotifyPropertyChanged("IsDeviceAvailable");
                 CDataLogging.CanExecute = link != null;
+                CEventLog.CanExecute = link != null && ConfigSource.GetConfig(Host.ConfigInfo.Key).GetEventLogXml() != null;
                 LinkAvailability?.Invoke(this, new LinkAvailabilityEventArgs(link != null));
             }
         }
