@@ -29,6 +29,7 @@ namespace PelvaVio.GUI.Manager
             CSave = new Command(Save);
             CWrite = new Command(() => ConfiguratorTasks.ProgramAndWriteSettings(LinkedDeviceId, null, LinkedDeviceId, null, new List<Settings> { Host.GetSettings() }, null).Start(), false);
             CRead = new Command(() => ConfiguratorTasks.ReadIntoHost(Host, LinkedDeviceId).Start(), false);
+            CEventLog = new Command(() => ConfiguratorTasks.ViewEventLog(ConfigSource.GetConfig(Host.ConfigInfo.Key), LinkedDeviceId), false);
 
             _Devices = new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Host.ConfigInfo.DeviceKeys));
             _Devices.DeviceSelAllowed = DeviceSelectionStates.Ready;
@@ -99,6 +100,12 @@ namespace PelvaVio.GUI.Manager
         public Command CRead { get; }
 
         /// <summary>
+        /// Opens the linked device's event history in a tab; enabled while linked when the
+        /// configuration has an event log.
+        /// </summary>
+        public Command CEventLog { get; }
+
+        /// <summary>
         /// Raised when a link is made where there was none, or lost.
         /// </summary>
         public event EventHandler<LinkAvailabilityEventArgs> LinkAvailability;
@@ -121,6 +128,7 @@ namespace PelvaVio.GUI.Manager
                 CDataLogging.CanExecute = link != null;
                 CWrite.CanExecute = link != null;
                 CRead.CanExecute = link != null;
+                CEventLog.CanExecute = link != null && ConfigSource.GetConfig(Host.ConfigInfo.Key).GetEventLogXml() != null;
                 LinkAvailability?.Invoke(this, new LinkAvailabilityEventArgs(link != null));
             }
         }
