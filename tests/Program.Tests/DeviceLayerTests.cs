@@ -224,7 +224,7 @@ namespace Program.Tests
             Assert.Equal(TaskResult.Finished, Run(DeviceEntity.CreateTask(device, ITaskType.In, null), DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(512, records.Length, records)))));
 
             TaskCompletionSource<EventLogHandler> read = new TaskCompletionSource<EventLogHandler>();
-            TaskGroup group = ConfiguratorTasks.ReadEventLog(config, device, null, read.SetResult);
+            TaskGroup group = ConfiguratorTasks.ReadEventLog(config, device, read.SetResult);
             Ui.Post(_ => group.Start(), null);
             Assert.True(read.Task.Wait(Wait));
             List<EventLogListItem> items = read.Task.Result.EventLog;

@@ -155,17 +155,7 @@ namespace PelvaVio.Main
         /// </summary>
         public static TaskGroup ReadIntoHost(ConfigUiHost Host, DeviceIdent Device)
         {
-            ITask read = DeviceEntity.CreateReadTask(Device, Host.ConfigInfo);
-            TaskGroup group = new TaskGroup(new List<DeviceIdent> { Device });
-            group.AddTask(new PasswordTask(Device, Authenticator), null);
-            group.AddTask(read, null);
-            group.Finished += (s, e) =>
-            {
-                if (read.TaskStatus() == TaskResult.Finished)
-                {
-                    Host.Update(((ITaskData)read).GetOutputDs());
-                }
-            };
+            TaskGroup group = ReadAfterPassword(Device, DeviceEntity.CreateReadTask(Device, Host.ConfigInfo), Host.Update);
             TasksNotification.Add(group);
             return group;
         }
@@ -176,7 +166,7 @@ namespace PelvaVio.Main
         /// </summary>
         public static void ViewEventLog(ConfigSource Config, DeviceIdent Device)
         {
-            TaskGroup group = ReadEventLog(Config, Device, Authenticator, Handler => EventLogView.ViewTask.Create(Handler, Device).Start(null, CancellationToken.None));
+            TaskGroup group = ReadEventLog(Config, Device, Handler => EventLogView.ViewTask.Create(Handler, Device).Start(null, CancellationToken.None));
             TasksNotification.Add(group);
             group.Start();
         }
@@ -185,17 +175,25 @@ namespace PelvaVio.Main
         /// The password check, then the read of the memory that holds the event log; Read gets the
         /// records once read. Returned unstarted.
         /// </summary>
-        internal static TaskGroup ReadEventLog(ConfigSource Config, DeviceIdent Device, PasswordAuthenticator Authentication, Action<EventLogHandler> Read)
+        internal static TaskGroup ReadEventLog(ConfigSource Config, DeviceIdent Device, Action<EventLogHandler> Read)
         {
-            ITask memory = DeviceEntity.CreateTask(Device, ITaskType.Out, EventLogHandler.Records(Config));
+            return ReadAfterPassword(Device, DeviceEntity.CreateTask(Device, ITaskType.Out, EventLogHandler.Records(Config)), Memory => Read(EventLogHandler.Read(Config, Memory)));
+        }
+
+        /// <summary>
+        /// The password check of Device, then Read; Done gets the memory read once the group ends,
+        /// only when Read has finished. Returned unstarted.
+        /// </summary>
+        private static TaskGroup ReadAfterPassword(DeviceIdent Device, ITask Read, Action<Mem> Done)
+        {
             TaskGroup group = new TaskGroup(new List<DeviceIdent> { Device });
-            group.AddTask(new PasswordTask(Device, Authentication), null);
-            group.AddTask(memory, null);
+            group.AddTask(new PasswordTask(Device, Authenticator), null);
+            group.AddTask(Read, null);
             group.Finished += (s, e) =>
             {
-                if (memory.TaskStatus() == TaskResult.Finished)
+                if (Read.TaskStatus() == TaskResult.Finished)
                 {
-                    Read(EventLogHandler.Read(Config, ((ITaskData)memory).GetOutputDs()));
+                    Done(((ITaskData)Read).GetOutputDs());
                 }
             };
             return group;
