@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -9,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using PelvaVio.GUI.Manager;
-using PelvaVio.Library.IO;
 using PelvaVio.Main;
 using PelvaVio.Main.Entity;
 using PelvaVio.Main.EventLog;
@@ -26,7 +24,6 @@ using ZenteVel.EventLog;
 using ZenteVel.GeneralUtilities;
 using ZenteVel.Memory;
 using ZenteVel.Package.Manifest;
-using ZenteVel.Setting;
 using ZenteVel.Tasks;
 using ZenteVel.Units;
 
@@ -49,9 +46,7 @@ namespace Program.Tests
   <SettingMenuHooks><Password Key='Password'/></SettingMenuHooks>
   <Key Key='Level'>
     <Displays><Display Index='0' CanStore='True' RWType='WRITEABLE' Format='0' EnabledDefaultValue='42'><MmiEntry Min='0' Max='1000'/></Display></Displays>
-    <MemoryMaps><MemoryMap Index='0'><Mem Address='256' NumOfBytes='2'/>
-      <Checksum><TgChecksum><Location><Mem Address='258' NumOfBytes='1'/></Location><Data><Mem Address='256' NumOfBytes='2'/></Data></TgChecksum></Checksum>
-    </MemoryMap></MemoryMaps>
+    <MemoryMaps><MemoryMap Index='0'><Mem Address='256' NumOfBytes='2'/></MemoryMap></MemoryMaps>
   </Key>
 </Config>";
 
@@ -59,8 +54,6 @@ namespace Program.Tests
         private static readonly UiThread Ui = new UiThread();
         // Held so the weak-reference buffer of ConfigSource keeps the configuration.
         private readonly ConfigSource _Config = new ConfigSource(XElement.Parse(Config));
-        // The same with Level past the end of the unit's memory, whose read the unit refuses.
-        private readonly ConfigSource _FarConfig = new ConfigSource(XElement.Parse(Config.Replace("GSC_CFG", "GSC_FAR").Replace("'256'", "'16383'")));
         private readonly List<string> _Serials = new List<string>();
 
         [DllImport("ftd2xx")]
@@ -68,9 +61,6 @@ namespace Program.Tests
 
         [DllImport("ftd2xx")]
         private static extern void simRemoveUnit(string serial);
-
-        [DllImport("ftd2xx")]
-        private static extern int simResets(string serial);
 
         public DeviceLayerTests()
         {
@@ -168,40 +158,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TabSettingsAreSavedWithTheirImage_WrittenIntoTheUnitAndReset_ReadBackUnlessTheUnitRefuses()
-        {
-            Plug("GSC-E4");
-            DeviceBuffer.Init();
-            DeviceIdent device = Listed().DeviceIdent;
-            ConfigUiHost host = ConfigUiHostFactory.Create("GSC_CFG");
-            SettingNumber level = (SettingNumber)host.FindControl("Level");
-            level.UserValue = "7";
-            string path = Path.Combine(Path.GetTempPath(), "DeviceLayerTests-" + Guid.NewGuid().ToString("N") + ".image");
-
-            Run(ConfiguratorTasks.SaveImage(host, path));
-            SettingsPackageIo saved = new SettingsPackageIo(new MemoryStream(File.ReadAllBytes(path)));
-            File.Delete(path);
-            Assert.Equal("7", saved.GetMainSettings()["Level"]["Value"]);
-            // Level 7, and its checksum 0x100 - 7.
-            Assert.Equal(new byte[] { 7, 0, 0xF9 }, DataSegment.GetBytes(saved.GetDataDump().GetSectionData(), 256, 3));
-
-            Run(ConfiguratorTasks.ProgramAndWriteSettings(device, null, device, null, new List<Settings> { host.GetSettings() }, null));
-            ITask read = DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(256, 3)));
-            Assert.Equal(TaskResult.Finished, Run(read));
-            Assert.Equal(new byte[] { 7, 0, 0xF9 }, DataSegment.GetBytes(((ITaskData)read).GetOutputDs().GetSectionData(), 256, 3));
-            Assert.Equal(1, simResets("GSC-E4"));
-
-            level.UserValue = "9";
-            Run(ConfiguratorTasks.ReadIntoHost(host, device));
-            Assert.Equal(7, level.Value);
-            ConfigUiHost far = ConfigUiHostFactory.Create("GSC_FAR");
-            SettingNumber farLevel = (SettingNumber)far.FindControl("Level");
-            farLevel.UserValue = "9";
-            Run(ConfiguratorTasks.ReadIntoHost(far, device));
-            Assert.Equal(9, farLevel.Value);
-        }
-
-        [Fact]
         public void EventLogIsReadFromTheUnitRecordByRecordInItsKindsLayout_AStaticTitleShowsItsOwnKeysName()
         {
             ConfigSource config = new ConfigSource(XElement.Parse(@"
@@ -296,14 +252,6 @@ namespace Program.Tests
         private static TaskResult Run(ITask task, ITask Source = null)
         {
             return Await(Start(task, Source));
-        }
-
-        private static void Run(TaskGroup Group)
-        {
-            TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
-            Group.Finished += (s, e) => done.TrySetResult(true);
-            Ui.Post(_ => Group.Start(), null);
-            Assert.True(done.Task.Wait(Wait));
         }
 
         private static T OnUi<T>(Func<T> work)

@@ -24,8 +24,8 @@ using ZenteVel.Units;
 namespace Program.Tests
 {
     /// <summary>
-    /// The program's switches, and quick programming's chain into the D2XX stand-in's simulated
-    /// units (USB 0403:6001, serial 1212079) through the device layer. The device list and the
+    /// The program's switches, and the settings tab's image file, written by quick programming's
+    /// chain into the D2XX stand-in's simulated units and read back (USB 0403:6001, serial 1212079) through the device layer. The device list and the
     /// units are shared with DeviceLayerTests, so these run in its collection.
     /// </summary>
     [Collection("DeviceLayerTests")]
@@ -79,27 +79,32 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PackageSettingsAreWrittenIntoTheUnitWithTheirChecksumAndTheUnitIsReset()
+        public void TabSettingsAreSavedWithTheirImage_WrittenIntoTheUnitWithTheirChecksumAndTheUnitIsReset_ThenReadBack()
         {
             DeviceIdent unit = Plug("GSC-S1");
 
             Assert.True(Program(unit, "NEAR_CFG"));
+            SettingsPackageIo saved = new SettingsPackageIo(new MemoryStream(File.ReadAllBytes(_Image)));
+            Assert.Equal("7", saved.GetMainSettings()["Level"]["Value"]);
+            Assert.Equal(new byte[] { 7, 0, 0xF9 }, DataSegment.GetBytes(saved.GetDataDump().GetSectionData(), 0x100, 3));
 
             ITask read = DeviceEntity.CreateTask(unit, ITaskType.Out, new Mem(new DataSegment(0x100, 3)));
             Assert.True(Finished(read).Wait(20000));
             // Level 7, and its checksum 0x100 - 7.
             Assert.Equal(new byte[] { 7, 0, 0xF9 }, DataSegment.GetBytes(((ITaskData)read).GetOutputDs().GetSectionData(), 0x100, 3));
             Assert.Equal(1, simResets("GSC-S1"));
+            Assert.Equal(7, ReadInto(unit, "NEAR_CFG"));
         }
 
         [Fact]
-        public void AWriteTheUnitRefusesEndsTheChainWithoutReset()
+        public void AWriteTheUnitRefusesEndsTheChainWithoutReset_ARefusedReadLeavesTheHostsValue()
         {
             DeviceIdent unit = Plug("GSC-S2");
 
             Assert.True(Program(unit, "FAR_CFG"));
 
             Assert.Equal(0, simResets("GSC-S2"));
+            Assert.Equal(9, ReadInto(unit, "FAR_CFG"));
         }
 
         private static ConfigSource Config(string Key, int Address)
@@ -129,24 +134,35 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// Runs quick programming's chain for a package whose settings set Level to 7; true when
-        /// it has finished.
+        /// Saves a tab's settings, with Level set to 7, as the image file, then runs quick
+        /// programming's chain for that file; true when it has finished.
         /// </summary>
         private bool Program(DeviceIdent Unit, string ConfigKey)
         {
             ConfigUiHost host = ConfigUiHostFactory.Create(ConfigKey);
             ((SettingNumber)host.FindControl("Level")).UserValue = "7";
-            MemoryStream xml = new MemoryStream();
-            host.GetSettings().Save(xml);
-            xml.Position = 0;
-            SettingsPackageIo pack = new SettingsPackageIo();
-            pack.AddMainSettings(xml);
-            File.WriteAllBytes(_Image, pack.GetPackage().ToArray());
+            Assert.True(Finished(ConfiguratorTasks.SaveImage(host, _Image)));
 
-            TaskGroup group = ConfiguratorTasks.ProgramAndWriteSettings(Unit, DeviceEntity.GetDeviceEntity2(Unit).FirmwareVersion2, Unit, null, new SettingsPackageIo(_Image).GetAllSettingsOc(), new RebootDeviceInDfuView());
+            return Finished(ConfiguratorTasks.ProgramAndWriteSettings(Unit, DeviceEntity.GetDeviceEntity2(Unit).FirmwareVersion2, Unit, null, new SettingsPackageIo(_Image).GetAllSettingsOc(), new RebootDeviceInDfuView()));
+        }
+
+        /// <summary>
+        /// Reads the unit into a tab's settings whose Level is 9; the Level it shows then.
+        /// </summary>
+        private static decimal ReadInto(DeviceIdent Unit, string ConfigKey)
+        {
+            ConfigUiHost host = ConfigUiHostFactory.Create(ConfigKey);
+            SettingNumber level = (SettingNumber)host.FindControl("Level");
+            level.UserValue = "9";
+            Assert.True(Finished(ConfiguratorTasks.ReadIntoHost(host, Unit)));
+            return level.Value;
+        }
+
+        private static bool Finished(TaskGroup Group)
+        {
             TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
-            group.Finished += (s, e) => done.TrySetResult(true);
-            group.Start();
+            Group.Finished += (s, e) => done.TrySetResult(true);
+            Group.Start();
             return done.Task.Wait(20000);
         }
 
