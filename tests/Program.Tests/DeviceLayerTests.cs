@@ -45,7 +45,7 @@ namespace Program.Tests
   <Groups><SettingGroupUiItem Key='Main'><SettingNumber Key='Level'/></SettingGroupUiItem></Groups>
   <SettingMenuHooks><Password Key='Password'/></SettingMenuHooks>
   <Key Key='Level'>
-    <Displays><Display Index='0' CanStore='True' RWType='WRITEABLE' Format='0' EnabledDefaultValue='42'><MmiEntry Min='0' Max='1000'/></Display></Displays>
+    <Displays><Display Index='0' CanStore='True' RWType='WRITEABLE' Format='0' EnabledDefaultValue='42' InternalUnits='kPa'><MmiEntry Min='0' Max='1000'/></Display></Displays>
     <MemoryMaps><MemoryMap Index='0'><Mem Address='256' NumOfBytes='2'/></MemoryMap></MemoryMaps>
   </Key>
 </Config>";
@@ -61,6 +61,9 @@ namespace Program.Tests
 
         [DllImport("ftd2xx")]
         private static extern void simRemoveUnit(string serial);
+
+        [DllImport("ftd2xx")]
+        private static extern int simRefusals(string serial);
 
         public DeviceLayerTests()
         {
@@ -191,6 +194,33 @@ namespace Program.Tests
                 "<Culture><Text Key='WARNING' UserName='Warning'/><Text Key='OVERHEAT' UserName='Engine overheat'/><Text Key='J1939' UserName='Engine fault'/></Culture>")));
             Assert.Equal("Warning - Engine overheat\nMarch 14  3:05 PM", new EventLogItemView(view, items[0], 1).Body);
             Assert.Equal("Engine fault - \nMarch 14  15:05\nSPN 520192 FMI 1 OC 3", new J1939ItemView(view, items[1], 2).Body);
+        }
+
+        [Fact]
+        public void LiveDataIsTheNewestReadingOfTheUnitsSettings_ReadingsFollowItsMemory_AFailedReadKeepsTheLastText()
+        {
+            Plug("GSC-LIVE");
+            DeviceBuffer.Init();
+            DeviceIdent device = Listed().DeviceIdent;
+            WriteLevel(device, 312);
+            // The first ask starts the first reading.
+            Assert.Null(OnUi(() => DeviceEntity.GetData(device)));
+            Assert.True(SpinWait.SpinUntil(() => OnUi(() => DeviceEntity.GetData(device)) == "Level: 312 kPa", Wait));
+
+            WriteLevel(device, 500);
+            Assert.True(SpinWait.SpinUntil(() => OnUi(() => DeviceEntity.GetData(device)) == "Level: 500 kPa", Wait));
+
+            // A configuration whose setting lies past the unit's memory: the unit refuses its reads.
+            ConfigSource beyond = new ConfigSource(XElement.Parse(Config.Replace("Address='256'", "Address='16383'")));
+            int refused = simRefusals("GSC-LIVE");
+            Assert.False(SpinWait.SpinUntil(() => OnUi(() => DeviceEntity.GetData(device)) != "Level: 500 kPa", 3000));
+            Assert.True(simRefusals("GSC-LIVE") > refused);
+            GC.KeepAlive(beyond);
+        }
+
+        private static void WriteLevel(DeviceIdent device, int level)
+        {
+            Assert.Equal(TaskResult.Finished, Run(DeviceEntity.CreateTask(device, ITaskType.In, null), DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(256, 2, new[] { (byte)level, (byte)(level >> 8) })))));
         }
 
         private static void Packages(bool WithConfig)

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml.Linq;
 using customizerLib;
 using PelvaVio.UiCore;
+using PelvaVio.UiCore.ConfigMng;
 using RapidCoreDriver.Device;
 using RapidCoreDriverLib.Main;
 using ZenteVel.ConfigMng;
@@ -33,6 +36,7 @@ namespace PelvaVio.Main.Entity
         private readonly string _Key;
         private readonly DataMonSource _DataMon = new DataMonSource(1, new ProDataMonCultureFactory());
         private sDeviceInfo.DeviceStateEnum _State;
+        private ITask _Reading;
 
         internal DeviceEntity(sDeviceInfo Info)
         {
@@ -133,11 +137,44 @@ namespace PelvaVio.Main.Entity
         }
 
         /// <summary>
-        /// The device's data monitor as text; null before it has data.
+        /// The device's newest reading as text; null before it has one. Starts the next reading
+        /// when none is running.
         /// </summary>
         public static string GetData(DeviceIdent Device)
         {
-            return DeviceList.Find(Device)?._DataMon.GetViewAsString();
+            DeviceEntity entity = DeviceList.Find(Device);
+            entity?.StartReading();
+            return entity?._DataMon.GetViewAsString();
+        }
+
+        /// <summary>
+        /// Reads the settings of the device's configuration into a host of it; once read, each
+        /// setting's value (and unit) is a line of the frame added. A failed read adds none.
+        /// </summary>
+        private void StartReading()
+        {
+            ConfigUiHost host = _Reading == null ? ConfigUiHostFactory.Create(_ConfigKey) : null;
+            if (host == null)
+            {
+                return;
+            }
+
+            ITask read = _Reading = CreateReadTask(DeviceIdent, host.ConfigInfo);
+            read.Update += (s, e) =>
+            {
+                if (e.Reason != TaskUpdateType.Finished)
+                {
+                    return;
+                }
+                _Reading = null;
+                if (read.TaskStatus() == TaskResult.Finished)
+                {
+                    host.Update(((ITaskData)read).GetOutputDs());
+                    _DataMon.Add(new DataFrame(host.GetSettings().Data.Where(d => d.Value != null && d.Value.ContainsKey("Value"))
+                        .Select(d => (d.Key + ": " + d.Value["Value"] + " " + d.Value.GetValueOrDefault("Unit")).TrimEnd())));
+                }
+            };
+            read.Start(null, CancellationToken.None);
         }
 
         public static string GetDeviceTypeUserName(int DeviceId)
