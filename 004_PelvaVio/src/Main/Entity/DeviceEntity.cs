@@ -171,7 +171,7 @@ namespace PelvaVio.Main.Entity
                 {
                     host.Update(((ITaskData)read).GetOutputDs());
                     _DataMon.Add(new DataFrame(host.GetSettings().Data.Where(d => d.Value != null && d.Value.ContainsKey("Value"))
-                        .Select(d => (d.Key + ": " + d.Value["Value"] + " " + d.Value.GetValueOrDefault("Unit")).TrimEnd())));
+                        .Select(d => d.Key + ": " + d.Value["Value"] + (string.IsNullOrEmpty(d.Value.GetValueOrDefault("Unit")) ? "" : " " + d.Value["Unit"]))));
                 }
             };
             read.Start(null, CancellationToken.None);
