@@ -180,7 +180,7 @@ namespace Program.Tests
             DeviceIdent device = Listed().DeviceIdent;
             // A warning and a J1939 record; the third stays erased (0xFF), a kind no Record has.
             byte[] records = { 1, 7, 3, 14, 3, 1, 5, 0, 0, 0, 2, 3, 14, 15, 5, 0x00, 0xF0, 0x07, 1, 3 };
-            Assert.Equal(TaskResult.Finished, Run(DeviceEntity.CreateTask(device, ITaskType.In, null), DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(512, records.Length, records)))));
+            WriteUnit(device, 512, records);
 
             TaskCompletionSource<EventLogHandler> read = new TaskCompletionSource<EventLogHandler>();
             TaskGroup group = ConfiguratorTasks.ReadEventLog(config, device, read.SetResult);
@@ -202,12 +202,12 @@ namespace Program.Tests
             Plug("GSC-LIVE");
             DeviceBuffer.Init();
             DeviceIdent device = Listed().DeviceIdent;
-            WriteLevel(device, 312);
+            WriteUnit(device, 256, BitConverter.GetBytes((ushort)312));
             // The first ask starts the first reading.
             Assert.Null(OnUi(() => DeviceEntity.GetData(device)));
             Assert.True(SpinWait.SpinUntil(() => OnUi(() => DeviceEntity.GetData(device)) == "Level: 312 kPa", Wait));
 
-            WriteLevel(device, 500);
+            WriteUnit(device, 256, BitConverter.GetBytes((ushort)500));
             Assert.True(SpinWait.SpinUntil(() => OnUi(() => DeviceEntity.GetData(device)) == "Level: 500 kPa", Wait));
 
             // A configuration whose setting lies past the unit's memory: the unit refuses its reads.
@@ -218,9 +218,12 @@ namespace Program.Tests
             GC.KeepAlive(beyond);
         }
 
-        private static void WriteLevel(DeviceIdent device, int level)
+        /// <summary>
+        /// Writes the bytes into the unit's memory from the address.
+        /// </summary>
+        private static void WriteUnit(DeviceIdent device, int address, byte[] bytes)
         {
-            Assert.Equal(TaskResult.Finished, Run(DeviceEntity.CreateTask(device, ITaskType.In, null), DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(256, 2, new[] { (byte)level, (byte)(level >> 8) })))));
+            Assert.Equal(TaskResult.Finished, Run(DeviceEntity.CreateTask(device, ITaskType.In, null), DeviceEntity.CreateTask(device, ITaskType.Out, new Mem(new DataSegment(address, bytes.Length, bytes)))));
         }
 
         private static void Packages(bool WithConfig)
