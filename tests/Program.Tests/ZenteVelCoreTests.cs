@@ -70,7 +70,7 @@ namespace Program.Tests
             Assert.Equal(0x7D, new TgChecksum(1, 0, null, null).CalculateChecksum(new byte[] { 0x41, 0x42 }));
             Assert.Equal(0xBDBF, new TgChecksum(2, 0, null, null).CalculateChecksum(new byte[] { 0x41, 0x42 }));
             Assert.Equal(0x7D, new GSC400Checksum(null).CalculateChecksum(new byte[] { 0x41, 0x42 }));
-            Assert.Equal(256, new GSC400Checksum(null).CalculateChecksum(new byte[] { 0x80, 0x80 }));
+            Assert.Equal(0, new GSC400Checksum(null).CalculateChecksum(new byte[] { 0x80, 0x80 }));
 
             List<sMem> data = new List<sMem> { new sMem { Address = 0, NumOfBytes = 2 } };
             List<sMem> location = new List<sMem> { new sMem { Address = 2, NumOfBytes = 1 } };

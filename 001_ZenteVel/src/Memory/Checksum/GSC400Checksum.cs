@@ -41,8 +41,9 @@ namespace ZenteVel.Memory.Checksum
             }
 
             long lngchecksum;
-            // calculate the two's complement of the 8 bits LSB of the sum of all data words
-            lngchecksum = ((intchk % 256) ^ 255) + 1;
+            // calculate the two's complement of the 8 bits LSB of the sum of all data words, kept
+            // to one byte so a sum whose low byte is 0 gives 0
+            lngchecksum = (((intchk % 256) ^ 255) + 1) & 255;
 
             return lngchecksum;
         }
