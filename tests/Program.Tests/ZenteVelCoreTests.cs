@@ -62,6 +62,10 @@ namespace Program.Tests
             // A bad checksum ends reading: the records after it are not read.
             string bad = ":0300300002337A1F" + Environment.NewLine + ":0400000001020304F2";
             Assert.Empty(new hex().ConvertFrom(new MemoryStream(Encoding.ASCII.GetBytes(bad))));
+
+            // A start linear address record holds no data: the same segments are read.
+            string start = ":0400000508000000EF" + Environment.NewLine + text;
+            Assert.Equal(new[] { 0x30, 0x10000 }, new hex().ConvertFrom(new MemoryStream(Encoding.ASCII.GetBytes(start))).Select(s => s.StartAddress));
         }
 
         [Fact]

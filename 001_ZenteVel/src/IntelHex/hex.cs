@@ -132,6 +132,12 @@ namespace ZenteVel.IntelHex
                 return this.ExtractRecord(Str);
             }
 
+            // Start segment (03) and start linear (05) address records hold no memory data.
+            if (s.Substring(7, 2) == "03" || s.Substring(7, 2) == "05")
+            {
+                return this.ExtractRecord(Str);
+            }
+
             DataSegment datum = new DataSegment();
             datum.StartAddress = _UpperAddress + Convert.ToInt32(s.Substring(3, 4), 16); //Starting Address
             datum.Length = Convert.ToInt32(s.Substring(1, 2), 16);
