@@ -241,6 +241,11 @@ namespace Program.Tests
             Assert.Equal(TaskResult.Error, create.TaskStatus());
             Assert.Equal(9010, create.GetError);
             Assert.Equal(TaskResult.NotStarted, last.TaskStatus());
+
+            // Without a previous task that holds data, the task ends in error 9000.
+            CreateDumpFileTask alone = new CreateDumpFileTask(new FileIO(null), new MemoryPackage(null));
+            alone.Start(null, CancellationToken.None);
+            Assert.Equal(new object[] { TaskResult.Error, 9000 }, new object[] { alone.TaskStatus(), alone.GetError });
         }
 
         [Fact]
