@@ -107,6 +107,16 @@ namespace Program.Tests
             Assert.Equal(172.369, factory.Table.YValues[1], 3);
             Assert.False(factory.CreateData(factory.SenderName, record[2]));
             Assert.Equal(record, factory.SenderData);
+
+            // A spec for the user's unit as well: the stored values still use the stored unit's.
+            SenderYValSpecs specs = new SenderYValSpecs(new Dictionary<string, List<RoYValSpec>>
+            {
+                { "Pressure", new List<RoYValSpec> { new RoYValSpec("PSI", 0.1, 0, 0, 200), new RoYValSpec("kPa", 1, 0, 0, 1379) } }
+            });
+            TgSenderFactory withKpa = new TgSenderFactory(specs, UnitSystem.US, new FactoryConfig());
+            Assert.False(withKpa.CreateTable(record));
+            Assert.False(withKpa.CreateData(withKpa.SenderName, record[2]));
+            Assert.Equal(record, withKpa.SenderData);
         }
 
         [Fact]

@@ -226,8 +226,9 @@ namespace ZenteVel.Sender.Factory
                 cdata[i + 3] = _Name[i];
             }
 
-            // The spec is looked up by the table's own unit, not by the internal unit system.
-            var yspec = _YvalSpecs.GetYValueSpec(_Table.YUnitType, _Table.YUnit);
+            // The values are converted to the fixed unit for the type below, so the spec is looked
+            // up by that unit, as CreateTable does when reading.
+            var yspec = _YvalSpecs.GetYValueSpec(_Table.YUnitType, rGetEepromYUnit(_Table.YUnitType));
             double[] sbytes = _Table.BaseData;
             for (int i = 0; i < _Table.MAX_TABLE_SIZE; i++)
             {
