@@ -219,8 +219,13 @@ namespace Program.Tests
 
                 SettingText target = new SettingText { Key = "UnitName" };
                 target.Init(null, null, new TextUtil());
+                List<string> changed = new List<string>();
+                target.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
                 target.Update(restored["UnitName"], restored, new UpdateMode(true));
                 Assert.Equal("PUMP 1", target.DisplayValueString);
+                target.MaxLength = 12;
+                target.Update(Encoding.ASCII.GetBytes("TANK"));
+                Assert.Equal(2, changed.Count(p => p == "DisplayValueString"));
                 Assert.Equal(settings.Data["UnitName"], restored.Data["UnitName"]);
                 Assert.True(restored["Empty"].IsEmpty);
                 Assert.Null(restored["Missing"].Dict);

@@ -188,6 +188,7 @@ namespace ZenteVel.ConfigSettings.Settings
             // Replacement runs before truncation so the length limit applies to the final text.
             this._CleanText = ReplaceUnsupportedCharacters(Value);
             this._CleanText = this._MaxLen.Truncate(this._CleanText);
+            this.NotifyPropertyChanged("DisplayValueString");
         }
 
         /// <summary>Update the text display value.</summary>
@@ -200,6 +201,7 @@ namespace ZenteVel.ConfigSettings.Settings
             // For device reads, the user text is the cleaned text, so both match.
             this._UserText = this._CleanText;
             this.NotifyPropertyChanged("UserText");
+            this.NotifyPropertyChanged("DisplayValueString");
         }
 
         /// <summary>Removes any characters that are outside of the ConfigUiCoding Ascii range.</summary>
