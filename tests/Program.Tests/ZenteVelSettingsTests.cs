@@ -43,6 +43,12 @@ namespace Program.Tests
             Assert.False(new DoubleVal(5) == (Val)new IntVal(5));
             Assert.Equal(100, new QuantityVal(212, "F").GetValueAs("C"), 9);
 
+            // Lists of the same keys or codes in another order are one set entry; equality is symmetric.
+            Assert.Single(new HashSet<object> { new KeyVal(new List<string> { "A", "B" }), new KeyVal(new List<string> { "B", "A" }) });
+            Assert.Single(new HashSet<object> { new PermissionCodesVal(new[] { 1, 2 }), new PermissionCodesVal(new[] { 2, 1 }) });
+            KeyVal ab = new KeyVal(new List<string> { "A", "B" });
+            Assert.Equal(new KeyVal("A").Equals(ab), ab.Equals(new KeyVal("A")));
+
             J1939DtcVal dtc = new J1939DtcVal(new byte[] { 0x34, 0x12, 0xA5, 0x83 });
             Assert.Equal(new[] { 332340, 5, 3 }, new[] { dtc.Spn, dtc.Fmi, dtc.Oc });
             Assert.False(new J1939DtcVal(new byte[] { 1, 2, 3 }).IsValid);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ZenteVel.Utility;
 
 namespace ZenteVel.DataHandlers
@@ -53,7 +54,8 @@ namespace ZenteVel.DataHandlers
         public override int GetHashCode()
         {
             var hashCode = base.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(_Value);
+            // Combined without regard to order, as Equals compares the keys in any order.
+            hashCode = hashCode * -1521134295 + _Value.Aggregate(0, (h, k) => h ^ EqualityComparer<string>.Default.GetHashCode(k));
             return hashCode * -1521134295 + ValueType.GetHashCode();
         }
         public bool Equals(KeyVal other)
@@ -61,9 +63,8 @@ namespace ZenteVel.DataHandlers
             if (other is null)
                 return false;
 
-            // Left to ListSearch.ContainsAll with this list first, so a.Equals(b) and b.Equals(a)
-            // pass the lists in opposite order.
-            return ListSearch.ContainsAll(_Value, other.Value);
+            // Equal when both hold the same keys, in any order, so a.Equals(b) is b.Equals(a).
+            return ListSearch.IsEqual(_Value, other.Value);
         }
 
         public bool EqualToAny(Val desiredItems)

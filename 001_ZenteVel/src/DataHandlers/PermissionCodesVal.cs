@@ -45,7 +45,8 @@ namespace ZenteVel.DataHandlers
         public override int GetHashCode()
         {
             var hashCode = base.GetHashCode();
-            hashCode = hashCode * 152113 + EqualityComparer<ReadOnlyCollection<int>>.Default.GetHashCode(_Value);
+            // Combined without regard to order, as Equals compares the codes in any order.
+            hashCode = hashCode * 152113 + _Value.Aggregate(0, (h, c) => h ^ c.GetHashCode());
             return hashCode * 152113 + ValueType.GetHashCode();
         }
         public bool Equals(PermissionCodesVal other)
@@ -53,9 +54,9 @@ namespace ZenteVel.DataHandlers
             if (other is null)
                 return false;
 
-            // Left to ListSearch.ContainsAll with this list first, so the operand order decides
-            // the argument order.
-            return ListSearch.ContainsAll(_Value, other.Value);
+            // Equal when both hold the same codes, in any order, so the operand order does not
+            // matter.
+            return ListSearch.IsEqual(_Value, other.Value);
         }
 
         public bool EqualToAny(Val desiredItems)
