@@ -8,9 +8,14 @@ using Xunit;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.ConfigSettings.Settings.Checksum;
+using ZenteVel.ConfigSettings.Settings.Repeat;
 using ZenteVel.ConfigSettings.Settings.Text;
 using ZenteVel.DataHandlers;
+using ZenteVel.GUI;
+using ZenteVel.Memory;
 using ZenteVel.Memory.Checksum;
+using ZenteVel.Memory.Setting;
 using ZenteVel.Sender.Factory;
 using ZenteVel.Sender.InputType;
 using ZenteVel.Sender.Table;
@@ -260,6 +265,42 @@ namespace Program.Tests
             Assert.Null(invalid.Settings);
         }
 
+        [Fact]
+        public void VerifyChecksumReadsAFourByteStoredChecksum()
+        {
+            List<sMem> location = new List<sMem> { new sMem { Address = 0, NumOfBytes = 4 } };
+            byte[] data = { 1, 0, 0, 0 };
+            Host host = new Host();
+            ChecksumGenerator generator = new ChecksumGenerator();
+            generator.Init(host, null, new Source { Checksum = new TgChecksum(4, 0, location, null) });
+            host.Found = generator;
+            VerifyChecksum verify = new VerifyChecksum();
+            verify.Init(host, null, new Source());
+
+            verify.Update(BitConverter.GetBytes((uint)generator.SetSrc.GetChecksumInfo().CalculateChecksum(data)).Concat(data).ToArray());
+
+            Assert.True(verify.IsChecksumOk);
+        }
+
+        [Fact]
+        public void RepeatGroupAddsAgainAfterAReadOrRestoreWithFewerItems()
+        {
+            SettingRepeatGroup group = new SettingRepeatGroup();
+            group.Init(new Host(), null, new Source());
+            group.TestAdd(new SettingRepeatGroupItem(group, null, 1));
+            group.Update(new byte[1]);
+            Assert.True(group.CAddGroupedSettingsItem.CanExecute);
+
+            group.TestAdd(new SettingRepeatGroupItem(group, null, 1));
+            List<string> changed = new List<string>();
+            group.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            Settings restore = new Settings();
+            restore.AddSetting("Group", new Dictionary<string, string> { { "Key", "Group" }, { "Count", "0" } });
+            group.Update(restore["Group"], restore, new UpdateMode(true));
+            Assert.True(group.CAddGroupedSettingsItem.CanExecute);
+            Assert.Equal(new[] { "GroupSettingsItems" }, changed);
+        }
+
         private static SenderYValSpecs Specs()
         {
             return new SenderYValSpecs(new Dictionary<string, List<RoYValSpec>>
@@ -331,6 +372,39 @@ namespace Program.Tests
             public bool GetCanStore() { return true; }
             public bool GetVisibility() { return true; }
             public RWType GetRwType() { return RWType.WRITEABLE; }
+        }
+
+        /// <summary>Source of a checksum, its check and a one-slot repeat group whose slots read empty.</summary>
+        private class Source : TextUtil, IChecksumGeneratorUtil, IVerifyChecksumUtil, IRepeatGrpUtil, IRepeatGrpFill, IRepeatTypeHandler
+        {
+            public IMemChecksum Checksum;
+            public IMemChecksum GetChecksumInfo() { return Checksum; }
+            public string GetChecksumGeneratorKey() { return "Sum"; }
+            public ICfgUiHostCons CreateHost(IFindControl Parent, int Position) { return null; }
+            public bool ChangeNotification(ICfgUiHostCons Child) { return false; }
+            public int MaxNumberOfItems() { return 1; }
+            public int ItemDataSize() { return 1; }
+            public string GetCompatibilityShimId() { return null; }
+            public List<string> GetBaseSettingsKeys() { return null; }
+            public IRepeatTypeHandler GetSubTypeHandler() { return this; }
+            public IRepeatGrpFill GetFill(IFindControl Parent) { return this; }
+            public void Fill(byte[] Image) { }
+            public bool Check(int Index, byte[] Slot) { return true; }
+            public void OnAddItem(List<int> Used, int Max, UiCulture Ui, Action<List<int>> NewPositions) { }
+            public List<int> OnRemoveItem(List<int> Remaining) { return Remaining; }
+            public List<int> OnReadFromDevice(List<int> Found) { return Found; }
+        }
+
+        private class Host : IConfigUiHost, IFindControl
+        {
+            public ConfigUiItem Found;
+            public UiCulture UiCulture { get { return null; } }
+            public bool IsAdvancedModeActive { get { return false; } }
+            public ICollection<int> ActivePermissionCodes { get { return null; } }
+            public string ThemeId { get { return null; } }
+            public IFindControl GetIFindControl() { return this; }
+            public bool ChangeNotification(ConfigUiItem Item) { return false; }
+            public ConfigUiItem FindControl(string Key) { return Found; }
         }
     }
 }

@@ -341,10 +341,8 @@ namespace ZenteVel.ConfigSettings.Settings
                 ChangeInternalUnitsForItem(item, this._InternalUnitSystem, this._InternalConvertUnits);
                 ChangeUserUnitsForItem(item, this._UserUnitSystem, this._UserConvertUnits);
             }
-            if (this._Items.Count >= this._MaxNumOfItems)
-            {
-                this._CAddGroupedSettingsItem.CanExecute = false;
-            }
+            // Adding stays possible below the maximum, also when the list was full before.
+            this._CAddGroupedSettingsItem.CanExecute = this._Items.Count < this._MaxNumOfItems;
             this.NotifyPropertyChanged("GroupSettingsItems");
         }
 
@@ -386,6 +384,8 @@ namespace ZenteVel.ConfigSettings.Settings
             if (totalKids == 0)
             {
                 //Exit because this group is empty
+                this._CAddGroupedSettingsItem.CanExecute = this._Items.Count < this._MaxNumOfItems;
+                this.NotifyPropertyChanged("GroupSettingsItems");
                 return;
             }
 
@@ -431,11 +431,8 @@ namespace ZenteVel.ConfigSettings.Settings
             //Make the items
             this.GenerateItems(positions, allKids, allCounts, FullSettingsData);
 
-            //Disable adding more items once maximum is reached
-            if (this._Items.Count >= this._MaxNumOfItems)
-            {
-                this._CAddGroupedSettingsItem.CanExecute = false;
-            }
+            //Disable adding more items once maximum is reached, and enable it while below it
+            this._CAddGroupedSettingsItem.CanExecute = this._Items.Count < this._MaxNumOfItems;
 
             this.NotifyPropertyChanged("GroupSettingsItems");
         }

@@ -40,7 +40,7 @@ namespace ZenteVel.Memory.Setting
         private long GetChecksum(byte[] Data, int WordSize)
         {
             long sum = 0;
-            int multiplier = (int)1;
+            long multiplier = 1;
             for (int i = 0; i < WordSize; ++i)
             {
                 sum += Data[i] * multiplier;
