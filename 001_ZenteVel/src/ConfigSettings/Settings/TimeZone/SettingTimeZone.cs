@@ -177,11 +177,12 @@ namespace ZenteVel.ConfigSettings.Settings.TimeZone
             //Find time zone object by iterator because mapping back to IANA is not supported.
             TimeZoneInfo tzMatch = null;
             // The first system zone within 0.1 hours (6 minutes) of the offset wins. The
-            // comparison uses BaseUtcOffset, which excludes daylight saving time.
+            // comparison uses the offset in effect now, daylight saving time included, as
+            // GetLowLevelData sends it.
             foreach (var tz in TimeZoneInfo.GetSystemTimeZones())
             {
                 //Compare with a tolerance for fractional hour offsets
-                if (Math.Abs((tz.BaseUtcOffset.TotalMinutes / 60d) - tzOffsetHours) < 0.1)
+                if (Math.Abs((tz.GetUtcOffset(DateTime.Now).TotalMinutes / 60d) - tzOffsetHours) < 0.1)
                 {
                     tzMatch = tz;
                     break;
