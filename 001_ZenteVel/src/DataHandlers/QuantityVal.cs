@@ -59,10 +59,10 @@ namespace ZenteVel.DataHandlers
         }
         public override int GetHashCode()
         {
+            // Equal quantities can be held in different units, so neither the raw value nor the
+            // unit is hashed.
             var hashCode = -1912271631;
-            hashCode = hashCode * -1521134295 + _value.GetHashCode();
-            hashCode = hashCode * -1521134295 + ValueType.GetHashCode();
-            return hashCode * -1521134295 + _unit.GetHashCode();
+            return hashCode * -1521134295 + ValueType.GetHashCode();
         }
         public bool Equals(QuantityVal other)
         {

@@ -95,8 +95,8 @@ namespace ZenteVel.Package.Manifest
     }
 
     /// <summary>
-    /// The Devices and MemoryMapVersions lists go to the result as the same references, so changes
-    /// through either object show in both.
+    /// The Devices, MemoryMapVersions and MemMapVersionCultureKeys lists go to the result as the
+    /// same references, so changes through either object show in both.
     /// </summary>
     public ConfigXmlInfo Convert()
     {
@@ -108,7 +108,10 @@ namespace ZenteVel.Package.Manifest
         DeviceKeys = Devices,
         MemoryMap = MemoryMapKey,
         MemMapVersions = MemoryMapVersions,
+        ConfigNameCultureKey = ConfigNameCultureKey,
+        ConfigVersionCultureKey = ConfigVersionCultureKey,
         MemMapCultureKey = MemMapCultureKey,
+        MemMapVersionCultureKeys = MemMapVersionCultureKeys,
       };
     }
   }
