@@ -181,8 +181,8 @@ namespace RapidCoreDriver.Device.FtdiUsb
         {
             RcDLog.Logger.LogEvent(LogEventType.Busy, 0, "GSC400FtdiUsbDevice>SendErrorCallback started. Device {0}", DeviceId);
 
-            // The device may have been removed during the 1 s wait.
-            if (this.DeviceInfo.DeviceState == sDeviceInfo.DeviceStateEnum.Removed)
+            // The device may have been removed or terminated during the 1 s wait.
+            if (this.DeviceInfo.DeviceState == sDeviceInfo.DeviceStateEnum.Removed || _Buffer == null)
             {
                 RcDLog.Logger.LogEvent(LogEventType.Busy, 0, "GSC400FtdiUsbDevice>SendErrorCallback. Device was removed.");
                 return;
