@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Formats.Cbor;
 using System.Linq;
+using System.Reflection;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -12,6 +13,7 @@ using customizerDriversLib.Cbor;
 using customizerDriversLib.Entry.Commands;
 using customizerDriversLib.Entry.DeviceConnect;
 using customizerDriversLib.Entry.Metadata;
+using customizerDriversLib.Interop;
 using customizerDriversLib.Protocol;
 using customizerDriversLib.Protocol.Responses;
 using customizerDriversLib.Protocol.Responses.Connections;
@@ -34,6 +36,30 @@ namespace Program.Tests
             // {"cmd": 1(0)}: a tagged value decodes but cannot be represented.
             cbor.Process(new byte[] { 0xA1, 0x63, 0x63, 0x6D, 0x64, 0xC1, 0x00 });
             Assert.True(cbor.Error);
+        }
+
+        [Fact]
+        public void DcbFlagPropertiesSetTheFlagsWordThatSetCommStateGets()
+        {
+            // Boxed, so every property set changes the same struct.
+            object dcb = Activator.CreateInstance(typeof(BitUtil).Assembly.GetType("customizerDriversLib.Interop.Windows.Win32.WinBase+DCB"));
+            void Set(string name, int value)
+            {
+                var property = dcb.GetType().GetProperty(name);
+                property.SetValue(dcb, property.PropertyType == typeof(bool) ? value == 1 : Enum.ToObject(property.PropertyType, value));
+            }
+            uint Flags() => (uint)dcb.GetType().GetField("flags", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dcb);
+
+            Set("FBinary", 1);
+            Set("FParity", 1);
+            Set("FDsrSensitivity", 1);
+            Set("FAbortOnError", 1);
+            // DTR handshake in bits 4-5 and RTS toggle in bits 12-13 keep bits 6 and 14.
+            Set("FDtrControl", 2);
+            Set("FRtsControl", 3);
+            Assert.Equal(0x7063u, Flags());
+            Set("FParity", 0);
+            Assert.Equal(0x7061u, Flags());
         }
 
         [Fact]

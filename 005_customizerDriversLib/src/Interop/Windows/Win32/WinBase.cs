@@ -55,22 +55,22 @@ namespace customizerDriversLib.Interop.Windows.Win32
             public bool FBinary
             {
                 get { return BitUtil.GetBitsValue(0, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 0, flags); }
+                set { flags = BitUtil.SetClearBit(value, 0, flags); }
             }
             public bool FParity
             {
                 get { return BitUtil.GetBitsValue(1, 1, flags) == 1; }
-                set { BitUtil.SetBits(1, 1, flags); }
+                set { flags = BitUtil.SetClearBit(value, 1, flags); }
             }
             public bool FOutxCtsFlow
             {
                 get { return BitUtil.GetBitsValue(2, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 2, flags); }
+                set { flags = BitUtil.SetClearBit(value, 2, flags); }
             }
             public bool FOutxDsrFlow
             {
                 get { return BitUtil.GetBitsValue(3, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 3, flags); }
+                set { flags = BitUtil.SetClearBit(value, 3, flags); }
             }
             public DtrOptions FDtrControl
             {
@@ -80,32 +80,32 @@ namespace customizerDriversLib.Interop.Windows.Win32
             public bool FDsrSensitivity
             {
                 get { return BitUtil.GetBitsValue(6, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 6, flags); }
+                set { flags = BitUtil.SetClearBit(value, 6, flags); }
             }
             public bool FTXContinueOnXoff
             {
                 get { return BitUtil.GetBitsValue(7, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 7, flags); }
+                set { flags = BitUtil.SetClearBit(value, 7, flags); }
             }
             public bool FOutX
             {
                 get { return BitUtil.GetBitsValue(8, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 8, flags); }
+                set { flags = BitUtil.SetClearBit(value, 8, flags); }
             }
             public bool FInX
             {
                 get { return BitUtil.GetBitsValue(9, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 9, flags); }
+                set { flags = BitUtil.SetClearBit(value, 9, flags); }
             }
             public bool FErrorChar
             {
                 get { return BitUtil.GetBitsValue(10, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 10, flags); }
+                set { flags = BitUtil.SetClearBit(value, 10, flags); }
             }
             public bool FNull
             {
                 get { return BitUtil.GetBitsValue(11, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 11, flags); }
+                set { flags = BitUtil.SetClearBit(value, 11, flags); }
             }
             public RtsOptions FRtsControl
             {
@@ -115,7 +115,7 @@ namespace customizerDriversLib.Interop.Windows.Win32
             public bool FAbortOnError
             {
                 get { return BitUtil.GetBitsValue(14, 1, flags) == 1; }
-                set { BitUtil.SetClearBit(value, 14, flags); }
+                set { flags = BitUtil.SetClearBit(value, 14, flags); }
             }
         }
 
