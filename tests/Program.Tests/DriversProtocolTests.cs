@@ -9,7 +9,9 @@ using System.Reactive.Threading.Tasks;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using customizerDriversLib.Buffer;
 using customizerDriversLib.Cbor;
+using customizerDriversLib.Entry;
 using customizerDriversLib.Entry.Commands;
 using customizerDriversLib.Entry.DeviceConnect;
 using customizerDriversLib.Entry.Metadata;
@@ -60,6 +62,13 @@ namespace Program.Tests
             Assert.Equal(0x7063u, Flags());
             Set("FParity", 0);
             Assert.Equal(0x7061u, Flags());
+        }
+
+        [Fact]
+        public async Task SerialPortBufferWin32WriteToAPortNotOpenIsNotThrown()
+        {
+            var buffer = new SerialPortBufferWin32("COM9", 9600, new DeviceConfig(1000, 1000));
+            Assert.Null(await Record.ExceptionAsync(() => buffer.WriteAsync(new byte[] { 1 })));
         }
 
         [Fact]

@@ -145,13 +145,17 @@ namespace customizerDriversLib.Buffer
         {
             if (resp == null) { throw new ArgumentNullException(nameof(resp)); }
 
-            // Attached is posted before Open, so subscribers see it even if opening fails.
+            // Attached is posted before Open, so subscribers see it even if opening fails; a
+            // failed Open then posts a ComErrorResp.
             // Detached runs Stop before posting. Terminate sets the flag before Stop so the read
             // loop does not report a ComErrorResp.
             if (resp.ConnectionStatus == ConnectionStatusType.AttachedNew || resp.ConnectionStatus == ConnectionStatusType.Attached)
             {
                 this._channel.Writer.TryWrite(resp);
-                this.Open();
+                if (!this.Open())
+                {
+                    this._channel.Writer.TryWrite(new ComErrorResp());
+                }
             }
             else if (resp.ConnectionStatus == ConnectionStatusType.Detached)
             {
@@ -224,8 +228,8 @@ namespace customizerDriversLib.Buffer
         }
 
         /// <summary>
-        /// Throws on null. IOExceptions are logged and not rethrown, so a write to a detached port
-        /// does not reach the caller.
+        /// Throws on null. IOExceptions are logged and not rethrown, so a write to a detached port,
+        /// or one not yet opened, does not reach the caller.
         /// </summary>
         public async Task WriteAsync(byte[] data)
         {
@@ -233,8 +237,9 @@ namespace customizerDriversLib.Buffer
 
             try
             {
-                await this._file!.WriteAsync(data, 0, data.Length);
-                await this._file.FlushAsync();
+                var file = this._file ?? throw new IOException("The port is closed.");
+                await file.WriteAsync(data, 0, data.Length);
+                await file.FlushAsync();
             }
             catch (IOException exp)
             {
