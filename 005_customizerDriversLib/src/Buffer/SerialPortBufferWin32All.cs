@@ -135,12 +135,15 @@ namespace customizerDriversLib.Buffer
         {
             if (resp == null) { throw new ArgumentNullException(nameof(resp)); }
 
-            // Same ordering as the other buffer: post before Open, Stop before posting Detached,
-            // cancel before Stop on Terminate.
+            // Same ordering as the other buffer: post before Open (a failed Open then posts a
+            // ComErrorResp), Stop before posting Detached, cancel before Stop on Terminate.
             if (resp.ConnectionStatus == ConnectionStatusType.AttachedNew || resp.ConnectionStatus == ConnectionStatusType.Attached)
             {
                 this._responseChannel.Writer.TryWrite(resp);
-                this.Open();
+                if (!this.Open())
+                {
+                    this._responseChannel.Writer.TryWrite(new ComErrorResp());
+                }
             }
             else if (resp.ConnectionStatus == ConnectionStatusType.Detached)
             {
@@ -205,17 +208,32 @@ namespace customizerDriversLib.Buffer
         }
 
         /// <summary>
-        /// Throws on null. Task.Delay(0) returns a completed task, so the whole method runs
-        /// synchronously.
+        /// Throws on null, and IOException when the write fails. Task.Delay(0) returns a completed
+        /// task, so the whole method runs synchronously.
         /// </summary>
         public async Task WriteAsync(byte[] data)
         {
             if (data == null) { throw new ArgumentNullException(nameof(data)); }
 
-            NativeOverlapped overlap = new NativeOverlapped();
-            if (!Kernal32.WriteFile(this._handle!, data, (UInt32)data.Length, out UInt32 numberOfBytesWritten, ref overlap))
+            // The kernel uses the array and overlap until the write ends, so the array is pinned
+            // and a pending write is waited for.
+            GCHandle pin = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
             {
-                var errorCode = Marshal.GetLastWin32Error();
+                using var done = new ManualResetEvent(false);
+                NativeOverlapped overlap = new NativeOverlapped { EventHandle = done.SafeWaitHandle.DangerousGetHandle() };
+                if (!Kernal32.WriteFile(this._handle!, data, (UInt32)data.Length, out UInt32 numberOfBytesWritten, ref overlap))
+                {
+                    var errorCode = Marshal.GetLastWin32Error();
+                    if (errorCode != Kernal32.ErrorIoPending || !Kernal32.GetOverlappedResult(this._handle!, ref overlap, out numberOfBytesWritten, true))
+                    {
+                        throw new IOException("Write to " + this._port + " failed with error " + Marshal.GetLastWin32Error() + ".");
+                    }
+                }
+            }
+            finally
+            {
+                pin.Free();
             }
             await Task.Delay(0);
         }
@@ -300,10 +318,12 @@ namespace customizerDriversLib.Buffer
         private byte[] ReadData()
         {
             MemoryStream ms = new(200);
-            byte[] buffer = new byte[1];
+            // Pinned, as a pending read fills it after ReadFile returns.
+            byte[] buffer = GC.AllocateArray<byte>(1, true);
 
             UInt32 numberOfBytesRead;
-            NativeOverlapped overlap = new NativeOverlapped();
+            using var done = new ManualResetEvent(false);
+            NativeOverlapped overlap = new NativeOverlapped { EventHandle = done.SafeWaitHandle.DangerousGetHandle() };
             if (this._handle != null && !this._handle.IsInvalid)
             {
                 do
@@ -312,10 +332,15 @@ namespace customizerDriversLib.Buffer
                     if (opSuccessful == false)
                     {
                         // A read that goes pending is cancelled and the bytes gathered so far are
-                        // kept. Any other failure discards them and returns an empty array.
+                        // kept, with the byte the read still got if one came before the cancel.
+                        // Any other failure discards them and returns an empty array.
                         if (Marshal.GetLastWin32Error() == Kernal32.ErrorIoPending)
                         {
                             Kernal32.CancelIo(this._handle);
+                            if (Kernal32.GetOverlappedResult(this._handle, ref overlap, out numberOfBytesRead, true) && numberOfBytesRead > 0)
+                            {
+                                ms.Write(buffer, 0, (int)numberOfBytesRead);
+                            }
                             break;
                         }
                         ms = new(200);

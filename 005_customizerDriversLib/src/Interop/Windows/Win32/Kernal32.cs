@@ -27,5 +27,8 @@ namespace customizerDriversLib.Interop.Windows.Win32
 
         [DllImport("kernel32.dll", SetLastError = true)]
         internal static extern bool CancelIo(SafeFileHandle hFile);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        internal static extern bool GetOverlappedResult(SafeFileHandle hFile, ref NativeOverlapped lpOverlapped, out uint lpNumberOfBytesTransferred, bool bWait);
     }
 }
