@@ -3,7 +3,8 @@
  * 005_customizerDriversLib/src/Interop/Windows/WinDetect.cs calls through the User32 and WinUser
  * classes, so that DriverMain starts on Linux. A window class and a window are accepted and
  * device notifications registered, but no message and no device ever arrives: GetMessageW blocks
- * until the calling thread's window is destroyed, then returns 0. It does nothing else.
+ * until the calling thread's window is destroyed, or sent WM_CLOSE by PostMessageW, then returns 0.
+ * It does nothing else.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -72,6 +73,14 @@ int DestroyWindow(void *hWnd)
     pthread_cond_broadcast(&changed);
     pthread_mutex_unlock(&lock);
     return 1;
+}
+
+/* The only message posted is WM_CLOSE, which on Windows destroys the window on its own thread and
+   so ends its pump; here it ends the window at once. */
+int PostMessageW(void *hWnd, uint32_t msg, intptr_t wParam, intptr_t lParam)
+{
+    (void)msg, (void)wParam, (void)lParam;
+    return DestroyWindow(hWnd);
 }
 
 void *RegisterDeviceNotificationW(void *recipient, const void *filter, uint32_t flags)

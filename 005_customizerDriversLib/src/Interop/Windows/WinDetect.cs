@@ -84,6 +84,11 @@ namespace customizerDriversLib.Interop.Windows
                     }
                 }
             }
+            // The window's end, from the WM_CLOSE that Dispose posts, ends the pump.
+            else if (msg == User32.WM_DESTROY)
+            {
+                User32.PostQuitMessage(0);
+            }
             // Every message, handled or not, still goes to the default window procedure.
             return User32.DefWindowProcW(hWnd, msg, wParam, lParam);
         }
@@ -171,7 +176,7 @@ namespace customizerDriversLib.Interop.Windows
 
         protected virtual void Dispose(bool disposing)
         {
-            // The flag makes repeated Dispose calls, including the finalizer, destroy the window
+            // The flag makes repeated Dispose calls, including the finalizer, close the window
             // only once.
             if (!_disposed)
             {
@@ -179,7 +184,9 @@ namespace customizerDriversLib.Interop.Windows
 
                 if (_hwnd != IntPtr.Zero)
                 {
-                    User32.DestroyWindow(_hwnd);
+                    // Only the pump thread can destroy its window, so it is asked to: the default
+                    // WM_CLOSE handling destroys the window there.
+                    User32.PostMessageW(_hwnd, User32.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                     _hwnd = IntPtr.Zero;
                 }
             }

@@ -9,6 +9,8 @@ namespace customizerDriversLib.Interop.Windows.Win32
     internal static class User32
     {
         internal const uint WM_DEVICECHANGE = 0x0219;
+        internal const uint WM_DESTROY = 0x0002;
+        internal const uint WM_CLOSE = 0x0010;
 
         [StructLayout(LayoutKind.Sequential)]
         internal struct MSG
@@ -60,5 +62,11 @@ namespace customizerDriversLib.Interop.Windows.Win32
 
         [DllImport("user32.dll", SetLastError = true)]
         internal static extern bool DestroyWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        internal static extern bool PostMessageW(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        [DllImport("user32.dll")]
+        internal static extern void PostQuitMessage(int nExitCode);
     }
 }
