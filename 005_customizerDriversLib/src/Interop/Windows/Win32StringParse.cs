@@ -26,8 +26,8 @@ namespace customizerDriversLib.Interop.Windows
                     var midParts = parts[1].Split('&');
                     if (midParts.Length == 2 && midParts[0].StartsWith("VID_", StringComparison.OrdinalIgnoreCase) && midParts[1].StartsWith("PID_", StringComparison.OrdinalIgnoreCase))
                     {
-                        var vidString = midParts[0].Replace("VID_", "");
-                        var pidString = midParts[1].Replace("PID_", "");
+                        var vidString = midParts[0].Replace("VID_", "", StringComparison.OrdinalIgnoreCase);
+                        var pidString = midParts[1].Replace("PID_", "", StringComparison.OrdinalIgnoreCase);
                         // Serial is set only when both IDs parse as hex, so the three values are
                         // either all set or all null.
                         if (int.TryParse(vidString, NumberStyles.HexNumber,
