@@ -193,15 +193,14 @@ namespace customizerDriversLib.Dfu
         /// </summary>
         /// <param name="startAddress">Page address to read from.</param>
         /// <param name="size">Number of bytes to read.</param>
-        /// <returns>Byte array of requested size and from the page address.</returns>
+        /// <returns>Byte array of requested size and from the page address, or null when the read failed.</returns>
         public IObservable<DfuImageData> Read(int startAddress, int size)
         {
             // Runs on Observable.Start's default scheduler rather than the one given to the
             // constructor, and passes no progress.
             return Observable.Defer(() => Observable.Start(() =>
             {
-                _connection.ReadMemory(startAddress, size, out var response, null);
-                return response;
+                return _connection.ReadMemory(startAddress, size, out var response, null) ? null : response;
             }));
         }
 
