@@ -77,7 +77,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PlainZipSettingsAreAcceptedAndSavedAsImageBeside()
+        public void PlainZipSettingsAreAcceptedAndSavedAsImageBeside_AZipInAStreamThatCannotSeekIsSeen()
         {
             string plain = Path.Combine(_Dir, "Plain." + Settings.GetExtension());
             using (ZipArchive zip = ZipFile.Open(plain, ZipArchiveMode.Create))
@@ -93,6 +93,15 @@ namespace Program.Tests
             Assert.Equal("CFG_PLAIN", new SettingsPackageIo(Path.Combine(_Dir, "Plain.image")).GetMainSettings().GetInfo.Key);
             File.WriteAllText(Path.Combine(_Dir, "NoZip.image"), "text");
             Assert.False(SettingsPackageIo.IsSettingsFile(Path.Combine(_Dir, "NoZip.image")));
+
+            // A stream that cannot seek, such as a decompressing one, is checked as it comes.
+            MemoryStream packed = new MemoryStream();
+            using (GZipStream gzip = new GZipStream(packed, CompressionMode.Compress, true))
+            {
+                gzip.Write(File.ReadAllBytes(plain));
+            }
+            packed.Position = 0;
+            Assert.True(new ZipIo().IsZip(new GZipStream(packed, CompressionMode.Decompress)));
         }
 
         [Fact]

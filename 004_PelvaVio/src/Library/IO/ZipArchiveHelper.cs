@@ -8,7 +8,7 @@ namespace PelvaVio.Library.IO
     {
         /// <summary>
         /// Only InvalidDataException and IOException mean "not a ZIP"; any other exception
-        /// propagates. The caller's position is restored on every outcome.
+        /// propagates. The caller's position is restored on every outcome when the stream can seek.
         /// </summary>
         public static bool IsZipFile(Stream stream)
         {
@@ -21,7 +21,9 @@ namespace PelvaVio.Library.IO
 
             try
             {
-                stream.Position = 0;
+                // A stream that cannot seek is read from where it stands.
+                if (stream.CanSeek)
+                    stream.Position = 0;
                 using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Read, true))
                 {
                     // Touching Entries makes sure the central directory is read inside the try.
