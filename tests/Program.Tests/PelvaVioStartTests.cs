@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,6 +12,7 @@ using PelvaVio.Library.IO;
 using PelvaVio.Main;
 using PelvaVio.Main.AppEntry.CmdArgs;
 using PelvaVio.Main.Entity;
+using PelvaVio.Main.Tasks;
 using PelvaVio.UiCore;
 using PelvaVio.UiCore.ConfigMng;
 using RapidCoreDriverLib.Main;
@@ -24,8 +26,8 @@ using ZenteVel.Units;
 namespace Program.Tests
 {
     /// <summary>
-    /// The program's switches, and the settings tab's image file, written by quick programming's
-    /// chain into the D2XX stand-in's simulated units and read back (USB 0403:6001, serial 1212079) through the device layer. The device list and the
+    /// The program's switches, the password check that starts quick programming's chain, and the
+    /// settings tab's image file, written by quick programming's chain into the D2XX stand-in's simulated units and read back (USB 0403:6001, serial 1212079) through the device layer. The device list and the
     /// units are shared with DeviceLayerTests, so these run in its collection.
     /// </summary>
     [Collection("DeviceLayerTests")]
@@ -107,6 +109,20 @@ namespace Program.Tests
             Assert.Equal(9, ReadInto(unit, "FAR_CFG"));
         }
 
+        [Fact]
+        public void APasswordCheckCancelledBeforeItStartsFinishes_AFailedOneOnAUnitWithoutConfigurationEndsInError()
+        {
+            PasswordTask cancelled = new PasswordTask(new DeviceIdent(Device, 1), null);
+            Assert.True(Finished(cancelled, new CancellationToken(true)).Wait(20000));
+            Assert.Equal((int)DataReturnError.TaskCancelled, cancelled.GetError);
+
+            ConfigManifestMng.Get().Configs.Clear();
+            PasswordTask failed = new PasswordTask(Plug("GSC-S3"), null);
+            // The answer the password prompt gives after the last wrong try.
+            typeof(PasswordTask).GetMethod("PasswordAuthenticationFinished", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(failed, new object[] { AuthenticationResult.ExceededGuesses });
+            Assert.Equal((TaskResult.Error, (int)DataReturnError.ResetDeviceError), (failed.TaskStatus(), failed.GetError));
+        }
+
         private static ConfigSource Config(string Key, int Address)
         {
             return new ConfigSource(XElement.Parse($@"
@@ -166,11 +182,11 @@ namespace Program.Tests
             return done.Task.Wait(20000);
         }
 
-        private static Task Finished(ITask Task)
+        private static Task Finished(ITask Task, CancellationToken Token = default)
         {
             TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
             Task.Update += (s, e) => done.TrySetResult(e.Reason == TaskUpdateType.Finished);
-            Task.Start(null, CancellationToken.None);
+            Task.Start(null, Token);
             return done.Task;
         }
     }

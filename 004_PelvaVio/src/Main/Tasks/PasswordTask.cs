@@ -16,7 +16,8 @@ namespace PelvaVio.Main.Tasks
 {
     /// <summary>
     /// Reads the password hash and try limit from the device and asks the user to authenticate. A
-    /// failed authentication resets the device to default settings and ends in error.
+    /// failed authentication resets a device with a configuration to its default settings, and
+    /// ends in error.
     /// </summary>
     public class PasswordTask : TaskBase
     {
@@ -96,7 +97,16 @@ namespace PelvaVio.Main.Tasks
                 0,
                 "PasswordTask>PasswordAuthenticationFinished. Authentication failed. Reset settings.");
 
-            ConfigXmlInfo info = DeviceEntity.GetDeviceEntity2(_DeviceId).ConfigSrc.ConfigInfo;
+            // Without a configuration there are no defaults to write, so the task ends in error
+            // with the settings left as they are.
+            ConfigXmlInfo info = DeviceEntity.GetDeviceEntity2(_DeviceId)?.ConfigSrc?.ConfigInfo;
+            if (info == null)
+            {
+                _Result = TaskResult.Error;
+                _Error = (int)DataReturnError.ResetDeviceError;
+                OnUpdate(TaskUpdateType.Finished);
+                return;
+            }
 
             // Hidden group that reads the device, applies the default settings for its config and
             // writes them back, in that order.
