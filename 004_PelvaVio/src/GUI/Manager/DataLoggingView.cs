@@ -288,7 +288,7 @@ namespace PelvaVio.GUI.Manager
         private void CmdStopMultipleExportToTextFile()
         {
             // Yes writes the samples taken so far; No discards them. Either way End resets the
-            // counters and command states.
+            // counters and command states, unless the write fails.
             if (System.Windows.MessageBox.Show("Write data already recorded to file?", "Data to File", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
             {
                 // Write out to file.
@@ -357,8 +357,8 @@ namespace PelvaVio.GUI.Manager
             _CStopMultipleExportToTextFile.CanExecute = false;
         }
         /// <summary>
-        /// End runs in finally, so a failed write still resets sampling and command states before
-        /// the exception reaches the caller.
+        /// A failed write is shown and stops the sampling, but keeps the collected text; Stop then
+        /// writes it again, after the path is changed, or discards it.
         /// </summary>
         private void EndAndWriteToFile()
         {
@@ -366,10 +366,14 @@ namespace PelvaVio.GUI.Manager
             {
                 File.WriteAllText(this._TextFilePath, _SamplesExportString);
             }
-            finally
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
-                End();
+                _StartSampling = false;
+                _CStopMultipleExportToTextFile.CanExecute = true;
+                System.Windows.MessageBox.Show("The file could not be written: " + ex.Message, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return;
             }
+            End();
         }
 
 
