@@ -271,12 +271,14 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			{
 				Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>CSettingProgramGetPath: file valid.");
 
-				// ReadyDevicePickerGui returns early when a picker already exists, so choosing
-				// another file here does not rebuild it.
+				// ReadyDevicePickerGui returns early when a picker already exists, so it is dropped
+				// first: the new file brings its own firmware info, host and device filter.
+				_DevicePicker = null;
 				ReadyDevicePickerGui();
 			}
 
 			NotifyPropertyChanged("IsPathValid");
+			NotifyPropertyChanged("ShowSettingsInvalidMsg");
 			NotifyPropertyChanged("ShowPicker");
 
 			Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>CSettingProgramGetPath: ended.");
@@ -333,6 +335,10 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				if(_DfuImage == null || !_DfuImage.IsValid)
 				{
 					Log.Logger.LogEvent(LogEventType.Error, 0, "QuickProgram>Program: DFU image is null or invalid.");
+					// No device is programmed, and the picker comes back.
+					MessageBox.Show("The firmware in this file is missing or not valid.", "Program Firmware and Settings", MessageBoxButton.OK, MessageBoxImage.Error);
+					FinishedDelay(this, EventArgs.Empty);
+					return;
 				}
 			}
 
@@ -342,7 +348,9 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				DeviceEntity de = DeviceEntity.GetDeviceEntity(deviceId);
 				if(de == null)
 				{
+					// The device is gone; it is skipped.
 					Log.Logger.LogEvent(LogEventType.Error, 0, "QuickProgram>Program: de is null.");
+					continue;
 				}
 
 				DeviceIdent curDeviceIdent = de.DeviceIdent;
@@ -373,6 +381,12 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				TaskGroup taskGroup = ConfiguratorTasks.ProgramAndWriteSettings(curDeviceIdent, de.FirmwareVersion2, newDeviceIdent, _DfuImage, allSettings, new RebootDeviceInDfuView());
 				taskGroup.Finished += TaskGroupFinished;
 				taskGroup.Start();
+			}
+
+			// With every picked device gone no group runs, and none finishes to bring the picker back.
+			if (TaskGroup.NumOfGroupsInBuffer == 0)
+			{
+				FinishedDelay(this, EventArgs.Empty);
 			}
 		}
 
@@ -406,7 +420,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 		}
 
 		/// <summary>
-		/// Builds the device picker once per window. The settings key selects the UI host, and a
+		/// Builds the device picker once per package. The settings key selects the UI host, and a
 		/// missing host means the configuration is unsupported, so the picker stays hidden.
 		/// </summary>
 		private void ReadyDevicePickerGui()
@@ -457,6 +471,13 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>ReadyDevicePickerGui: Valid firmware in image file.");
 
 				DeviceManifestDef deviceDef = ConfigManifestMng.Get().GetDevice(_FwInfo._Vid, _FwInfo._Pid);
+				// Firmware for a device type no package knows leaves the file unsupported.
+				if (deviceDef == null)
+				{
+					_IsSettingsValid = false;
+					NotifyPropertyChanged("ShowSettingsInvalidMsg");
+					return;
+				}
 
 				filt = new DeviceCollectionFilter(deviceDef.Key);
 				foreach (DeviceMng mng in DeviceMng.Managers)
