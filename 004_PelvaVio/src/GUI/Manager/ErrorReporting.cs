@@ -84,7 +84,7 @@ namespace PelvaVio.GUI.Manager
 
                         // .NET reads no <mailSettings>, so host and port are App.config's appSettings
                         // SmtpHost and SmtpPort.
-                        SmtpClient client = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
+                        using SmtpClient client = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                         // Timeout is in milliseconds and applies to the synchronous Send.
                         client.Timeout = 15000; // 15 second timeout
                         string subject;
@@ -102,7 +102,8 @@ namespace PelvaVio.GUI.Manager
                         }
                         // The UTC time uses the current culture's format.
                         subject += DateTime.UtcNow.ToString();
-                        MailMessage message = new MailMessage("crash-sender@mail.example", "crash-inbox@mail.example");
+                        // Disposing the message disposes its attachments and their log file streams.
+                        using MailMessage message = new MailMessage("crash-sender@mail.example", "crash-inbox@mail.example");
                         message.Body = _ErrorReport;
                         message.BodyEncoding = System.Text.Encoding.UTF8;
                         message.Subject = subject;
