@@ -153,6 +153,8 @@ namespace PelvaVio.Main.Tasks
             _Result = TaskResult.Error;
             _Error = (int)DataReturnError.TaskCancelled;
             OnUpdate(TaskUpdateType.Finished);
+            _TimeoutTimer.Dispose();
+            _AvailableDevices.Dispose();
         }
 
         public override void Start(ITask Source, CancellationToken Token)
