@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -200,6 +201,38 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void CheckedMarkerReadsBackAsChecked()
+        {
+            // Temp's box writes -1, which its two bytes hold as FF FF.
+            ConfigSource source = Derived("UI_C", "<MmiEntry Min='-40' Max='150' Interval='0.5'/>",
+                "<MmiEntry Min='-40' Max='150' Interval='0.5'/><Disable Value='-1' Default='Unchecked'/>");
+            ConfigUiHost host = ConfigUiHostFactory.Create("UI_C");
+            SetNumber(host, "Temp", "25.5");
+            ((SettingNumber)host.FindControl("Temp")).Checked = true;
+
+            ConfigUiHost read = ConfigUiHostFactory.Create("UI_C");
+            read.Update(host.GetInfoForWrite(null));
+            Assert.True(((SettingNumber)read.FindControl("Temp")).Checked);
+            Assert.Equal("20", Stored(read, "Temp")["Value"]);
+            GC.KeepAlive(source);
+        }
+
+        [Fact]
+        public void DisplayIndexChangeKeepsAValueWhoseUserUnitsDiffer()
+        {
+            // Limit's internal units are the ones the user's unit system converts away from.
+            string units = PelvaVio.Main.UnitTypeChooser.GetUnitSystem() == UnitSystem.Metric ? "F" : "C";
+            ConfigSource source = Derived("UI_D", "Format='0' EnabledDefaultValue='10'", "Format='0' EnabledDefaultValue='10' InternalUnits='" + units + "'");
+            ConfigUiHost host = ConfigUiHostFactory.Create("UI_D");
+            SetNumber(host, "Limit", "50");
+
+            ((SettingList)host.FindControl("Mode")).MakeSelection("Fan", true);
+            Assert.Equal("1", ((SettingNumber)host.FindControl("Limit")).DisplayIndex);
+            Assert.Equal("50", Stored(host, "Limit")["Value"]);
+            GC.KeepAlive(source);
+        }
+
+        [Fact]
         public void DefaultTaskWritesDefaultsOverADeviceImage()
         {
             byte[] device = Enumerable.Repeat((byte)0xAA, 8).ToArray();
@@ -221,6 +254,12 @@ namespace Program.Tests
         private static void SetNumber(ConfigUiHost Host, string Key, string Value)
         {
             ((ISetVal)Host.FindControl(Key)).SetVal(PropertyId.VisibilityCheckboxCheckedCacheValue, new StringVal(Value));
+        }
+
+        /// <summary>ConfigA under another key, with one text replaced; the caller holds the source.</summary>
+        private static ConfigSource Derived(string Key, string Text, string Replacement)
+        {
+            return new ConfigSource(XElement.Parse(ConfigA.Replace("'UI_A'", "'" + Key + "'").Replace(Text, Replacement)));
         }
 
         private static Dictionary<string, string> Stored(ConfigUiHost Host, string Key)

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Collections.Generic;
+using System.Linq;
 using ZenteVel.Setting;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings.Settings;
@@ -91,9 +92,11 @@ namespace PelvaVio.UiCore
         public override void Update(byte[] Data)
         {
             string chkvalue = SetSrc.GetCheckboxCheckedValue();
-            // Raw data equal to the checkbox value means the setting is disabled. The number is
-            // then reset to its default, so the marker is never read as a value.
-            if (chkvalue != null && Convert.ToDouble(chkvalue, new CultureInfo(string.Empty)) == ZenteVel.Utility.Numbers.BytesToUInt(Data))
+            // Raw data equal to the checkbox value, as GetLowLevelData writes it into the setting's
+            // bytes, means the setting is disabled. The number is then reset to its default, so the
+            // marker is never read as a value.
+            if (chkvalue != null && ZenteVel.Utility.Numbers.BytesToUInt(ZenteVel.Utility.General.ConvertToByteArray(
+                    Convert.ToInt32(chkvalue, new CultureInfo(string.Empty))).Take(Data.Length).ToArray()) == ZenteVel.Utility.Numbers.BytesToUInt(Data))
             {
                 Checked = true;
                 Value = SetSrc.GetSettingNumberDefaultValue();

@@ -280,8 +280,8 @@ namespace PelvaVio.UiCore
             if (NewIndex != base.DisplayIndex)
             {
                 // Init below resets Value to the default, so the previous value is saved and
-                // re-applied through UserValue. That way it is checked against the new display
-                // index's entries.
+                // re-applied through UserValue, in the user's units that UserValue takes. That way
+                // it is checked against the new display index's entries.
                 decimal OldValue = this.Value;
 
                 // update display index
@@ -289,7 +289,7 @@ namespace PelvaVio.UiCore
                 SetSrc.UpdateDisplayIndex(NewIndex);
                 Init(Host, Parent, SetSrc);
 
-                UserValue = Convert.ToString(OldValue);
+                UserValue = Convert.ToString(CalculateUserValueFromGivenValue(OldValue));
                 // If the old value does not fit the new entries, it moves to the previous tick
                 // instead of keeping an error.
                 if (_IsInvalidValueSet)
