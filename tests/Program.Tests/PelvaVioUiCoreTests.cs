@@ -161,6 +161,8 @@ namespace Program.Tests
             SettingNumber temp = (SettingNumber)host.FindControl("Temp");
             temp.UserValue = "1000";
             Assert.IsType<SetNumOutOfRangeHighError>(temp.Error);
+            temp.UserValue = "-1e300";
+            Assert.IsType<SetNumOutOfRangeLowError>(temp.Error);
             temp.UserValue = "abc";
             Assert.IsType<SetNumNotANumberError>(temp.Error);
             Assert.Equal("20", Stored(host, "Temp")["Value"]);

@@ -398,14 +398,16 @@ namespace PelvaVio.UiCore
                 {
                     //set NewValue here
                     ZenteVel.Units.UnitConverter.ConvertUnits(ErrorValue, _UserUnits, _InternalUnits, out X);
-                    NewValue = System.Convert.ToDecimal(X);
                 }
                 else
                 {
-                    NewValue = System.Convert.ToDecimal(ErrorValue);
+                    X = ErrorValue;
                 }
 
                 entries = SetSrc.GetMmiEntries();
+                // A number past the range is held one past it, so one too large for a decimal, or
+                // infinity, gets the same range error as any other.
+                NewValue = System.Convert.ToDecimal(Math.Min(Math.Max(X, (double)entries[0].Min - 1), (double)entries[entries.Length - 1].Max + 1));
                 // Range checks come before the tick check. The allowed range runs from the first
                 // entry's Min to the last entry's Max, so entries are expected to be non-empty and
                 // in ascending order.
