@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,6 +15,7 @@ using ZenteVel.ConfigErrorInfo;
 using ZenteVel.ConfigSettings.Action;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
+using ZenteVel.ConfigSettings.Settings.Text;
 using ZenteVel.DataHandlers;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
@@ -232,6 +234,33 @@ namespace Program.Tests
             Assert.Equal("1", ((SettingNumber)host.FindControl("Limit")).DisplayIndex);
             Assert.Equal("50", Stored(host, "Limit")["Value"]);
             GC.KeepAlive(source);
+        }
+
+        [Fact]
+        public void SourcesReadPastAKeylessKeyAndAMissingDisplay()
+        {
+            XElement xml = XElement.Parse(ConfigA.Replace("<Key Key='Temp'>", "<Key/><Key Key='Temp'>"));
+            ConfigSource source = new ConfigSource(xml, ConfigSource.GetConfigInfo(xml), false);
+            Assert.NotNull(source.GetKeyXml("Mode"));
+
+            Assert.IsType<TextCharNoMaxWidth>(TextUtility.Create("Nothing", _A).GetTextLen());
+        }
+
+        [Fact]
+        public void SchedulerTryParseReadsDatesAsParseDoes()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                SchedulerXmlUtil util = new SchedulerXmlUtil("Nothing", _A);
+                Assert.True(util.TryParse("03/04/2020 10:00:00", out DateTime read));
+                Assert.Equal(util.Parse("03/04/2020 10:00:00"), read);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -385,10 +385,9 @@ namespace PelvaVio.UiCore
             foreach (XElement KeyElement in KeyElems)
             {
                 var Key = GetAttribute(KeyElement, "Key");
-                // Caching stops at the first Key element without a Key attribute, so later Key
-                // elements are never cached.
+                // A Key element without a Key attribute is skipped; the later ones are still cached.
                 if (Key == null)
-                    return;
+                    continue;
                 // On duplicate keys the first element is kept. Dictionary.Add throws for later
                 // ones, and that exception is swallowed here.
                 try { _KeysDictionary.Add(Key, KeyElement); }

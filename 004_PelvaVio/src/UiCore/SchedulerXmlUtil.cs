@@ -36,8 +36,8 @@ namespace PelvaVio.UiCore
         }
         public bool TryParse(string s, out DateTime result)
         {
-            // Uses the current culture and returns false instead of throwing.
-            return DateTime.TryParse(s, out result);
+            // Uses the invariant culture, as Parse does, and returns false instead of throwing.
+            return DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
         }
     }
 }

@@ -28,13 +28,14 @@ namespace PelvaVio.UiCore
         }
 
         /// <summary>
-        /// Without a TextLen element, the text has no maximum width. When the element is present,
-        /// CharSpacing, MaxLength and CharWidthMult must all exist and be integers.
+        /// Without a display or its TextLen element, the text has no maximum width. When the
+        /// element is present, CharSpacing, MaxLength and CharWidthMult must all exist and be
+        /// integers.
         /// </summary>
         public ITextCharMaxWidth GetTextLen()
         {
             ITextCharMaxWidth TxtMaxLen = new TextCharNoMaxWidth();
-            XElement Element = Source.GetDisplayXml(Key, DisplayIndex).Element("TextLen");
+            XElement Element = Source.GetDisplayXml(Key, DisplayIndex)?.Element("TextLen");
             if (Element != null)
             {                
                 int charSpacing = Convert.ToInt32(Element.Attribute("CharSpacing").Value,CultureInfo.InvariantCulture);
