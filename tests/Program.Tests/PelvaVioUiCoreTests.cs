@@ -17,6 +17,7 @@ using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
 using ZenteVel.ConfigSettings.Settings.Text;
 using ZenteVel.DataHandlers;
+using ZenteVel.GUI;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
 using ZenteVel.Units;
@@ -190,6 +191,53 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ListViewOkFollowsTheSelectionItOpensWith()
+        {
+            SettingList mode = (SettingList)ConfigUiHostFactory.Create("UI_A").FindControl("Mode");
+            ListSelectionView view = new ListSelectionView(mode, new UiCulture(null, new NoPrompt()), mode.SelLst.ConstructListItems(mode));
+
+            view.Show(new List<string> { "Auto", "Fan", "Heat" });
+            Assert.False(view.CSetListViewOk.CanExecute);
+            Assert.False(view.CSetListViewApply.CanExecute);
+            view.Show(new List<string> { "Auto" });
+            Assert.True(view.CSetListViewOk.CanExecute);
+        }
+
+        [Fact]
+        public void PasswordUpdatesNotifyTheView()
+        {
+            ConfigUiHost host = ConfigUiHostFactory.Create("UI_A");
+            SettingPassword password = (SettingPassword)host.FindControl("Password");
+            password.IsPasswordEnabled = true;
+            password.NumberOfTries = 5;
+            ZenteVel.Setting.Settings saved = host.GetSettings();
+            Mem image = host.GetInfoForWrite(null);
+
+            ConfigUiHost read = ConfigUiHostFactory.Create("UI_A");
+            List<string> changed = new List<string>();
+            ((SettingPassword)read.FindControl("Password")).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            read.Update(saved);
+            Assert.Equal(new[] { "IsPasswordEnabled", "NumberOfTries" }, changed);
+            changed.Clear();
+            read.Update(ConfigUiHostFactory.Create("UI_A").GetInfoForWrite(null));
+            read.Update(image);
+            Assert.Equal(new[] { "IsPasswordEnabled", "NumberOfTries", "IsPasswordEnabled", "NumberOfTries" }, changed);
+        }
+
+        [Fact]
+        public void SenderTableIgnoresARepeatedRemove()
+        {
+            SenderUtilityView view = new SenderUtilityView();
+            view.Pairs.Add(new DataPairView(1, view));
+            view.Pairs.Add(new DataPairView(2, view));
+            DataPairView first = view.Pairs[0];
+
+            view.RemoveRequest(first);
+            view.RemoveRequest(first);
+            Assert.Equal(1, Assert.Single(view.Pairs).Position);
+        }
+
+        [Fact]
         public void ChangeNotificationAppliesTriggersAndConditions()
         {
             ConfigUiHost host = ConfigUiHostFactory.Create("UI_A");
@@ -296,6 +344,12 @@ namespace Program.Tests
         private static Dictionary<string, string> Stored(ConfigUiHost Host, string Key)
         {
             return Host.GetSettings().Data[Key];
+        }
+
+        private class NoPrompt : IUiPrompt
+        {
+            public void ShowPrompt(object ViewModel) { }
+            public void ClosePrompt() { }
         }
 
         /// <summary>The device read before the defaults task.</summary>

@@ -60,8 +60,11 @@ namespace PelvaVio.UiCore {
             // are skipped.
             ClearAllSelections();
             InitSelections(SelectedListItems);
-            // Errors are checked on opening, so an invalid starting selection is reported at once.
+            // Errors are checked on opening, so an invalid starting selection is reported at once
+            // and Apply and Ok follow it, as after each click.
             _Errors = _List.CheckSelections(_CurrentlySelectedItems);
+            _CSetListViewApply.CanExecute = SettingList.NoErrors(_Errors);
+            _CSetListViewOk.CanExecute = SettingList.NoErrors(_Errors);
             NotifyPropertyChanged("Errors");
 
             _Ui.UiPromptSrc.ShowPrompt(this);

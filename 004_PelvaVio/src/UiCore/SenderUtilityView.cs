@@ -696,6 +696,7 @@ namespace PelvaVio.UiCore
             if (index < 0)
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "SenderUtilityView>RemoveRequest: pair not found.");
+                return;
             }
 
             _Pairs.Remove(DataPairToRemove);

@@ -105,13 +105,13 @@ namespace PelvaVio.UiCore {
 				return;
 			}
 			if (Convert.ToBoolean(Data["Enabled"], new CultureInfo(string.Empty))) {
-				_IsPasswordEnabled = true;
+				IsPasswordEnabled = true;
 			}
 			else {
-				_IsPasswordEnabled = false;
+				IsPasswordEnabled = false;
 			}
 			// NumOfTries must be present and numeric, or Convert throws.
-			_NumberOfTries = Convert.ToInt32(Data["NumOfTries"], new CultureInfo(string.Empty));
+			NumberOfTries = Convert.ToInt32(Data["NumOfTries"], new CultureInfo(string.Empty));
 		}
 		/// <summary>
 		/// This should never be called if CanDoDeviceUpdate returns false;
@@ -120,12 +120,12 @@ namespace PelvaVio.UiCore {
 			// Only byte 35 decides the state. For example, 0x05 means enabled with five tries.
 			if (Data[35] != 0xFF) {
 				//This byte starts with 0xFF if the password is not enabled. Otherwise, it is a number.
-				_IsPasswordEnabled = true;
-				_NumberOfTries = Data[35];
+				IsPasswordEnabled = true;
+				NumberOfTries = Data[35];
 			}
 			else {
-				_IsPasswordEnabled = false;
-				_NumberOfTries = 0x0A;
+				IsPasswordEnabled = false;
+				NumberOfTries = 0x0A;
 			}
 		}
 		#endregion
