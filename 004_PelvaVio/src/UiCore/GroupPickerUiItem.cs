@@ -55,6 +55,7 @@ namespace PelvaVio.UiCore {
                 }
             }
             AddChildrenToView(ChildToShow);
+            _CmdGroupPickerAddChild.CanExecute = _UiChildren.Count != _Children.Count;
         }
 
         /// <summary>
@@ -125,8 +126,8 @@ namespace PelvaVio.UiCore {
 
         void AddChildResults(List<string> ChildrenToAdd) {
             AddChildrenToView(ChildrenToAdd);
-            // Adding is switched off once every child is shown, and RemovalNotice switches it back
-            // on.
+            // Adding is switched off once every child is shown, and RemovalNotice or a rebuild of the
+            // list that hides some switches it back on.
             if (_UiChildren.Count == _Children.Count) {
                 //All available children have been added.
                 _CmdGroupPickerAddChild.CanExecute = false;

@@ -430,7 +430,7 @@ namespace PelvaVio.UiCore
 
             if (KeyXml == null)
             {
-                return null;
+                return new List<string>();
             }
 
             XElement selectionListElem = KeyXml.Element("SelectionList");

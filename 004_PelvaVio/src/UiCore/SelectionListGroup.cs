@@ -63,7 +63,8 @@ namespace PelvaVio.UiCore
         /// <summary>
         /// Walks from the host's level up through its parents. At each level it looks for a group
         /// whose host matches and that holds a list with this key, so the nearest scope wins. The
-        /// Fatal log calls below only log and do not stop execution.
+        /// Fatal log calls below only log and do not stop execution, except that a host with no
+        /// starting level gives null.
         /// </summary>
         private static SelectionListGroup FindParentGroup(IConfigUiHost HostToMatch, string SettingListKey)
         {
@@ -88,7 +89,10 @@ namespace PelvaVio.UiCore
             IConfigUiHostH currentHost = _SelGroup[0]._Host.GetHostH(HostToMatch);
 
             if (currentHost == null)
+            {
                 Log.Logger.LogEvent(LogEventType.Fatal, 0, "SelectionListGroup>FindParentGroup: currentHost cannot be null.");
+                return null;
+            }
 
             do
             {

@@ -71,14 +71,14 @@ namespace PelvaVio.UiCore
         }
 
         /// <summary>
-        /// Returns null when Groups or its first SettingGroupUiItem is missing. Returns an empty
-        /// list when they exist but carry no Key. Descendants collects keys from every nesting
-        /// depth.
+        /// Returns null when Configuration, Groups or its first SettingGroupUiItem is missing.
+        /// Returns an empty list when they exist but carry no Key. Descendants collects keys from
+        /// every nesting depth.
         /// </summary>
         public List<string> GetBaseSettingsKeys()
         {
             XElement configElement = GetConfigurationsElement();
-            XElement groupListUiItemConfig = configElement.Element("Groups");
+            XElement groupListUiItemConfig = configElement?.Element("Groups");
             if (groupListUiItemConfig == null)
             {
                 return null;
