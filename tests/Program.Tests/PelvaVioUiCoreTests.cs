@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,7 +15,9 @@ using ZenteVel.ConfigErrorInfo;
 using ZenteVel.ConfigSettings.Action;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
+using ZenteVel.ConfigSettings.Settings.Text;
 using ZenteVel.DataHandlers;
+using ZenteVel.GUI;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
 using ZenteVel.Units;
@@ -160,6 +164,8 @@ namespace Program.Tests
             SettingNumber temp = (SettingNumber)host.FindControl("Temp");
             temp.UserValue = "1000";
             Assert.IsType<SetNumOutOfRangeHighError>(temp.Error);
+            temp.UserValue = "-1e300";
+            Assert.IsType<SetNumOutOfRangeLowError>(temp.Error);
             temp.UserValue = "abc";
             Assert.IsType<SetNumNotANumberError>(temp.Error);
             Assert.Equal("20", Stored(host, "Temp")["Value"]);
@@ -185,6 +191,53 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ListViewOkFollowsTheSelectionItOpensWith()
+        {
+            SettingList mode = (SettingList)ConfigUiHostFactory.Create("UI_A").FindControl("Mode");
+            ListSelectionView view = new ListSelectionView(mode, new UiCulture(null, new NoPrompt()), mode.SelLst.ConstructListItems(mode));
+
+            view.Show(new List<string> { "Auto", "Fan", "Heat" });
+            Assert.False(view.CSetListViewOk.CanExecute);
+            Assert.False(view.CSetListViewApply.CanExecute);
+            view.Show(new List<string> { "Auto" });
+            Assert.True(view.CSetListViewOk.CanExecute);
+        }
+
+        [Fact]
+        public void PasswordUpdatesNotifyTheView()
+        {
+            ConfigUiHost host = ConfigUiHostFactory.Create("UI_A");
+            SettingPassword password = (SettingPassword)host.FindControl("Password");
+            password.IsPasswordEnabled = true;
+            password.NumberOfTries = 5;
+            ZenteVel.Setting.Settings saved = host.GetSettings();
+            Mem image = host.GetInfoForWrite(null);
+
+            ConfigUiHost read = ConfigUiHostFactory.Create("UI_A");
+            List<string> changed = new List<string>();
+            ((SettingPassword)read.FindControl("Password")).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            read.Update(saved);
+            Assert.Equal(new[] { "IsPasswordEnabled", "NumberOfTries" }, changed);
+            changed.Clear();
+            read.Update(ConfigUiHostFactory.Create("UI_A").GetInfoForWrite(null));
+            read.Update(image);
+            Assert.Equal(new[] { "IsPasswordEnabled", "NumberOfTries", "IsPasswordEnabled", "NumberOfTries" }, changed);
+        }
+
+        [Fact]
+        public void SenderTableIgnoresARepeatedRemove()
+        {
+            SenderUtilityView view = new SenderUtilityView();
+            view.Pairs.Add(new DataPairView(1, view));
+            view.Pairs.Add(new DataPairView(2, view));
+            DataPairView first = view.Pairs[0];
+
+            view.RemoveRequest(first);
+            view.RemoveRequest(first);
+            Assert.Equal(1, Assert.Single(view.Pairs).Position);
+        }
+
+        [Fact]
         public void ChangeNotificationAppliesTriggersAndConditions()
         {
             ConfigUiHost host = ConfigUiHostFactory.Create("UI_A");
@@ -197,6 +250,65 @@ namespace Program.Tests
             ((SettingList)host.FindControl("Mode")).MakeSelection("Fan", true);
             Assert.Equal("1", limit.DisplayIndex);
             Assert.False(limit.IsVisible);
+        }
+
+        [Fact]
+        public void CheckedMarkerReadsBackAsChecked()
+        {
+            // Temp's box writes -1, which its two bytes hold as FF FF.
+            ConfigSource source = Derived("UI_C", "<MmiEntry Min='-40' Max='150' Interval='0.5'/>",
+                "<MmiEntry Min='-40' Max='150' Interval='0.5'/><Disable Value='-1' Default='Unchecked'/>");
+            ConfigUiHost host = ConfigUiHostFactory.Create("UI_C");
+            SetNumber(host, "Temp", "25.5");
+            ((SettingNumber)host.FindControl("Temp")).Checked = true;
+
+            ConfigUiHost read = ConfigUiHostFactory.Create("UI_C");
+            read.Update(host.GetInfoForWrite(null));
+            Assert.True(((SettingNumber)read.FindControl("Temp")).Checked);
+            Assert.Equal("20", Stored(read, "Temp")["Value"]);
+            GC.KeepAlive(source);
+        }
+
+        [Fact]
+        public void DisplayIndexChangeKeepsAValueWhoseUserUnitsDiffer()
+        {
+            // Limit's internal units are the ones the user's unit system converts away from.
+            string units = PelvaVio.Main.UnitTypeChooser.GetUnitSystem() == UnitSystem.Metric ? "F" : "C";
+            ConfigSource source = Derived("UI_D", "Format='0' EnabledDefaultValue='10'", "Format='0' EnabledDefaultValue='10' InternalUnits='" + units + "'");
+            ConfigUiHost host = ConfigUiHostFactory.Create("UI_D");
+            SetNumber(host, "Limit", "50");
+
+            ((SettingList)host.FindControl("Mode")).MakeSelection("Fan", true);
+            Assert.Equal("1", ((SettingNumber)host.FindControl("Limit")).DisplayIndex);
+            Assert.Equal("50", Stored(host, "Limit")["Value"]);
+            GC.KeepAlive(source);
+        }
+
+        [Fact]
+        public void SourcesReadPastAKeylessKeyAndAMissingDisplay()
+        {
+            XElement xml = XElement.Parse(ConfigA.Replace("<Key Key='Temp'>", "<Key/><Key Key='Temp'>"));
+            ConfigSource source = new ConfigSource(xml, ConfigSource.GetConfigInfo(xml), false);
+            Assert.NotNull(source.GetKeyXml("Mode"));
+
+            Assert.IsType<TextCharNoMaxWidth>(TextUtility.Create("Nothing", _A).GetTextLen());
+        }
+
+        [Fact]
+        public void SchedulerTryParseReadsDatesAsParseDoes()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                SchedulerXmlUtil util = new SchedulerXmlUtil("Nothing", _A);
+                Assert.True(util.TryParse("03/04/2020 10:00:00", out DateTime read));
+                Assert.Equal(util.Parse("03/04/2020 10:00:00"), read);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -223,9 +335,21 @@ namespace Program.Tests
             ((ISetVal)Host.FindControl(Key)).SetVal(PropertyId.VisibilityCheckboxCheckedCacheValue, new StringVal(Value));
         }
 
+        /// <summary>ConfigA under another key, with one text replaced; the caller holds the source.</summary>
+        private static ConfigSource Derived(string Key, string Text, string Replacement)
+        {
+            return new ConfigSource(XElement.Parse(ConfigA.Replace("'UI_A'", "'" + Key + "'").Replace(Text, Replacement)));
+        }
+
         private static Dictionary<string, string> Stored(ConfigUiHost Host, string Key)
         {
             return Host.GetSettings().Data[Key];
+        }
+
+        private class NoPrompt : IUiPrompt
+        {
+            public void ShowPrompt(object ViewModel) { }
+            public void ClosePrompt() { }
         }
 
         /// <summary>The device read before the defaults task.</summary>

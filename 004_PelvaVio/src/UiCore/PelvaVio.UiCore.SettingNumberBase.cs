@@ -280,8 +280,8 @@ namespace PelvaVio.UiCore
             if (NewIndex != base.DisplayIndex)
             {
                 // Init below resets Value to the default, so the previous value is saved and
-                // re-applied through UserValue. That way it is checked against the new display
-                // index's entries.
+                // re-applied through UserValue, in the user's units that UserValue takes. That way
+                // it is checked against the new display index's entries.
                 decimal OldValue = this.Value;
 
                 // update display index
@@ -289,7 +289,7 @@ namespace PelvaVio.UiCore
                 SetSrc.UpdateDisplayIndex(NewIndex);
                 Init(Host, Parent, SetSrc);
 
-                UserValue = Convert.ToString(OldValue);
+                UserValue = Convert.ToString(CalculateUserValueFromGivenValue(OldValue));
                 // If the old value does not fit the new entries, it moves to the previous tick
                 // instead of keeping an error.
                 if (_IsInvalidValueSet)
@@ -398,14 +398,16 @@ namespace PelvaVio.UiCore
                 {
                     //set NewValue here
                     ZenteVel.Units.UnitConverter.ConvertUnits(ErrorValue, _UserUnits, _InternalUnits, out X);
-                    NewValue = System.Convert.ToDecimal(X);
                 }
                 else
                 {
-                    NewValue = System.Convert.ToDecimal(ErrorValue);
+                    X = ErrorValue;
                 }
 
                 entries = SetSrc.GetMmiEntries();
+                // A number past the range is held one past it, so one too large for a decimal, or
+                // infinity, gets the same range error as any other.
+                NewValue = System.Convert.ToDecimal(Math.Min(Math.Max(X, (double)entries[0].Min - 1), (double)entries[entries.Length - 1].Max + 1));
                 // Range checks come before the tick check. The allowed range runs from the first
                 // entry's Min to the last entry's Max, so entries are expected to be non-empty and
                 // in ascending order.
