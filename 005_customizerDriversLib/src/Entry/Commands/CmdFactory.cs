@@ -7,7 +7,7 @@ namespace customizerDriversLib.Entry.Commands
     {
         public static ICmd FromJson(string jsonStr)
         {
-            JsonDocument doc = JsonDocument.Parse(jsonStr);
+            using JsonDocument doc = JsonDocument.Parse(jsonStr);
             JsonElement root = doc.RootElement;
 
             // A missing "cmd" property throws KeyNotFoundException. A non-integer value throws

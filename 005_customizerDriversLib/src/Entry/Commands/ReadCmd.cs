@@ -93,7 +93,7 @@ namespace customizerDriversLib.Entry.Commands
         private List<int> GetDatabaseIds()
         {
             var list = new List<int>();
-            JsonDocument doc = JsonDocument.Parse(_json);
+            using JsonDocument doc = JsonDocument.Parse(_json);
             var idsEle = doc.RootElement.GetProperty("ids");
             foreach(JsonElement id in idsEle.EnumerateArray())
             {

@@ -91,7 +91,7 @@ namespace customizerDriversLib.Entry.Commands
         /// </summary>
         private List<byte[]> CreateCborMaps()
         {
-            JsonDocument doc = JsonDocument.Parse(_json);
+            using JsonDocument doc = JsonDocument.Parse(_json);
             var list = new List<byte[]>();
             var valsEle = doc.RootElement.GetProperty("data");
             foreach (JsonElement val in valsEle.EnumerateArray())
