@@ -63,9 +63,9 @@ namespace customizerDriversLib.Entry.Commands
                     if (mapSize.HasValue)
                     {
                         // The header byte is patched in place, which works only while the count
-                        // fits in the initial byte. Maps with 8 or more entries are sent without a
-                        // token.
-                        if (mapSize.Value < 8) // Make room for "token" key in map
+                        // fits in the initial byte (up to 23 entries). Maps with 23 or more entries
+                        // are sent without a token.
+                        if (mapSize.Value < 23) // Make room for "token" key in map
                         {
                             // Example: a 2-entry map has header 0xA2, which becomes 0xA3.
                             _data[0] = (byte)(0xA0 + mapSize.Value + 1);   // Increment map value by 1
