@@ -182,6 +182,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void QueuedTask_RunsAfterOneThatFails()
+        {
+            var scheduler = new TestScheduler();
+            var tasks = new DeviceTasks();
+            DeviceTask Read(string json, bool cancelled) => new DeviceTask(new ReadCmd(json), null, null, Observable.Never<IResponse>(),
+                new DeviceModeObservable(DeviceMode.CBOR), DeviceConfig.Default(), scheduler, () => true, new CancellationToken(cancelled));
+            var failed = tasks.AddTask(Read("{\"ids\":\"1\"}", false), scheduler);
+            var next = tasks.AddTask(Read("{\"ids\":[1]}", true), scheduler);
+            scheduler.Start();
+            Assert.True(failed.IsFaulted);
+            Assert.True(next.IsCompleted, "the task after the failed one never ran");
+            Assert.IsType<UserCanceledErrResp>(next.Result);
+        }
+
+        [Fact]
         public void CommsLost_AfterUnplug()
         {
             var rig = new Rig(new TestScheduler());

@@ -49,16 +49,24 @@ namespace customizerDriversLib.Tasks
         private async Task ProcessTasks()
         {
             // Non-blocking: if a drain loop is already running, this call returns and that loop
-            // picks up the newly queued task.
-            if (this._taskInProgress.Wait(0) == true)
+            // picks up the newly queued task. The queue is looked at again after the release, so a
+            // task queued while the loop was ending is not left behind.
+            while (this._tasks.IsEmpty == false && this._taskInProgress.Wait(0) == true)
             {
                 try
                 {
                     while (this._tasks.TryDequeue(out var task) == true)
                     {
                         // DefaultIfEmpty keeps a task that completes with no result from throwing
-                        // here.
-                        await task.Start().DefaultIfEmpty();
+                        // here. A task's failure reaches its caller through the task AddTask
+                        // returned, so here it only ends that task and the next one runs.
+                        try
+                        {
+                            await task.Start().DefaultIfEmpty();
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
                 finally
