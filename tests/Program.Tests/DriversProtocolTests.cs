@@ -14,6 +14,7 @@ using customizerDriversLib.Entry.DeviceConnect;
 using customizerDriversLib.Entry.Metadata;
 using customizerDriversLib.Protocol;
 using customizerDriversLib.Protocol.Responses;
+using customizerDriversLib.Protocol.Responses.Cbor.Factory;
 using customizerDriversLib.Protocol.Responses.Connections;
 using customizerDriversLib.Protocol.Responses.Errors.DeviceErrs;
 using customizerDriversLib.Security;
@@ -34,6 +35,14 @@ namespace Program.Tests
             // {"cmd": 1(0)}: a tagged value decodes but cannot be represented.
             cbor.Process(new byte[] { 0xA1, 0x63, 0x63, 0x6D, 0x64, 0xC1, 0x00 });
             Assert.True(cbor.Error);
+        }
+
+        [Fact]
+        public void ClockReplyEastOfGmt_KeepsItsNegativeBias()
+        {
+            var reply = RespFactory.CreateCborResponse(new Dictionary<string, object> { ["status"] = 0, ["cmd"] = 3u, ["time"] = 1_700_000_000u, ["lhr"] = -5, ["lmin"] = -30 });
+            var clock = Assert.IsType<ReadRtcTimeResp>(reply);
+            Assert.Equal((-5, -30), (clock.Lhr, clock.Lmin));
         }
 
         [Fact]

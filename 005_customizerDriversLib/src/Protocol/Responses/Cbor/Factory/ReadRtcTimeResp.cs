@@ -95,10 +95,11 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Factory
                 if ((timeObj is ulong) || (timeObj is uint))
                 {
                     long time = Convert.ToInt64(timeObj, CultureInfo.InvariantCulture);
-                    // lmin must be a boxed uint, and the (int) cast wraps, so 4294967295 becomes
-                    // -1.
-                    if (lminObj is uint lmin)
+                    // lmin is a boxed uint, or an int for a negative bias. The (int) cast of a
+                    // uint wraps, so 4294967295 becomes -1.
+                    if ((lminObj is uint) || (lminObj is int))
                     {
+                        int lmin = lminObj is int lminInt ? lminInt : (int)(uint)lminObj;
                         int? lhr = null;
                         // Negative biases arrive as int, so both uint and int are accepted. A uint
                         // above 2147483647 throws OverflowException. Any other type leaves lhr
