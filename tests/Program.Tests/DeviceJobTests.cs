@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -94,6 +95,8 @@ namespace Program.Tests
             var recovery = Assert.IsType<RecoveryBootloaderHeaderResp>(rig.Run(new ReadRecoveryBootloaderCmd()));
             Assert.Equal(("1.2.3", "1.0.4", "1.0.1"), (app.FirmwareVersion, boot.FirmwareVersion, recovery.FirmwareVersion));
             Assert.Equal(("SimMaker", 12), (app.Manufacturer, app.PlatformId));
+            var bootPage = boot.GetAllPages().Single(p => p.PType == typeof(IFwHeaderMetadata));
+            Assert.Same(boot, boot.GetMetadata<IFwHeaderMetadata>(bootPage.Id));
         }
 
         [Fact]

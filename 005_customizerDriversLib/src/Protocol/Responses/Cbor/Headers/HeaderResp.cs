@@ -420,11 +420,11 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Headers
         /// <inheritdoc/>
         public T GetMetadata<T>(string id) where T: IMetadata
         {
-            // Only a null id is served. Any non-null id returns default, including the
-            // firmware-header id listed by GetAllPages.
+            // A null id serves each page, and so does the page's own id as GetAllPages lists it.
+            // Any other id returns default.
             T metadataObj = default;
 
-            if (id is null)
+            if (id is null || (this is IMetadataPage<T> page && id == page.GetId()))
             {
                 // Data is returned only when T is one of the page types this class implements. For
                 // any other T the result is default.
