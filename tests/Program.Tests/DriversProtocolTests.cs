@@ -46,6 +46,15 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void MetadataUpdate_WithTwoReportsOfOnePage_MergesThem()
+        {
+            var first = (IMetadata)IdnAsciiResp.Create("Maker,12_34,111111,1.2.3_1.0");
+            var second = (IMetadata)IdnAsciiResp.Create("Maker,12_34,222222,1.2.4_1.0");
+            var repository = new MetadataRepository().Update(new Reports(first, second));
+            Assert.Equal("222222", repository.GetMetadata<IDeviceInfo>(null).SerialNumber.Value);
+        }
+
+        [Fact]
         public async Task DeviceAccessGainsTokenWithTs200KeyAndLosesItOnRefusalOrDetach()
         {
             var identity = (IDeviceInfo)IdnAsciiResp.Create("Maker,12_34,123456,1.2.3_1.0");
@@ -69,6 +78,19 @@ namespace Program.Tests
             await access.AccessTask(1234, 3, null, link, CancellationToken.None).Start().ToTask();
             responses.OnNext(new TerminatedConnectionResp());
             Assert.False(access.GetAuthentication(out _));
+        }
+
+        private class Reports : IMetadataProvider
+        {
+            private readonly IMetadata[] _reports;
+
+            public Reports(params IMetadata[] reports) => _reports = reports;
+
+            public IReadOnlyCollection<IMetadata> GetAllMetadata() => _reports;
+
+            public T GetMetadata<T>(string id) where T : IMetadata => throw new NotSupportedException();
+
+            public IReadOnlyCollection<T> GetMetadata<T>() where T : IMetadata => throw new NotSupportedException();
         }
 
         /// <summary>

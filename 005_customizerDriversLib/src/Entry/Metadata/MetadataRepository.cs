@@ -56,9 +56,9 @@ namespace customizerDriversLib.Entry.Metadata
                 foreach (var pageId in metaData.GetAllPages() )
                 {
 
-                    // Existence is checked against the old store, not the copy, so each incoming
-                    // page merges against the value from before this call.
-                    if (_store.TryGetValue(pageId, out var val))
+                    // Existence is checked against the copy, so a page that two incoming metadata
+                    // share merges the second into the first instead of losing one of them.
+                    if (dic.TryGetValue(pageId, out var val))
                     {
                         // if exist: update or replace
 
