@@ -18,6 +18,7 @@ using customizerDriversLib.Protocol.Responses.Cbor.Factory;
 using customizerDriversLib.Protocol.Responses.Connections;
 using customizerDriversLib.Protocol.Responses.Errors.DeviceErrs;
 using customizerDriversLib.Security;
+using customizerDriversLib.Utility;
 using Xunit;
 
 namespace Program.Tests
@@ -52,6 +53,14 @@ namespace Program.Tests
             var second = (IMetadata)IdnAsciiResp.Create("Maker,12_34,222222,1.2.4_1.0");
             var repository = new MetadataRepository().Update(new Reports(first, second));
             Assert.Equal("222222", repository.GetMetadata<IDeviceInfo>(null).SerialNumber.Value);
+        }
+
+        [Fact]
+        public void RefParam_AvailableNullDiffersFromNoneBothWays()
+        {
+            var availableNull = new RefParam<string>(true, null);
+            var none = new RefParam<string>();
+            Assert.Equal((false, false), (availableNull.Equals(none), none.Equals(availableNull)));
         }
 
         [Fact]

@@ -68,7 +68,7 @@ namespace customizerDriversLib.Utility
             var ret = false;
             if (obj is RefParam<T> other)
             {
-                if (this._isAvailable == true)
+                if (this._isAvailable == true && other._isAvailable == true)
                 {
                     if (this._value == null && other._value == null)
                     {
