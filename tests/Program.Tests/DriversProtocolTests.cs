@@ -18,6 +18,7 @@ using customizerDriversLib.Protocol.Responses.Cbor.Factory;
 using customizerDriversLib.Protocol.Responses.Connections;
 using customizerDriversLib.Protocol.Responses.Errors.DeviceErrs;
 using customizerDriversLib.Security;
+using customizerDriversLib.Tasks;
 using customizerDriversLib.Utility;
 using Xunit;
 
@@ -36,6 +37,15 @@ namespace Program.Tests
             // {"cmd": 1(0)}: a tagged value decodes but cannot be represented.
             cbor.Process(new byte[] { 0xA1, 0x63, 0x63, 0x6D, 0x64, 0xC1, 0x00 });
             Assert.True(cbor.Error);
+        }
+
+        [Fact]
+        public void DeviceMode_ChangedAfterAReaderLeft_ReachesTheNextReader()
+        {
+            var mode = new DeviceModeObservable(DeviceMode.ASCII);
+            Assert.Equal(DeviceMode.ASCII, mode.Observer.FirstAsync().Wait());
+            mode.ChangeMode(DeviceMode.CBOR);
+            Assert.Equal(DeviceMode.CBOR, mode.Observer.FirstAsync(m => m == DeviceMode.CBOR).Timeout(TimeSpan.FromSeconds(5)).Wait());
         }
 
         [Fact]

@@ -21,7 +21,9 @@ namespace customizerDriversLib.Tasks
             this._init = init;
             this._channel = Channel.CreateUnbounded<DeviceMode>();
             // Replay(1) hands a new subscriber the latest mode at once, which the blocking
-            // FirstAsync read in TaskWrapper relies on.
+            // FirstAsync read in TaskWrapper relies on. AutoConnect keeps the one read loop running
+            // after the first subscriber, so a mode changed while no one listens still reaches the
+            // next reader.
             this._deviceModeObservable = Observable.Return(this._init)
                 .Concat(Observable.Create<DeviceMode>(async (observer, cancellationToken) =>
                     {
@@ -37,7 +39,7 @@ namespace customizerDriversLib.Tasks
                         observer.OnCompleted();
                     }))
                 .Replay(1)
-                .RefCount();
+                .AutoConnect();
         }
 
         public void ChangeMode(DeviceMode mode)
