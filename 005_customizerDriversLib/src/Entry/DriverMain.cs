@@ -69,9 +69,9 @@ namespace customizerDriversLib.Entry
             _factory.AddDeviceFactory(dfuFactory);
 
             // Each accepted device gets its protocol stack built at once, but its buffer is
-            // connected only 200 ms later on the delay's scheduler. Devices are appended to one
-            // growing list; Prepend plus Replay(1) means a list, empty at first, is always
-            // available to GetDevices.
+            // connected only 200 ms later on the delay's scheduler. Each new device gives a new
+            // list, so a list handed out is never changed under its reader; Prepend plus Replay(1)
+            // means a list, empty at first, is always available to GetDevices.
             _devObs = _factory.DeviceObservable
                 .Where(r => r.IsSupported(typeof(IBuffer)) && _deviceConfig.ProductIds.Contains((int)r.SearchId))
                 .Select(r => DeviceUpdate(r))
@@ -80,6 +80,7 @@ namespace customizerDriversLib.Entry
                 .Select(r => r.Device)
                 .Scan(new List<Device>(), (acc, dev) =>
                 {
+                    acc = new List<Device>(acc);
                     acc.Add(dev);
                     return acc;
                 })
@@ -94,6 +95,7 @@ namespace customizerDriversLib.Entry
                 .Select(r => r.GetService<DfuDevice>())
                 .Scan(new List<DfuDevice>(), (acc, dev) =>
                 {
+                    acc = new List<DfuDevice>(acc);
                     acc.Add(dev);
                     return acc;
                 })
