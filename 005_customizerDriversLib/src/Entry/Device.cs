@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -28,7 +29,8 @@ namespace customizerDriversLib.Entry
   /// <summary>
   /// Wraps one unit's response stream. It derives device info, metadata and events from that
   /// stream, picks the key algorithm from the USB version, and queues commands. The derived streams
-  /// are connected here, so they run from construction whether or not anyone subscribes.
+  /// are connected here, so they run from construction until Dispose whether or not anyone
+  /// subscribes.
   /// </summary>
   public class Device : IDisposable
   {
@@ -49,6 +51,9 @@ namespace customizerDriversLib.Entry
     private readonly IObservable<IConnectionResp> _lossOfCommsObservable;
 
     private readonly object _lock;
+
+    // The subscriptions and connections made in the constructor, ended by Dispose.
+    private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
 
     private Version _usbVersion;
 
@@ -72,7 +77,7 @@ namespace customizerDriversLib.Entry
 
       _lock = new object();
 
-      _response.Subscribe(
+      _subscriptions.Add(_response.Subscribe(
         r =>
         {
           // Runs for every response. GetDeviceInfo may block for up to 10 ms.
@@ -86,9 +91,9 @@ namespace customizerDriversLib.Entry
           var devInfo = GetDeviceInfo();
           Console.WriteLine($"Device-{devInfo.DeviceId} stream completed.");
         }
-      );
+      ));
 
-      _response
+      _subscriptions.Add(_response
         .OfType<IConnectionResp>()
         .Subscribe(r =>
         {
@@ -98,7 +103,7 @@ namespace customizerDriversLib.Entry
           {
             _deviceModeObservable.ChangeMode(DeviceMode.ASCII);
           }
-        });
+        }));
 
       
       // Folds each provider into one repository. DistinctUntilChanged compares by reference, so it
@@ -111,7 +116,7 @@ namespace customizerDriversLib.Entry
         .Scan(new MetadataRepository(), (acc, element) => acc.Update(element))
         .DistinctUntilChanged<MetadataRepository>(Utility.ReferenceEqualityComparer.Default)
         .Replay(1);
-      ((IConnectableObservable<IMetadataProvider>)_metadataObserver).Connect();
+      _subscriptions.Add(((IConnectableObservable<IMetadataProvider>)_metadataObserver).Connect());
 
       _deviceInfoObservable = _response
         .Where(r => r is IConnectionResp)
@@ -134,7 +139,7 @@ namespace customizerDriversLib.Entry
         .Where(r => r.Updated)
         .Select(r => r.Info)
         .Replay(1);
-      ((IConnectableObservable<IDeviceInfo>)_deviceInfoObservable).Connect();
+      _subscriptions.Add(((IConnectableObservable<IDeviceInfo>)_deviceInfoObservable).Connect());
 
       if (_config.LossOfCommsTimeout.HasValue)
       {
@@ -165,7 +170,7 @@ namespace customizerDriversLib.Entry
         .Publish();
 
       // Subscribed before Connect, so it sees every event.
-      _deviceEventObservable.Subscribe(r =>
+      _subscriptions.Add(_deviceEventObservable.Subscribe(r =>
       {
         // Events without a USB version keep the current algorithm and task queue.
         if (r.Info.UsbVersion.HasValue)
@@ -205,8 +210,8 @@ namespace customizerDriversLib.Entry
             }
           }
         }
-      });
-      ((IConnectableObservable<DeviceEvent>)_deviceEventObservable).Connect();
+      }));
+      _subscriptions.Add(((IConnectableObservable<DeviceEvent>)_deviceEventObservable).Connect());
 
 
       if (_config.HeartbeatTime.HasValue)
@@ -228,7 +233,7 @@ namespace customizerDriversLib.Entry
                 return new Unit();
               }, _scheduler)))
           .Publish();
-        ((IConnectableObservable<Unit>)_heartbeatObservable).Connect();
+        _subscriptions.Add(((IConnectableObservable<Unit>)_heartbeatObservable).Connect());
       }
     }
 
@@ -356,6 +361,7 @@ namespace customizerDriversLib.Entry
       
       if (disposing)
       {
+        _subscriptions.Dispose();
         _devTasks?.Dispose();
       }
 
