@@ -280,8 +280,8 @@ namespace customizerDriversLib.Entry
           .Return((IResponse)new UserCanceledErrResp())
           .ToTask(_scheduler);
 
-      // Needs a known USB version, because Value throws when none has arrived. This runs before
-      // the not-ready check.
+      // Before any USB version has arrived, Value is null, which counts as compatible, so the
+      // not-ready check below gives the answer.
       var compatible = new Compatibility(command, GetDeviceInfo().UsbVersion.Value);
       if (!compatible.IsCompatible())
       {
