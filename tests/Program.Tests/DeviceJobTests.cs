@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -94,6 +95,8 @@ namespace Program.Tests
             var recovery = Assert.IsType<RecoveryBootloaderHeaderResp>(rig.Run(new ReadRecoveryBootloaderCmd()));
             Assert.Equal(("1.2.3", "1.0.4", "1.0.1"), (app.FirmwareVersion, boot.FirmwareVersion, recovery.FirmwareVersion));
             Assert.Equal(("SimMaker", 12), (app.Manufacturer, app.PlatformId));
+            var bootPage = boot.GetAllPages().Single(p => p.PType == typeof(IFwHeaderMetadata));
+            Assert.Same(boot, boot.GetMetadata<IFwHeaderMetadata>(bootPage.Id));
         }
 
         [Fact]
@@ -179,6 +182,21 @@ namespace Program.Tests
             cancel.Cancel();
             Assert.IsType<ReadDatabaseResp>(rig.Wait(first));
             Assert.IsType<UserCanceledErrResp>(rig.Wait(queued));
+        }
+
+        [Fact]
+        public void QueuedTask_RunsAfterOneThatFails()
+        {
+            var scheduler = new TestScheduler();
+            var tasks = new DeviceTasks();
+            DeviceTask Read(string json, bool cancelled) => new DeviceTask(new ReadCmd(json), null, null, Observable.Never<IResponse>(),
+                new DeviceModeObservable(DeviceMode.CBOR), DeviceConfig.Default(), scheduler, () => true, new CancellationToken(cancelled));
+            var failed = tasks.AddTask(Read("{\"ids\":\"1\"}", false), scheduler);
+            var next = tasks.AddTask(Read("{\"ids\":[1]}", true), scheduler);
+            scheduler.Start();
+            Assert.True(failed.IsFaulted);
+            Assert.True(next.IsCompleted, "the task after the failed one never ran");
+            Assert.IsType<UserCanceledErrResp>(next.Result);
         }
 
         [Fact]

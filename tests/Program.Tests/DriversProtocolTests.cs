@@ -18,9 +18,12 @@ using customizerDriversLib.Entry.Metadata;
 using customizerDriversLib.Interop;
 using customizerDriversLib.Protocol;
 using customizerDriversLib.Protocol.Responses;
+using customizerDriversLib.Protocol.Responses.Cbor.Factory;
 using customizerDriversLib.Protocol.Responses.Connections;
 using customizerDriversLib.Protocol.Responses.Errors.DeviceErrs;
 using customizerDriversLib.Security;
+using customizerDriversLib.Tasks;
+using customizerDriversLib.Utility;
 using Xunit;
 
 namespace Program.Tests
@@ -72,6 +75,40 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void DeviceMode_ChangedAfterAReaderLeft_ReachesTheNextReader()
+        {
+            var mode = new DeviceModeObservable(DeviceMode.ASCII);
+            Assert.Equal(DeviceMode.ASCII, mode.Observer.FirstAsync().Wait());
+            mode.ChangeMode(DeviceMode.CBOR);
+            Assert.Equal(DeviceMode.CBOR, mode.Observer.FirstAsync(m => m == DeviceMode.CBOR).Timeout(TimeSpan.FromSeconds(5)).Wait());
+        }
+
+        [Fact]
+        public void ClockReplyEastOfGmt_KeepsItsNegativeBias()
+        {
+            var reply = RespFactory.CreateCborResponse(new Dictionary<string, object> { ["status"] = 0, ["cmd"] = 3u, ["time"] = 1_700_000_000u, ["lhr"] = -5, ["lmin"] = -30 });
+            var clock = Assert.IsType<ReadRtcTimeResp>(reply);
+            Assert.Equal((-5, -30), (clock.Lhr, clock.Lmin));
+        }
+
+        [Fact]
+        public void MetadataUpdate_WithTwoReportsOfOnePage_MergesThem()
+        {
+            var first = (IMetadata)IdnAsciiResp.Create("Maker,12_34,111111,1.2.3_1.0");
+            var second = (IMetadata)IdnAsciiResp.Create("Maker,12_34,222222,1.2.4_1.0");
+            var repository = new MetadataRepository().Update(new Reports(first, second));
+            Assert.Equal("222222", repository.GetMetadata<IDeviceInfo>(null).SerialNumber.Value);
+        }
+
+        [Fact]
+        public void RefParam_AvailableNullDiffersFromNoneBothWays()
+        {
+            var availableNull = new RefParam<string>(true, null);
+            var none = new RefParam<string>();
+            Assert.Equal((false, false), (availableNull.Equals(none), none.Equals(availableNull)));
+        }
+
+        [Fact]
         public async Task DeviceAccessGainsTokenWithTs200KeyAndLosesItOnRefusalOrDetach()
         {
             var identity = (IDeviceInfo)IdnAsciiResp.Create("Maker,12_34,123456,1.2.3_1.0");
@@ -95,6 +132,19 @@ namespace Program.Tests
             await access.AccessTask(1234, 3, null, link, CancellationToken.None).Start().ToTask();
             responses.OnNext(new TerminatedConnectionResp());
             Assert.False(access.GetAuthentication(out _));
+        }
+
+        private class Reports : IMetadataProvider
+        {
+            private readonly IMetadata[] _reports;
+
+            public Reports(params IMetadata[] reports) => _reports = reports;
+
+            public IReadOnlyCollection<IMetadata> GetAllMetadata() => _reports;
+
+            public T GetMetadata<T>(string id) where T : IMetadata => throw new NotSupportedException();
+
+            public IReadOnlyCollection<T> GetMetadata<T>() where T : IMetadata => throw new NotSupportedException();
         }
 
         /// <summary>
