@@ -185,8 +185,10 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void QueuedTask_RunsAfterOneThatFails()
+        public Task QueuedTask_RunsAfterOneThatFails() => Task.Run(() =>
         {
+            // On a pool thread there is no context, so the drain loop goes on inside the
+            // scheduler's run and not later on another thread.
             var scheduler = new TestScheduler();
             var tasks = new DeviceTasks();
             DeviceTask Read(string json, bool cancelled) => new DeviceTask(new ReadCmd(json), null, null, Observable.Never<IResponse>(),
@@ -197,7 +199,7 @@ namespace Program.Tests
             Assert.True(failed.IsFaulted);
             Assert.True(next.IsCompleted, "the task after the failed one never ran");
             Assert.IsType<UserCanceledErrResp>(next.Result);
-        }
+        });
 
         [Fact]
         public void CommsLost_AfterUnplug()
