@@ -27,8 +27,9 @@ namespace Program.Tests
 {
     /// <summary>
     /// The program's switches, the password check that starts quick programming's chain, and the
-    /// settings tab's image file, written by quick programming's chain into the D2XX stand-in's simulated units and read back (USB 0403:6001, serial 1212079) through the device layer. The device list and the
-    /// units are shared with DeviceLayerTests, so these run in its collection.
+    /// settings tab's image file, written by quick programming's chain into the D2XX stand-in's
+    /// simulated units and read back (USB 0403:6001, serial 1212079) through the device layer. The
+    /// device list and the units are shared with DeviceLayerTests, so these run in its collection.
     /// </summary>
     [Collection("DeviceLayerTests")]
     public class PelvaVioStartTests : IDisposable
