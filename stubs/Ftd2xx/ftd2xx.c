@@ -1,6 +1,6 @@
 /*
  * Stand-in for FTDI's D2XX library (ftd2xx), with simulated GSC400 units behind it. Only the
- * D2XX calls 002_RapidCoreDriver makes (src/Support/Ftd2xx.cs) are here.
+ * D2XX calls RapidCoreDriver makes (src/Support/Ftd2xx.cs) are here.
  *
  * Each unit has a D2XX serial number and a 16 KiB memory image (0x0000-0x3FFF), erased to 0xFF
  * but for its identity block: 02 05 03 01 FF FF FF FF FF FF 01 02 FF 0C 00 07 09 at 0x0000 and
