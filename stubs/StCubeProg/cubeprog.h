@@ -1,7 +1,7 @@
 /*
  * Stand-in for the STM32CubeProgrammer API shared library (CubeProgrammer_API), which these
  * machines lack. Written from the imports in
- * 005_customizerDriversLib/src/Interop/Stm32CubeProgrammer/Linux/Linux_StCubeProgApi.cs and the
+ * customizerDriversLib/src/Interop/Stm32CubeProgrammer/Linux/Linux_StCubeProgApi.cs and the
  * structs they marshal: one simulated DFU device with simulated flash, and a real reader of
  * Intel HEX, S-record and raw binary files. This header holds the shared layouts (x64).
  */

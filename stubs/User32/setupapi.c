@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows setupapi device listing that
- * 005_customizerDriversLib/src/Interop/Windows/WinDetect.cs makes at start, through
+ * customizerDriversLib/src/Interop/Windows/WinDetect.cs makes at start, through
  * Win32DriverQuery.GetDeviceInterfacePaths and the SetupApi class, so that DriverMain starts on
  * Linux. The device list it hands out is always empty: no device is ever present.
  */

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows user32 window-message functions that
- * 005_customizerDriversLib/src/Interop/Windows/WinDetect.cs calls through the User32 and WinUser
+ * customizerDriversLib/src/Interop/Windows/WinDetect.cs calls through the User32 and WinUser
  * classes, so that DriverMain starts on Linux. A window class and a window are accepted and
  * device notifications registered, but no message and no device ever arrives: GetMessageW blocks
  * until the calling thread's window is destroyed, or sent WM_CLOSE by PostMessageW, then returns 0.
