@@ -30,7 +30,7 @@ namespace ZenteVel.DataHandlers
         /// </summary>
         public override object ValueObj
         {
-            get { return ((object)this); }
+            get { return this; }
         }
 
         public override string ToString()

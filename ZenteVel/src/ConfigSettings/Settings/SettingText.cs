@@ -146,7 +146,7 @@ namespace ZenteVel.ConfigSettings.Settings
                 this._Util.UpdateDisplayIndex(NewIndex);
                 // Re-running Init resets the text to the source default, so the text is saved
                 // before and put back after.
-                this.Init(this.Host, this.Parent, (ISettingSourceCommon)this._Util);
+                this.Init(this.Host, this.Parent, this._Util);
 
                 // Goes through the setter so the clean text is rebuilt with the length rule of the
                 // new display index.
