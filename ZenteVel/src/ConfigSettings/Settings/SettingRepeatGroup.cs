@@ -607,10 +607,10 @@ namespace ZenteVel.ConfigSettings.Settings
         private static bool ChangeInternalUnitsForItem(SettingRepeatGroupItem Item, UnitSystem System, bool DoConvert)
         {
             bool changed = false;
-            SettingsThatSupportUnitSystem mesh = new SettingsThatSupportUnitSystem();
+            SettingsThatSupportUnitSystem collector = new SettingsThatSupportUnitSystem();
             // The visitor collects the unit-system-aware settings under the item's host.
-            Item.Host.Visit(mesh);
-            foreach (IActChangeUnitSystem setting in mesh.Settings)
+            Item.Host.Visit(collector);
+            foreach (IActChangeUnitSystem setting in collector.Settings)
             {
                 // Internal units always switch with conversion off, whatever DoConvert is.
                 changed |= setting.ChangeInternalUnitSystem(System, false);
@@ -644,9 +644,9 @@ namespace ZenteVel.ConfigSettings.Settings
         private static bool ChangeUserUnitsForItem(SettingRepeatGroupItem Item, UnitSystem System, bool DoConvert)
         {
             bool changed = false;
-            SettingsThatSupportUnitSystem mesh = new SettingsThatSupportUnitSystem();
-            Item.Host.Visit(mesh);
-            foreach (IActChangeUnitSystem setting in mesh.Settings)
+            SettingsThatSupportUnitSystem collector = new SettingsThatSupportUnitSystem();
+            Item.Host.Visit(collector);
+            foreach (IActChangeUnitSystem setting in collector.Settings)
             {
                 changed |= setting.ChangeUserUnitSystem(System, DoConvert);
             }
