@@ -145,7 +145,7 @@ namespace PelvaVio.UiCore
         }
         public override Val GetVal(PropertyId Property)
         {
-            decimal SetValue = -1;
+            decimal CheckboxDisabledValue = -1;
             switch (Property)
             {
                 case PropertyId.VisibilityDefaultValueCachecValue:
@@ -169,12 +169,12 @@ namespace PelvaVio.UiCore
                         return base.GetVal(Property);
                     }
                 case PropertyId.DefaultValueDisabled:
-                    decimal? DefalutValue = SetSrc.GetDisabledValue();
-                    if (DefalutValue != null)
+                    decimal? DisabledValue = SetSrc.GetDisabledValue();
+                    if (DisabledValue != null)
                     {
                         // A disabled value of -1 means disabling is expressed by the checkbox, so
                         // the checkbox state is returned.
-                        if (DefalutValue == SetValue)
+                        if (DisabledValue == CheckboxDisabledValue)
                         {
                             return new BoolVal(Checked);
                         }
@@ -186,20 +186,20 @@ namespace PelvaVio.UiCore
         }
         public override bool SetVal(PropertyId prop, Val value)
         {
-            decimal DisabledValue = -1;
+            decimal CheckboxDisabledValue = -1;
             switch (prop)
             {
                 case PropertyId.VisibilityCheckboxCheckedCacheValue:
                     return value != null && value.ValueType == ValType.String && ChangeValue((string)value.ValueObj);
                 case PropertyId.LinkedValue:
-                    decimal? DefaultValue = SetSrc.GetDisabledValue();
+                    decimal? DisabledValue = SetSrc.GetDisabledValue();
                     bool retval = false;
-                    if (DefaultValue != null)
+                    if (DisabledValue != null)
                     {
                         // With a disabled value of -1, the link checks the box. Any other disabled
                         // value is written as the number and clears the box. Returns true only if
                         // something changed.
-                        if (DefaultValue == DisabledValue)
+                        if (DisabledValue == CheckboxDisabledValue)
                         {
                             if (!_Checked)
                             {
@@ -209,9 +209,9 @@ namespace PelvaVio.UiCore
                         }
                         else
                         {
-                            if (_Value != DefaultValue)
+                            if (_Value != DisabledValue)
                             {
-                                UpdateInternalValue(Convert.ToString(DefaultValue));
+                                UpdateInternalValue(Convert.ToString(DisabledValue));
                                 Checked = false;
                                 retval = true;
                             }

@@ -172,10 +172,10 @@ namespace PelvaVio.UiCore
                 // "0.00" gives 2.
                 if (formatString != null)
                 {
-                    string [] dummy = formatString.Split('.');
-                    if (dummy.Length > 1)
+                    string [] formatParts = formatString.Split('.');
+                    if (formatParts.Length > 1)
                     {
-                        numOfDecimal = dummy[1].Length;
+                        numOfDecimal = formatParts[1].Length;
                     }
                 }
 
@@ -183,10 +183,10 @@ namespace PelvaVio.UiCore
                 string userValue;
                 if (InternalUnits != null)
                 {
-                    double dummy2;
-                    ZenteVel.Units.UnitConverter.ConvertUnits(System.Convert.ToDouble(Value), _InternalUnits, _UserUnits, out dummy2);
+                    double userNumber;
+                    ZenteVel.Units.UnitConverter.ConvertUnits(System.Convert.ToDouble(Value), _InternalUnits, _UserUnits, out userNumber);
                     internalValue = Value.ToString("N" + numOfDecimal);
-                    userValue = dummy2.ToString("N" + numOfDecimal);
+                    userValue = userNumber.ToString("N" + numOfDecimal);
                 }
                 else
                 {
@@ -373,12 +373,12 @@ namespace PelvaVio.UiCore
             // and _error carries the nearest allowed value in user units. Only valid input reaches
             // the Value setter.
             decimal NewValue = _Value;
-            double ErrorValue;
+            double ParsedValue;
             MmiEntry[] entries;
-            double X;
+            double ConvertedValue;
             int Ticks;
 
-            if (!double.TryParse(value, out ErrorValue) || double.IsNaN(ErrorValue) )
+            if (!double.TryParse(value, out ParsedValue) || double.IsNaN(ParsedValue) )
             {
                 // The flag and InvalidValue are set before the error is built, because
                 // GetValueOfTheNextTick reads them. Unparsable text keeps the current value as the
@@ -397,17 +397,17 @@ namespace PelvaVio.UiCore
                 if (UserUnits != _InternalUnits)
                 {
                     //set NewValue here
-                    ZenteVel.Units.UnitConverter.ConvertUnits(ErrorValue, _UserUnits, _InternalUnits, out X);
+                    ZenteVel.Units.UnitConverter.ConvertUnits(ParsedValue, _UserUnits, _InternalUnits, out ConvertedValue);
                 }
                 else
                 {
-                    X = ErrorValue;
+                    ConvertedValue = ParsedValue;
                 }
 
                 entries = SetSrc.GetMmiEntries();
                 // A number past the range is held one past it, so one too large for a decimal, or
                 // infinity, gets the same range error as any other.
-                NewValue = System.Convert.ToDecimal(Math.Min(Math.Max(X, (double)entries[0].Min - 1), (double)entries[entries.Length - 1].Max + 1));
+                NewValue = System.Convert.ToDecimal(Math.Min(Math.Max(ConvertedValue, (double)entries[0].Min - 1), (double)entries[entries.Length - 1].Max + 1));
                 // Range checks come before the tick check. The allowed range runs from the first
                 // entry's Min to the last entry's Max, so entries are expected to be non-empty and
                 // in ascending order.
@@ -597,29 +597,29 @@ namespace PelvaVio.UiCore
             // Reads the number written by GetSettingsDictionary. In compatible mode the stored
             // unit must equal the internal unit; otherwise it is converted from the stored unit.
             // Failures fall back to the defaults.
-            decimal dummy = System.Convert.ToDecimal(Data["Value"], new CultureInfo(string.Empty));
+            decimal storedValue = System.Convert.ToDecimal(Data["Value"], new CultureInfo(string.Empty));
             if (Mode.CompatVersion)
             {
-                if (!IsValidUnits(Data["Unit"]) || !IsValidNumber(dummy))
+                if (!IsValidUnits(Data["Unit"]) || !IsValidNumber(storedValue))
                 {
                     UpdateDefaults();
                 }
                 else
                 {
-                    Value = dummy;
+                    Value = storedValue;
                 }
             }
             else
             {
-                decimal dummyConverted;
-                if (!TryConvertToInternalUnits(dummy, Data["Unit"], out dummyConverted)
-                    || !IsValidNumber(dummyConverted))
+                decimal convertedValue;
+                if (!TryConvertToInternalUnits(storedValue, Data["Unit"], out convertedValue)
+                    || !IsValidNumber(convertedValue))
                 {
                     UpdateDefaults();
                 }
                 else
                 {
-                    Value = dummyConverted;
+                    Value = convertedValue;
                 }
             }
             UpdateUserValue();
@@ -703,12 +703,12 @@ namespace PelvaVio.UiCore
                 case PropertyId.VisibilityCheckboxCheckedCacheValue:
                     return new DoubleVal(System.Convert.ToDouble(_Value));
                 case PropertyId.DefaultValueDisabled:
-                    decimal? DefaultValue = SetSrc.GetDisabledValue();
-                    if (DefaultValue != null)
+                    decimal? DisabledValue = SetSrc.GetDisabledValue();
+                    if (DisabledValue != null)
                     {
                         // True only when a disabled value is configured and the current value
                         // equals it.
-                        if (_Value == DefaultValue)
+                        if (_Value == DisabledValue)
                         {
                             return new BoolVal(true);
                         }
@@ -732,15 +732,15 @@ namespace PelvaVio.UiCore
         protected virtual bool ChangeValue(string value)
         {
             bool retval = false;
-            decimal Dummy = System.Convert.ToDecimal(value, new CultureInfo(string.Empty));
+            decimal NewValue = System.Convert.ToDecimal(value, new CultureInfo(string.Empty));
 
             // Values off the tick grid or out of range are ignored, and false is returned. True
             // only when the value actually changed.
-            if (IsValidNumber(Dummy))
+            if (IsValidNumber(NewValue))
             {
-                if (Value != Dummy)
+                if (Value != NewValue)
                 {
-                    Value = Dummy;
+                    Value = NewValue;
                     retval = true;
                     UpdateUserValue();
                 }
