@@ -550,8 +550,8 @@ namespace PelvaVio.UiCore
             // with Convert.ToInt32, which throws on text that is not a number.
             if( Is4to20mAResistorVisible )
             {
-                int temp = 0;
-                RcSender.ValidationError errResV = RcSender.SenderTable.CurResistorValidate(_CurrentRes, out temp);
+                int resOhms = 0;
+                RcSender.ValidationError errResV = RcSender.SenderTable.CurResistorValidate(_CurrentRes, out resOhms);
                 if (errResV != RcSender.ValidationError.NoError)
                 {
                     MsgText = ErrMsg(errResV);

@@ -40,11 +40,11 @@ namespace PelvaVio.UiCore
         public bool ChangeNotification(ICfgUiHostCons child)
         {
             bool foundGroup = false;
-            ConfigUiHost httemp = child as ConfigUiHost;
-            if (httemp != null)
+            ConfigUiHost host = child as ConfigUiHost;
+            if (host != null)
             {
 
-                foundGroup = httemp.ChangeNotification(httemp.Settings);
+                foundGroup = host.ChangeNotification(host.Settings);
             }
             return foundGroup;
         }

@@ -112,11 +112,11 @@ namespace PelvaVio.UiCore
         {
             List<SettingGroupUiItem> GroupSettingsList = new List<SettingGroupUiItem>();
 
-            foreach (ConfigUiItem Temp in _Children)
+            foreach (ConfigUiItem Child in _Children)
             {
-                if (Temp.GetType().Name == "SettingGroupUiItem")
+                if (Child.GetType().Name == "SettingGroupUiItem")
                 {
-                    GroupSettingsList.Add(Temp as SettingGroupUiItem);
+                    GroupSettingsList.Add(Child as SettingGroupUiItem);
                 }
             }
 
@@ -125,9 +125,9 @@ namespace PelvaVio.UiCore
 
         internal bool ContainsChildGroups()
         {
-            foreach (ConfigUiItem Temp in _Children)
+            foreach (ConfigUiItem Child in _Children)
             {
-                if (Temp.GetType().Name == "SettingGroupUiItem")
+                if (Child.GetType().Name == "SettingGroupUiItem")
                 {
                     return true;
                 }

@@ -319,10 +319,10 @@ namespace PelvaVio.UiCore
 
             foreach (string hiddenItem in _HiddenItems)
             {
-                SettingListItemBase x = Items.Find(x1 => x1.Key == hiddenItem);
-                if (x != null)
+                SettingListItemBase item = Items.Find(i => i.Key == hiddenItem);
+                if (item != null)
                 {
-                    Items.Remove(x);
+                    Items.Remove(item);
                 }
             }
 

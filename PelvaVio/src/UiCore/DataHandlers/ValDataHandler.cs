@@ -98,9 +98,9 @@ namespace PelvaVio.UiCore.DataHandlers
             retIValue = retIValue * d.Gain + d.Offset;
             if (d.Unit != null && (finalUnit != null && d.Unit != finalUnit))
             {
-               double temp2;
-               UnitConverter.ConvertUnits(System.Convert.ToDouble(retIValue), d.Unit, finalUnit, out temp2);
-               retIValue = System.Convert.ToDecimal(temp2);
+               double converted;
+               UnitConverter.ConvertUnits(System.Convert.ToDouble(retIValue), d.Unit, finalUnit, out converted);
+               retIValue = System.Convert.ToDecimal(converted);
             }
             retValue += retIValue;
          }
@@ -120,9 +120,9 @@ namespace PelvaVio.UiCore.DataHandlers
             decimal temp = intermediate;
             if (unit != null && defs[i].Unit != null && unit != defs[i].Unit)
             {
-               double temp2;
-               UnitConverter.ConvertUnits(System.Convert.ToDouble(temp), unit, defs[i].Unit, out temp2);
-               temp = System.Convert.ToDecimal(temp2);
+               double converted;
+               UnitConverter.ConvertUnits(System.Convert.ToDouble(temp), unit, defs[i].Unit, out converted);
+               temp = System.Convert.ToDecimal(converted);
                intermediate = temp;
                if (i != defs.Length - 1)
                   temp = Math.Truncate(temp);
@@ -130,8 +130,8 @@ namespace PelvaVio.UiCore.DataHandlers
                   temp = Math.Round(temp);
                intermediate -= temp;
 
-               UnitConverter.ConvertUnits(System.Convert.ToDouble(intermediate), defs[i].Unit, unit, out temp2);
-               intermediate = System.Convert.ToDecimal(temp2);
+               UnitConverter.ConvertUnits(System.Convert.ToDouble(intermediate), defs[i].Unit, unit, out converted);
+               intermediate = System.Convert.ToDecimal(converted);
             }
             else
                intermediate = 0;
@@ -140,9 +140,9 @@ namespace PelvaVio.UiCore.DataHandlers
             temp /= defs[i].Gain;
             // Convert.ToInt32 rounds the decimal to nearest, with halves to even. At most
             // NumOfBytes bytes of the result are copied.
-            byte[] temp3 = General.ConvertToByteArray(System.Convert.ToInt32(temp));
-            int numbytes = temp3.Length < defs[i].NumOfBytes ? temp3.Length : defs[i].NumOfBytes;
-            Array.Copy(temp3, 0, retbytes, defs[i].ByteOffset, numbytes);
+            byte[] valueBytes = General.ConvertToByteArray(System.Convert.ToInt32(temp));
+            int numbytes = valueBytes.Length < defs[i].NumOfBytes ? valueBytes.Length : defs[i].NumOfBytes;
+            Array.Copy(valueBytes, 0, retbytes, defs[i].ByteOffset, numbytes);
          }
          return retbytes;
       }
