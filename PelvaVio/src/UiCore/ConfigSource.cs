@@ -315,7 +315,7 @@ namespace PelvaVio.UiCore
             // PopulateKeyDictionary streams it with XmlReader. Without the rewind the reader would
             // start at the end and cache no keys.
             _ConfigXml.Save(_ConfigStream);
-            _ConfigStream.Position = (long)0;
+            _ConfigStream.Position = 0;
             PopulateKeyDictionary();
             // Passing false builds a source that FindConfigInBuffer and GetConfig will never
             // return.

@@ -193,9 +193,7 @@ namespace PelvaVio.UiCore
             // throws.
             var Locations = ChecksumElement.Element("Location");
             var LocationMems = Locations.Elements("Mem");
-            var MemList = GetMemElementData(LocationMems.ToList());
-
-            return MemList;
+            return GetMemElementData(LocationMems.ToList());
         }
 
         static List<sMem> GetDataLocation(XElement ChecksumElement)

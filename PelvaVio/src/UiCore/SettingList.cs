@@ -894,7 +894,7 @@ namespace PelvaVio.UiCore
                 // culture and throws FormatException if it is not a number.
                 if (DisabledVal == "True")
                 {
-                    retValue = (decimal)disabledValueNegativeOne;
+                    retValue = disabledValueNegativeOne;
                 }
                 else
                 {

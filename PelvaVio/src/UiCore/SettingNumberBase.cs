@@ -135,7 +135,7 @@ namespace PelvaVio.UiCore
                 // through the tick back to a value and refreshes the text.
                 MmiEntry[] entries = SetSrc.GetMmiEntries();
                 int ticks;
-                IntervalTicks.GetTickFromValue(System.Convert.ToDecimal(_Value), ref entries, out ticks);
+                IntervalTicks.GetTickFromValue(_Value, ref entries, out ticks);
                 return ticks;
             }
             set
@@ -564,7 +564,7 @@ namespace PelvaVio.UiCore
             }
             else
             {
-                x = (double)ZenteVel.Utility.Numbers.BytesToUInt(Data);
+                x = ZenteVel.Utility.Numbers.BytesToUInt(Data);
             }
             double gain = Convert.ToDouble(SetSrc.GetGain(), new CultureInfo(string.Empty));
             double offset = Convert.ToDouble(SetSrc.GetOffset(), new CultureInfo(string.Empty));

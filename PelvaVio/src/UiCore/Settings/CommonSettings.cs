@@ -259,8 +259,7 @@ namespace PelvaVio.UiCore.Settings
                 return null;
             }
 
-            XElement SourceChecksum = SettingElement.Element("Checksum");
-            return SourceChecksum;
+            return SettingElement.Element("Checksum");
         }
 
         /// <summary>
