@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using customizerDriversLib.Dfu;
-using ZenteVel.Dfu;
 using ZenteVel.GeneralUtilities;
 using ZenteVel.Logging;
 using ZenteVel.Tasks;

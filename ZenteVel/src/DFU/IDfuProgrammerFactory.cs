@@ -1,7 +1,7 @@
 using customizerDriversLib.Dfu;
 using RapidCoreDriverLib.Device.Dfu;
 
-namespace ZenteVel.Dfu
+namespace ZenteVel.DFU
 {
     /// <summary>
     /// Makes the task that writes an image set into a device in DFU mode.

@@ -16,7 +16,7 @@ using customizerDriversLib.Protocol.Responses.Errors;
 
 namespace ZenteVel.DFU
 {
-	public class RawProgFactory : ZenteVel.Dfu.IDfuProgrammerFactory
+	public class RawProgFactory : IDfuProgrammerFactory
 	{
 		public IDfuProgramTask LoadFirmware(DfuImageSet imageSet, TaskStatusAndControl progressAndCancelation)
 		{
