@@ -3,6 +3,7 @@ using ZenteVel.FileAccess;
 using ZenteVel.Memory;
 using System.Threading;
 using ZenteVel.Logging;
+using ZenteVel.GeneralUtilities;
 
 namespace ZenteVel.IntelHex
 {
@@ -38,7 +39,7 @@ namespace ZenteVel.IntelHex
             if (Token.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;  //User Cancelled
+                _Error = KnownError.UserCancelled;
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "ReadDumpFileTask>Start. Cancelled.");
                 OnUpdate(TaskUpdateType.Finished);
                 return;

@@ -2,6 +2,7 @@ using ZenteVel.Tasks;
 using System.Threading;
 using ZenteVel.Utility;
 using ZenteVel.Logging;
+using ZenteVel.GeneralUtilities;
 
 namespace ZenteVel.GUI.SyncContext
 {
@@ -29,7 +30,7 @@ namespace ZenteVel.GUI.SyncContext
             if (PrevTask.IsCanceled)
             {
                 this._Result = TaskResult.Error;
-                this._Error = 10;
+                this._Error = KnownError.UserCancelled;
                 Log.Logger.LogEvent(LogEventType.Information, 0, "WaitForUiContextInitTask>StartTask: User canceled.");
             }
             else if (PrevTask.Result)

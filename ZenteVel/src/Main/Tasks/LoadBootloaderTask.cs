@@ -5,6 +5,7 @@ using customizerLib;
 using ZenteVel.Package.Manifest;
 using customizerDriversLib.Dfu;
 using ZenteVel.Logging;
+using ZenteVel.GeneralUtilities;
 using ZenteVel.DFU;
 using System.Threading;
 using System.IO;
@@ -77,7 +78,7 @@ namespace ZenteVel.Main.Tasks
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "LoadBootloaderTask>Start: User Cancelled.");
 
-                _Error = 10;
+                _Error = KnownError.UserCancelled;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
