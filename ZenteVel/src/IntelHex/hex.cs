@@ -80,7 +80,7 @@ namespace ZenteVel.IntelHex
         {
             // Sums the count, the address high and low bytes, the record type and the data. For
             // count 03, address 0x0030 and data 02 33 7A the sum is 0xE2, and 0x100 - 0xE2 = 0x1E.
-            int crc = Datum.Length + (int)(Datum.StartAddress / 256) + (int)(Datum.StartAddress & 0xFF) + Record;
+            int crc = Datum.Length + Datum.StartAddress / 256 + (Datum.StartAddress & 0xFF) + Record;
             foreach (Byte b in Datum.Bytes)
             {
                 crc = crc + b;

@@ -37,15 +37,12 @@ namespace ZenteVel.Memory.Checksum
 
             foreach (byte b in Data)
             {
-                intchk += (int)b;
+                intchk += b;
             }
 
-            long lngchecksum;
             // calculate the two's complement of the 8 bits LSB of the sum of all data words, kept
             // to one byte so a sum whose low byte is 0 gives 0
-            lngchecksum = (((intchk % 256) ^ 255) + 1) & 255;
-
-            return lngchecksum;
+            return (((intchk % 256) ^ 255) + 1) & 255;
         }
 
         public List<sMem> GetChecksumLocation()

@@ -65,7 +65,7 @@ namespace ZenteVel.Memory.Checksum
 		    chksum = widthmask - (sum & widthmask) + 1;
 
             // add in extra value to make the checksum a bit different
-            chksum += (long)this._ChkSumDiff;
+            chksum += this._ChkSumDiff;
             // The diff is added after negation and then wrapped. With width 1, 0xCC + 0x40 =
             // 0x10C, which masks to 0x0C.
             chksum &= widthmask;

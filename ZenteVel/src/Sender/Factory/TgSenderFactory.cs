@@ -148,7 +148,6 @@ namespace ZenteVel.Sender.Factory
             double xOffset = Convert.ToDouble(SenderData[46]) + ((Convert.ToDouble(SenderData[47]) * 256));
             inputs = new double[15];
             inputs[0] = inputtype.CalculateValue(xOffset);
-            double input;
 
             int x;
             // The table ends at the first repeated x value, and the repeat is dropped. A repeat at
@@ -156,9 +155,7 @@ namespace ZenteVel.Sender.Factory
             for (x = 1; x < 15; x++)
             {
                 xOffset = Convert.ToDouble(SenderData[46 + (2 * x)]) + ((Convert.ToDouble(SenderData[47 + (x * 2)]) * 256));
-                input = inputtype.CalculateValue(xOffset);
-
-                inputs[x] = input;
+                inputs[x] = inputtype.CalculateValue(xOffset);
                 if (inputs[x] == inputs[x - 1])//When Relationship is checked, it'll be enough.
                 {
                     if (x == 1)
