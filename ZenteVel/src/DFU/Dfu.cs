@@ -151,17 +151,17 @@ namespace ZenteVel.DFU
             Log.Logger.LogEvent(Logging.LogEventType.Information, 0, "Dfu>Begin: Enter method.");
 
 			// Program() only requires the UiContext as a synchronization context.
-			Program().ContinueWith((Task<bool> prevTask2) =>
+			Program().ContinueWith((Task<bool> prevTask) =>
 			{
                 Log.Logger.LogEvent(Logging.LogEventType.Information, 0, "Dfu>Begin: Firmware Update Finished.");
 
                 //Notify the Task Group that we finished.
-                if (prevTask2.IsCanceled)
+                if (prevTask.IsCanceled)
                 {
                     Log.Logger.LogEvent(Logging.LogEventType.Information, 0, "Dfu>Begin: cancelled.");
                     _Result = TaskResult.Error;
                 }
-                else if (prevTask2.Result == false)
+                else if (prevTask.Result == false)
                 {
                     Log.Logger.LogEvent(Logging.LogEventType.Error, 0, "Dfu>Begin: Program not successful.");
                     _Result = TaskResult.Error;

@@ -15,10 +15,10 @@ namespace ZenteVel.DataMon
         private readonly LinkedList<DataFrame> _dataFrames = new LinkedList<DataFrame>();
         private readonly IDataMonViewFactory _hmiFactory;
 
-        public DataMonSource(int maxCapacity, IDataMonViewFactory dataViewiewFactory)
+        public DataMonSource(int maxCapacity, IDataMonViewFactory dataViewFactory)
         {
             _maxCapacity = maxCapacity;
-            _hmiFactory = dataViewiewFactory;
+            _hmiFactory = dataViewFactory;
         }
 
         public bool Add(DataFrame frame)

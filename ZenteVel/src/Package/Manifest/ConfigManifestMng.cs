@@ -197,16 +197,16 @@ namespace ZenteVel.Package.Manifest
 
     public void Add(ConversionManifestDef DefToAdd)
     {
-      ConversionManifestDef configDef = GetConversion(DefToAdd.Key);
-      if (configDef == null)
+      ConversionManifestDef conversionDef = GetConversion(DefToAdd.Key);
+      if (conversionDef == null)
       {
         Conversions.Add(DefToAdd);
       }
       else
       {
-        if (DefToAdd.Version.IsGreaterThan(configDef.Version) == true)
+        if (DefToAdd.Version.IsGreaterThan(conversionDef.Version) == true)
         {
-          Conversions.Remove(configDef);
+          Conversions.Remove(conversionDef);
           Conversions.Add(DefToAdd);
         }
       }

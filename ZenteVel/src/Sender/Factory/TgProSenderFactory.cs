@@ -183,8 +183,8 @@ namespace ZenteVel.Sender.Factory
                 }
             }
 
-            double[] inputs2 = new double[x];
-            Array.Copy(inputs, inputs2, x);
+            double[] tableInputs = new double[x];
+            Array.Copy(inputs, tableInputs, x);
 
             var yspec = _YvalSpecs.GetYValueSpec(proYUnitType, proYUnit);
             // The stored offset is subtracted before scaling. For example, raw 300 with offset 100
@@ -210,7 +210,7 @@ namespace ZenteVel.Sender.Factory
                 }
             }
 
-            rSenderTable final = new rSenderTable(inputtype.InputType, proYUnitType, xunits, userYUnit, inputs2, data, inputs2.Length, new List<AnalogInputType> { inputtype });
+            rSenderTable final = new rSenderTable(inputtype.InputType, proYUnitType, xunits, userYUnit, tableInputs, data, tableInputs.Length, new List<AnalogInputType> { inputtype });
 
             // Byte 82 is stored as-is. It is separate from the input type key in the low nibble of
             // byte 83.

@@ -129,13 +129,12 @@ namespace ZenteVel.Sender.Factory
             }
             _Name = tbytes;
 
-            string yunits;
+            string xunits;
             string yunittype;
             string EepromYUnit;
             try
             {
-                // yunits receives the x units and is passed in the x-units position below.
-                yunits = SenderFactoryLib.rGetXUnits(inputtype.InputType);
+                xunits = SenderFactoryLib.rGetXUnits(inputtype.InputType);
                 yunittype = _IFactoryConfig.GetYaxisUnitTypeAsKey(SenderData[1]);
                 EepromYUnit = rGetEepromYUnit(yunittype);
             }
@@ -166,8 +165,8 @@ namespace ZenteVel.Sender.Factory
                 }
             }
 
-            double[] inputs2 = new double[x];
-            Array.Copy(inputs, inputs2, x);
+            double[] tableInputs = new double[x];
+            Array.Copy(inputs, tableInputs, x);
 
             var yspec = _YvalSpecs.GetYValueSpec(yunittype, EepromYUnit);
             double[] data = new double[x];
@@ -189,7 +188,7 @@ namespace ZenteVel.Sender.Factory
                     data[j] = newvalue;
                 }
             }
-            rSenderTable final = new rSenderTable(inputtype.InputType, yunittype, yunits, userYUnit, inputs2, data, inputs2.Length, new List<AnalogInputType> { inputtype });
+            rSenderTable final = new rSenderTable(inputtype.InputType, yunittype, xunits, userYUnit, tableInputs, data, tableInputs.Length, new List<AnalogInputType> { inputtype });
 
             final.sDeviceKey = SenderData[76];
             final.Process(_YvalSpecs);
