@@ -122,12 +122,12 @@ namespace ZenteVel.Sender.Factory
                 (inputtype as CircuitAnalogType).Resistance = resistance;
             }
 
-            byte[] tbytes = new byte[13];
-            for (int i = 0; i < tbytes.Length; i++)
+            byte[] nameBytes = new byte[13];
+            for (int i = 0; i < nameBytes.Length; i++)
             {
-                tbytes[i] = SenderData[i + 3];
+                nameBytes[i] = SenderData[i + 3];
             }
-            _Name = tbytes;
+            _Name = nameBytes;
 
             string xunits;
             string yunittype;
