@@ -122,20 +122,19 @@ namespace ZenteVel.Sender.Factory
                 (inputtype as CircuitAnalogType).Resistance = resistance;
             }
 
-            byte[] tbytes = new byte[13];
-            for (int i = 0; i < tbytes.Length; i++)
+            byte[] nameBytes = new byte[13];
+            for (int i = 0; i < nameBytes.Length; i++)
             {
-                tbytes[i] = SenderData[i + 3];
+                nameBytes[i] = SenderData[i + 3];
             }
-            _Name = tbytes;
+            _Name = nameBytes;
 
-            string yunits;
+            string xunits;
             string yunittype;
             string EepromYUnit;
             try
             {
-                // yunits receives the x units and is passed in the x-units position below.
-                yunits = SenderFactoryLib.rGetXUnits(inputtype.InputType);
+                xunits = SenderFactoryLib.rGetXUnits(inputtype.InputType);
                 yunittype = _IFactoryConfig.GetYaxisUnitTypeAsKey(SenderData[1]);
                 EepromYUnit = rGetEepromYUnit(yunittype);
             }
@@ -148,7 +147,6 @@ namespace ZenteVel.Sender.Factory
             double xOffset = Convert.ToDouble(SenderData[46]) + ((Convert.ToDouble(SenderData[47]) * 256));
             inputs = new double[15];
             inputs[0] = inputtype.CalculateValue(xOffset);
-            double input;
 
             int x;
             // The table ends at the first repeated x value, and the repeat is dropped. A repeat at
@@ -156,9 +154,7 @@ namespace ZenteVel.Sender.Factory
             for (x = 1; x < 15; x++)
             {
                 xOffset = Convert.ToDouble(SenderData[46 + (2 * x)]) + ((Convert.ToDouble(SenderData[47 + (x * 2)]) * 256));
-                input = inputtype.CalculateValue(xOffset);
-
-                inputs[x] = input;
+                inputs[x] = inputtype.CalculateValue(xOffset);
                 if (inputs[x] == inputs[x - 1])//When Relationship is checked, it'll be enough.
                 {
                     if (x == 1)
@@ -169,8 +165,8 @@ namespace ZenteVel.Sender.Factory
                 }
             }
 
-            double[] inputs2 = new double[x];
-            Array.Copy(inputs, inputs2, x);
+            double[] tableInputs = new double[x];
+            Array.Copy(inputs, tableInputs, x);
 
             var yspec = _YvalSpecs.GetYValueSpec(yunittype, EepromYUnit);
             double[] data = new double[x];
@@ -192,7 +188,7 @@ namespace ZenteVel.Sender.Factory
                     data[j] = newvalue;
                 }
             }
-            rSenderTable final = new rSenderTable(inputtype.InputType, yunittype, yunits, userYUnit, inputs2, data, inputs2.Length, new List<AnalogInputType> { inputtype });
+            rSenderTable final = new rSenderTable(inputtype.InputType, yunittype, xunits, userYUnit, tableInputs, data, tableInputs.Length, new List<AnalogInputType> { inputtype });
 
             final.sDeviceKey = SenderData[76];
             final.Process(_YvalSpecs);
