@@ -13,6 +13,7 @@ using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.Culture;
 using ZenteVel.Devices;
 using ZenteVel.EventLog;
+using ZenteVel.GeneralUtilities;
 using ZenteVel.GUI;
 using ZenteVel.Logging;
 using ZenteVel.Tasks;
@@ -258,7 +259,7 @@ namespace PelvaVio.GUI.Manager
                 if (Token.IsCancellationRequested == true)
                 {
                     _Result = TaskResult.Error;
-                    _Error = 10;
+                    _Error = KnownError.UserCancelled;
                     Log.Logger.LogEvent(LogEventType.Trace, 0, "EventLOgView>User Canceled.");
                     base.OnUpdate(TaskUpdateType.Finished);
                 }

@@ -32,7 +32,7 @@ namespace PelvaVio.Main.Programmer
             if (Token.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 3013;
+                _Error = (int)DataReturnError.TaskCancelled;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
             }
