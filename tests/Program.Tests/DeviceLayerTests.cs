@@ -89,14 +89,14 @@ namespace Program.Tests
             DeviceEntity entity = Listed();
             Assert.Equal((Key, 1212079, "3.01.04", "2.05"), (entity.DeviceIdent.Key, entity.SerialNumber, entity.FirmwareVersion, entity.HardwareVersion));
             Assert.Equal(DeviceStatus.Ready, DeviceEntity.GetStatus(new DeviceIdent(Key, 1212079)));
-            Assert.Same(_Config, DeviceEntity.GetDeviceEntity2(entity.DeviceIdent).ConfigSrc);
+            Assert.Same(_Config, DeviceEntity.GetDeviceEntityInformation(entity.DeviceIdent).ConfigSrc);
 
             DeviceEntity.TerminateDevices();
             Packages(false);
             DeviceBuffer.Init();
             entity = Listed();
             Assert.Equal(DeviceStatus.NoConfig, DeviceEntity.GetStatus(entity.DeviceIdent));
-            Assert.Null(DeviceEntity.GetDeviceEntity2(entity.DeviceIdent).ConfigSrc);
+            Assert.Null(DeviceEntity.GetDeviceEntityInformation(entity.DeviceIdent).ConfigSrc);
             using (DeviceCollection views = OnUi(() => new DeviceCollection(DeviceEntity.DeviceList, new DeviceCollectionFilter(Key))))
             {
                 Assert.Equal(0, OnUi(views.GetNumOfReadyDevices));

@@ -160,7 +160,7 @@ namespace Program.Tests
             ((SettingNumber)host.FindControl("Level")).UserValue = "7";
             Assert.True(Finished(ConfiguratorTasks.SaveImage(host, _Image)));
 
-            return Finished(ConfiguratorTasks.ProgramAndWriteSettings(Unit, DeviceEntity.GetDeviceEntity2(Unit).FirmwareVersion2, Unit, null, new SettingsPackageIo(_Image).GetAllSettingsOc(), new RebootDeviceInDfuView()));
+            return Finished(ConfiguratorTasks.ProgramAndWriteSettings(Unit, DeviceEntity.GetDeviceEntityInformation(Unit).DeviceFirmwareVersion, Unit, null, new SettingsPackageIo(_Image).GetAllSettingsOc(), new RebootDeviceInDfuView()));
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace PelvaVio.Library
             return retVal;
         }
 
-        public static int DevicesVisible2()
+        public static int NumOfDevicesInDfuMode()
         {
             return DeviceEntity.Factory.GetNumOfDevicesInDfuMode();
         }

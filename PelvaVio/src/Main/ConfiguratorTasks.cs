@@ -262,7 +262,7 @@ namespace PelvaVio.Main
                 _Result = TaskResult.InProgress;
                 GuiMng.Get.AddPopup(_Prompt);
 
-                CheckTimer check = new CheckTimer(1000, WAIT_DFU_DELAY, () => DfuUtil.DevicesVisible2() == 1);
+                CheckTimer check = new CheckTimer(1000, WAIT_DFU_DELAY, () => DfuUtil.NumOfDevicesInDfuMode() == 1);
                 check.Start(Token).ContinueWith(prev =>
                 {
                     GuiMng.Get.RemovePopup();

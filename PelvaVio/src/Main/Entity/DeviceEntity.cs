@@ -92,8 +92,8 @@ namespace PelvaVio.Main.Entity
             int serial;
             SerialNumber = int.TryParse(Info.DeviceSerialNumber, NumberStyles.None, CultureInfo.InvariantCulture, out serial) ? serial : 0;
             HardwareVersion = Info.DeviceHardwareVersion;
-            FirmwareVersion2 = Info.DeviceFirmwareVersion;
-            _ConfigKey = FindConfig(_Key, FirmwareVersion2)?.Key;
+            DeviceFirmwareVersion = Info.DeviceFirmwareVersion;
+            _ConfigKey = FindConfig(_Key, DeviceFirmwareVersion)?.Key;
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace PelvaVio.Main.Entity
             return DeviceList.Find(DeviceId);
         }
 
-        public static DeviceEntityInformation GetDeviceEntity2(DeviceIdent Device)
+        public static DeviceEntityInformation GetDeviceEntityInformation(DeviceIdent Device)
         {
             return DeviceList.Find(Device);
         }

@@ -23,11 +23,11 @@ namespace PelvaVio.Main.Entity
         /// <summary>
         /// Null when the device reports none.
         /// </summary>
-        public CVersion FirmwareVersion2 { get; protected set; }
+        public CVersion DeviceFirmwareVersion { get; protected set; }
 
         public string FirmwareVersion
         {
-            get { return FirmwareVersion2?.ToString(); }
+            get { return DeviceFirmwareVersion?.ToString(); }
         }
 
         /// <summary>

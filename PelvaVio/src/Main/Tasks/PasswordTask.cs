@@ -99,7 +99,7 @@ namespace PelvaVio.Main.Tasks
 
             // Without a configuration there are no defaults to write, so the task ends in error
             // with the settings left as they are.
-            ConfigXmlInfo info = DeviceEntity.GetDeviceEntity2(_DeviceId)?.ConfigSrc?.ConfigInfo;
+            ConfigXmlInfo info = DeviceEntity.GetDeviceEntityInformation(_DeviceId)?.ConfigSrc?.ConfigInfo;
             if (info == null)
             {
                 _Result = TaskResult.Error;
@@ -147,7 +147,7 @@ namespace PelvaVio.Main.Tasks
                 return;
             }
 
-            ConfigSource src = DeviceEntity.GetDeviceEntity2(_DeviceId).ConfigSrc;
+            ConfigSource src = DeviceEntity.GetDeviceEntityInformation(_DeviceId).ConfigSrc;
 
             // The check is skipped only when a config source exists and has no password key. A
             // missing source still reads from the device.

@@ -95,7 +95,7 @@ namespace PelvaVio.Main.Tasks
                 _Before.Key = ready.Key;
                 _Before.SerialNumber = ready.SerialNumber;
 
-                CVersion readyVer = DeviceEntity.GetDeviceEntity2(_Before).FirmwareVersion2;
+                CVersion readyVer = DeviceEntity.GetDeviceEntityInformation(_Before).DeviceFirmwareVersion;
                 // Keeps the default version when the device reports none.
                 if (readyVer != null)
                 {

@@ -378,7 +378,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 
 				// Each device gets its own task group, and all groups run at the same time.
 				// TaskGroupFinished waits for the shared buffer to empty.
-				TaskGroup taskGroup = ConfiguratorTasks.ProgramAndWriteSettings(curDeviceIdent, de.FirmwareVersion2, newDeviceIdent, _DfuImage, allSettings, new RebootDeviceInDfuView());
+				TaskGroup taskGroup = ConfiguratorTasks.ProgramAndWriteSettings(curDeviceIdent, de.DeviceFirmwareVersion, newDeviceIdent, _DfuImage, allSettings, new RebootDeviceInDfuView());
 				taskGroup.Finished += TaskGroupFinished;
 				taskGroup.Start();
 			}
