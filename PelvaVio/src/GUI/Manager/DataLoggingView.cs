@@ -329,17 +329,17 @@ namespace PelvaVio.GUI.Manager
         private string GenerateNonExistingFilePath(string startingFilePath)
         {
             // Use startingFilePath if it doesn't exist; otherwise increment a suffix until we find one that doesn't exist.
-            string fileToday;
+            string candidate;
             int i = 1;
 
-            fileToday = startingFilePath;
-            while (File.Exists(fileToday + ".txt"))
+            candidate = startingFilePath;
+            while (File.Exists(candidate + ".txt"))
             {
-                fileToday = startingFilePath + "-" + i;
+                candidate = startingFilePath + "-" + i;
                 i += 1;
             }
 
-            return fileToday;
+            return candidate;
         }
 
         /// <summary>

@@ -303,21 +303,21 @@ namespace PelvaVio.GUI.Manager
             get
             {
                 var Culture = _ListItemData.ListTypeCulture;
-                var Title = _EventLogView.CultureSrc.GetUserName(Culture);
-                string Date = null;
+                var Kind = _EventLogView.CultureSrc.GetUserName(Culture);
+                string EventTitle = null;
 
-                // The "Title" data point fills Date. A dynamic value is used as is; otherwise the
-                // value is a culture key, whose name is looked up.
-                EventLogItemDataPoint DateData = _ListItemData.Find("Title");
-                if (DateData != null)
+                // The "Title" data point fills EventTitle. A dynamic value is used as is; otherwise
+                // the value is a culture key, whose name is looked up.
+                EventLogItemDataPoint TitleData = _ListItemData.Find("Title");
+                if (TitleData != null)
                 {
-                    if (DateData._IsDynamic == true)
+                    if (TitleData._IsDynamic == true)
                     {
-                        Date = DateData._Value;
+                        EventTitle = TitleData._Value;
                     }
                     else
                     {
-                        Date = _EventLogView.CultureSrc.GetUserName(DateData._Value);
+                        EventTitle = _EventLogView.CultureSrc.GetUserName(TitleData._Value);
                     }
                 }
                 string Month;
@@ -385,7 +385,7 @@ namespace PelvaVio.GUI.Manager
                 // Output Format:
                 //      Source - [Event Title]
                 //      Month Date  Time
-                return Title + " - " + Date + "\n" + Month + " " + DateOfMonth + "  " + Time;
+                return Kind + " - " + EventTitle + "\n" + Month + " " + DateOfMonth + "  " + Time;
             }
         }
     }

@@ -591,17 +591,17 @@ namespace PelvaVio.Library.IO
         }
         private PackagePart GetSettingsPartFromPartRel(Package Pack, PackagePart SettingsPart)
         {
-            PackagePart package = null;
+            PackagePart part = null;
             if (SettingsPart != null)
             {
                 foreach (PackageRelationship r in SettingsPart.GetRelationshipsByType(PACKAGE_SETTINGS_REL))
                 {
                     // Only need to traverse one connection
-                    package = Pack.GetPart(r.TargetUri);
+                    part = Pack.GetPart(r.TargetUri);
                     break;
                 }
             }
-            return package;
+            return part;
         }
         /// <summary>
         /// Considers only the first package-level relationship. A missing target yields null rather
@@ -609,7 +609,7 @@ namespace PelvaVio.Library.IO
         /// </summary>
         private PackagePart GetSettingsPartFromPackRel(Package Pack)
         {
-            PackagePart package = null;
+            PackagePart part = null;
             foreach (PackageRelationship r in Pack.GetRelationshipsByType(PACKAGE_SETTINGS_REL))
             {
                 // This shouldn't happen, but
@@ -620,11 +620,11 @@ namespace PelvaVio.Library.IO
                 }
                 else
                 {
-                    package = Pack.GetPart(r.TargetUri);
+                    part = Pack.GetPart(r.TargetUri);
                     break;
                 }
             }
-            return package;
+            return part;
         }
         #endregion
 

@@ -461,9 +461,9 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>ReadyDevicePickerGui: No valid firmware in image file. A settings file.");
 
 				filt = new DeviceCollectionFilter();
-				foreach (string desc in _Host.ConfigInfo.DeviceKeys)
+				foreach (string key in _Host.ConfigInfo.DeviceKeys)
 				{
-					filt.AddDevice(desc);
+					filt.AddDevice(key);
 				}
 			}
 			else
