@@ -101,7 +101,7 @@ namespace PelvaVio.Main
             }
 
             InvalidConfigPromptTask valid = new InvalidConfigPromptTask();
-            TaskGroup group = new TaskGroup((List<DeviceIdent>)null);
+            TaskGroup group = new TaskGroup(null);
             group.AddTask(new SettingsSourceTask(settings), null);
             group.AddTask(valid, null);
             group.Finished += (s, e) =>
@@ -142,7 +142,7 @@ namespace PelvaVio.Main
             SettingsPackageIo package = new SettingsPackageIo();
             package.AddMainSettings(xml);
 
-            TaskGroup group = new TaskGroup((List<DeviceIdent>)null);
+            TaskGroup group = new TaskGroup(null);
             group.AddTask(new SettingsSourceTask(settings), null);
             group.AddTask(new ConfigUiHost.DefaultsTask(null), null);
             group.AddTask(new CreateDumpFileTask(new FileIO(Path), package), null);

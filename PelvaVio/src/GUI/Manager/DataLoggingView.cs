@@ -92,7 +92,7 @@ namespace PelvaVio.GUI.Manager
             {
                 // Looked up on every get, so bindings follow the entity after DeviceViewUpdate
                 // replaces _deviceId. With no entity the result is null.
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 return ent?.DisplayName;
             }
@@ -101,7 +101,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 // With no entity this yields " - " alone, because concatenation treats null as
                 // empty.
@@ -112,7 +112,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 return "Firmware: " + ent?.FirmwareVersion;
             }
@@ -121,7 +121,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 return "Hardware: " + ent?.HardwareVersion;
             }

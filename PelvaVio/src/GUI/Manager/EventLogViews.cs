@@ -137,8 +137,7 @@ namespace PelvaVio.GUI.Manager
             get
             {
                 // All memory map version names, joined with commas.
-                string[] MemMapVersions = _CultureSrc.GetUserNames(CVersion.Create((IList<CVersion>)_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray());
-                return string.Join(",", MemMapVersions);
+                return string.Join(",", _CultureSrc.GetUserNames(CVersion.Create(_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray()));
             }
         }
         public string DeviceType
@@ -324,7 +323,7 @@ namespace PelvaVio.GUI.Manager
                 string StringMonth = _ListItemData.GetData("Month");
                 // "1" to "12" map to English month names. Anything else, including null, gives
                 // "Unknown month.".
-                switch (System.Convert.ToString(StringMonth))
+                switch (StringMonth)
                 {
                     case "1":
                         Month = "January";

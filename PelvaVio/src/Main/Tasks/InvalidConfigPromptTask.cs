@@ -63,9 +63,9 @@ namespace PelvaVio.Main.Tasks
 
             // Conversion is offered from the file's device keys and memory map. Only the first
             // memory map version is used, so at least one must exist.
-            string configTypeKey = openDialog.Open(((ConfigXmlInfo)dataSrc.GetSettings().GetInfo).DeviceKeys,
-                ((ConfigXmlInfo)dataSrc.GetSettings().GetInfo).MemoryMap,
-                ((ConfigXmlInfo)dataSrc.GetSettings().GetInfo).MemMapVersions[0]);
+            string configTypeKey = openDialog.Open(dataSrc.GetSettings().GetInfo.DeviceKeys,
+                dataSrc.GetSettings().GetInfo.MemoryMap,
+                dataSrc.GetSettings().GetInfo.MemMapVersions[0]);
 
             // A null key means the user cancelled the dialog.
             if (configTypeKey == null)

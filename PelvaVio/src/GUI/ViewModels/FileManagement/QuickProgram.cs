@@ -71,7 +71,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>QuickProgram: filepath not null.");
 
 				ValidateFile();
-				NotifyPropertyChanged($"IsPathValid");
+				NotifyPropertyChanged("IsPathValid");
 			}
 
 			_CCloseStatusGui = new Command(CmdCloseStatusGui, true);
