@@ -173,17 +173,13 @@ namespace PelvaVio.Library
 
                     // Labels are sorted below as text, not by version value.
                     string label = string.Join(",", memmapDict[memmapKey].FirmwareVersions);
-                    KeyValuePair<CVersion, string> kvp = new KeyValuePair<CVersion, string>(memmapKey, label);
-
-                    results.Add(kvp);
+                    results.Add(new KeyValuePair<CVersion, string>(memmapKey, label));
                 }
             }
 
-            results = (from x in results
-                       orderby x.Value descending
-                       select x).ToList();
-
-            return results;
+            return (from x in results
+                    orderby x.Value descending
+                    select x).ToList();
         }
 
         public ICollection<DeviceConfigData> GetDeviceConfigInfo(string deviceKey,
@@ -239,12 +235,10 @@ namespace PelvaVio.Library
                         fwVersionGroup.AddRange(_mapping[oDeviceKey][memVer].FirmwareVersions);
                     }
 
-                    DeviceFirmwareVersionData data = new DeviceFirmwareVersionData(oDeviceKey, fwVersionGroup);
-                    deviceFw.Add(data);
+                    deviceFw.Add(new DeviceFirmwareVersionData(oDeviceKey, fwVersionGroup));
                 }
 
-                DeviceConfigData item = new DeviceConfigData(cm.Key, deviceFw);
-                retVal.Add(item);
+                retVal.Add(new DeviceConfigData(cm.Key, deviceFw));
             }
 
             return retVal;

@@ -45,8 +45,7 @@ namespace PelvaVio.GUI.Manager
                 if (value)
                 {
                     // Clicked View Report button.
-                    ReportViewer Viewer = new ReportViewer();
-                    Viewer.Show(_ErrorReport);
+                    new ReportViewer().Show(_ErrorReport);
                 }
             }
         }

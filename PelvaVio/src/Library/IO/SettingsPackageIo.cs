@@ -59,8 +59,7 @@ namespace PelvaVio.Library.IO
         /// </summary>
         public static bool IsSettingsFile(string Uri)
         {
-            SettingsPackageIo settingsPack = new SettingsPackageIo(Uri);
-            return settingsPack.IsSettingsFile();
+            return new SettingsPackageIo(Uri).IsSettingsFile();
         }
 
         /// <summary>
@@ -184,8 +183,7 @@ namespace PelvaVio.Library.IO
         {
             using (Package pack = System.IO.Packaging.Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
-                DataDumpPart dumpType = new DataDumpPart();
-                dumpType.Create(pack, SettingsData);
+                new DataDumpPart().Create(pack, SettingsData);
             }
         }
 
@@ -198,8 +196,7 @@ namespace PelvaVio.Library.IO
 
             OpenExec((Package pack) =>
             {
-                DataDumpPart dumpType = new DataDumpPart();
-                dataDump = dumpType.ExtractMem(pack);
+                dataDump = new DataDumpPart().ExtractMem(pack);
             });
 
             return dataDump;

@@ -257,8 +257,7 @@ namespace PelvaVio.GUI.ViewModels.Common
 			List<KeyValuePair<string, string>> rList = new List<KeyValuePair<string, string>>(DeviceKeys.Count);
 			foreach (string key in DeviceKeys)
 			{
-				KeyValuePair<string, string> pair = new KeyValuePair<string, string>(key, GetDeviceUserName(key));
-				rList.Add(pair);
+				rList.Add(new KeyValuePair<string, string>(key, GetDeviceUserName(key)));
 			}
 
 			return rList;

@@ -258,8 +258,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			ICultureSource culture = CultureMng.Get().Factory().GetCulture();
 			string imgFileDesc = culture.GetUserName("com.ralsanix.rapidcore.shell.gui.FileFilterImageName");
 			string allFilesDesc = culture.GetUserName("com.ralsanix.rapidcore.shell.gui.FileFilterAllName");
-			OpenFileDialog openFileDlg = new OpenFileDialog(Settings.GetExtension(), $"{imgFileDesc}|*.image|{allFilesDesc}|*.*");
-			string filepath = openFileDlg.Open();
+			string filepath = new OpenFileDialog(Settings.GetExtension(), $"{imgFileDesc}|*.image|{allFilesDesc}|*.*").Open();
 			if (filepath == null)
 			{
 				return;

@@ -61,8 +61,7 @@ namespace PelvaVio.Main.AppEntry.CmdArgs
                     path = args[1];
                 }
 
-                EditImageFileView edit = new EditImageFileView(path);
-                edit.Open();
+                new EditImageFileView(path).Open();
             }
             else if (args[0] == "/program")
             {
@@ -81,8 +80,7 @@ namespace PelvaVio.Main.AppEntry.CmdArgs
                 }
                 else
                 {
-                    QuickProgram quickProgram = new QuickProgram(path);
-                    View = quickProgram.Open();
+                    View = new QuickProgram(path).Open();
                 }
             }
             else
