@@ -101,7 +101,7 @@ namespace PelvaVio.Main
             }
 
             InvalidConfigPromptTask valid = new InvalidConfigPromptTask();
-            TaskGroup group = new TaskGroup((List<DeviceIdent>)null);
+            TaskGroup group = new TaskGroup(null);
             group.AddTask(new SettingsSourceTask(settings), null);
             group.AddTask(valid, null);
             group.Finished += (s, e) =>
@@ -142,7 +142,7 @@ namespace PelvaVio.Main
             SettingsPackageIo package = new SettingsPackageIo();
             package.AddMainSettings(xml);
 
-            TaskGroup group = new TaskGroup((List<DeviceIdent>)null);
+            TaskGroup group = new TaskGroup(null);
             group.AddTask(new SettingsSourceTask(settings), null);
             group.AddTask(new ConfigUiHost.DefaultsTask(null), null);
             group.AddTask(new CreateDumpFileTask(new FileIO(Path), package), null);
@@ -262,7 +262,7 @@ namespace PelvaVio.Main
                 _Result = TaskResult.InProgress;
                 GuiMng.Get.AddPopup(_Prompt);
 
-                CheckTimer check = new CheckTimer(1000, WAIT_DFU_DELAY, () => DfuUtil.DevicesVisible2() == 1);
+                CheckTimer check = new CheckTimer(1000, WAIT_DFU_DELAY, () => DfuUtil.NumOfDevicesInDfuMode() == 1);
                 check.Start(Token).ContinueWith(prev =>
                 {
                     GuiMng.Get.RemovePopup();

@@ -92,7 +92,7 @@ namespace PelvaVio.GUI.Manager
             {
                 // Looked up on every get, so bindings follow the entity after DeviceViewUpdate
                 // replaces _deviceId. With no entity the result is null.
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntity2(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 return ent?.DisplayName;
             }
@@ -101,7 +101,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntity2(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 // With no entity this yields " - " alone, because concatenation treats null as
                 // empty.
@@ -112,7 +112,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntity2(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 return "Firmware: " + ent?.FirmwareVersion;
             }
@@ -121,7 +121,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                DeviceEntityInformation? ent = DeviceEntity.GetDeviceEntity2(_deviceId);
+                DeviceEntityInformation ent = DeviceEntity.GetDeviceEntityInformation(_deviceId);
 
                 return "Hardware: " + ent?.HardwareVersion;
             }
@@ -329,17 +329,17 @@ namespace PelvaVio.GUI.Manager
         private string GenerateNonExistingFilePath(string startingFilePath)
         {
             // Use startingFilePath if it doesn't exist; otherwise increment a suffix until we find one that doesn't exist.
-            string fileToday;
+            string candidate;
             int i = 1;
 
-            fileToday = startingFilePath;
-            while (File.Exists(fileToday + ".txt"))
+            candidate = startingFilePath;
+            while (File.Exists(candidate + ".txt"))
             {
-                fileToday = startingFilePath + "-" + i;
+                candidate = startingFilePath + "-" + i;
                 i += 1;
             }
 
-            return fileToday;
+            return candidate;
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ using PelvaVio.UiCore.ConfigMng;
 using ZenteVel.Culture;
 using ZenteVel.Devices;
 using ZenteVel.EventLog;
+using ZenteVel.GeneralUtilities;
 using ZenteVel.GUI;
 using ZenteVel.Logging;
 using ZenteVel.Tasks;
@@ -136,8 +137,7 @@ namespace PelvaVio.GUI.Manager
             get
             {
                 // All memory map version names, joined with commas.
-                string[] MemMapVersions = _CultureSrc.GetUserNames(CVersion.Create((IList<CVersion>)_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray());
-                return string.Join(",", MemMapVersions);
+                return string.Join(",", _CultureSrc.GetUserNames(CVersion.Create(_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray()));
             }
         }
         public string DeviceType
@@ -258,7 +258,7 @@ namespace PelvaVio.GUI.Manager
                 if (Token.IsCancellationRequested == true)
                 {
                     _Result = TaskResult.Error;
-                    _Error = 10;
+                    _Error = KnownError.UserCancelled;
                     Log.Logger.LogEvent(LogEventType.Trace, 0, "EventLOgView>User Canceled.");
                     base.OnUpdate(TaskUpdateType.Finished);
                 }
@@ -302,28 +302,28 @@ namespace PelvaVio.GUI.Manager
             get
             {
                 var Culture = _ListItemData.ListTypeCulture;
-                var Title = _EventLogView.CultureSrc.GetUserName(Culture);
-                string Date = null;
+                var Kind = _EventLogView.CultureSrc.GetUserName(Culture);
+                string EventTitle = null;
 
-                // The "Title" data point fills Date. A dynamic value is used as is; otherwise the
-                // value is a culture key, whose name is looked up.
-                EventLogItemDataPoint DateData = _ListItemData.Find("Title");
-                if (DateData != null)
+                // The "Title" data point fills EventTitle. A dynamic value is used as is; otherwise
+                // the value is a culture key, whose name is looked up.
+                EventLogItemDataPoint TitleData = _ListItemData.Find("Title");
+                if (TitleData != null)
                 {
-                    if (DateData._IsDynamic == true)
+                    if (TitleData._IsDynamic == true)
                     {
-                        Date = DateData._Value;
+                        EventTitle = TitleData._Value;
                     }
                     else
                     {
-                        Date = _EventLogView.CultureSrc.GetUserName(DateData._Value);
+                        EventTitle = _EventLogView.CultureSrc.GetUserName(TitleData._Value);
                     }
                 }
                 string Month;
                 string StringMonth = _ListItemData.GetData("Month");
                 // "1" to "12" map to English month names. Anything else, including null, gives
                 // "Unknown month.".
-                switch (System.Convert.ToString(StringMonth))
+                switch (StringMonth)
                 {
                     case "1":
                         Month = "January";
@@ -384,7 +384,7 @@ namespace PelvaVio.GUI.Manager
                 // Output Format:
                 //      Source - [Event Title]
                 //      Month Date  Time
-                return Title + " - " + Date + "\n" + Month + " " + DateOfMonth + "  " + Time;
+                return Kind + " - " + EventTitle + "\n" + Month + " " + DateOfMonth + "  " + Time;
             }
         }
     }

@@ -59,8 +59,7 @@ namespace PelvaVio.Library.IO
         /// </summary>
         public static bool IsSettingsFile(string Uri)
         {
-            SettingsPackageIo settingsPack = new SettingsPackageIo(Uri);
-            return settingsPack.IsSettingsFile();
+            return new SettingsPackageIo(Uri).IsSettingsFile();
         }
 
         /// <summary>
@@ -184,8 +183,7 @@ namespace PelvaVio.Library.IO
         {
             using (Package pack = System.IO.Packaging.Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
-                DataDumpPart dumpType = new DataDumpPart();
-                dumpType.Create(pack, SettingsData);
+                new DataDumpPart().Create(pack, SettingsData);
             }
         }
 
@@ -198,8 +196,7 @@ namespace PelvaVio.Library.IO
 
             OpenExec((Package pack) =>
             {
-                DataDumpPart dumpType = new DataDumpPart();
-                dataDump = dumpType.ExtractMem(pack);
+                dataDump = new DataDumpPart().ExtractMem(pack);
             });
 
             return dataDump;
@@ -591,17 +588,17 @@ namespace PelvaVio.Library.IO
         }
         private PackagePart GetSettingsPartFromPartRel(Package Pack, PackagePart SettingsPart)
         {
-            PackagePart package = null;
+            PackagePart part = null;
             if (SettingsPart != null)
             {
                 foreach (PackageRelationship r in SettingsPart.GetRelationshipsByType(PACKAGE_SETTINGS_REL))
                 {
                     // Only need to traverse one connection
-                    package = Pack.GetPart(r.TargetUri);
+                    part = Pack.GetPart(r.TargetUri);
                     break;
                 }
             }
-            return package;
+            return part;
         }
         /// <summary>
         /// Considers only the first package-level relationship. A missing target yields null rather
@@ -609,7 +606,7 @@ namespace PelvaVio.Library.IO
         /// </summary>
         private PackagePart GetSettingsPartFromPackRel(Package Pack)
         {
-            PackagePart package = null;
+            PackagePart part = null;
             foreach (PackageRelationship r in Pack.GetRelationshipsByType(PACKAGE_SETTINGS_REL))
             {
                 // This shouldn't happen, but
@@ -620,11 +617,11 @@ namespace PelvaVio.Library.IO
                 }
                 else
                 {
-                    package = Pack.GetPart(r.TargetUri);
+                    part = Pack.GetPart(r.TargetUri);
                     break;
                 }
             }
-            return package;
+            return part;
         }
         #endregion
 

@@ -71,7 +71,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>QuickProgram: filepath not null.");
 
 				ValidateFile();
-				NotifyPropertyChanged($"IsPathValid");
+				NotifyPropertyChanged("IsPathValid");
 			}
 
 			_CCloseStatusGui = new Command(CmdCloseStatusGui, true);
@@ -258,8 +258,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 			ICultureSource culture = CultureMng.Get().Factory().GetCulture();
 			string imgFileDesc = culture.GetUserName("com.ralsanix.rapidcore.shell.gui.FileFilterImageName");
 			string allFilesDesc = culture.GetUserName("com.ralsanix.rapidcore.shell.gui.FileFilterAllName");
-			OpenFileDialog openFileDlg = new OpenFileDialog(Settings.GetExtension(), $"{imgFileDesc}|*.image|{allFilesDesc}|*.*");
-			string filepath = openFileDlg.Open();
+			string filepath = new OpenFileDialog(Settings.GetExtension(), $"{imgFileDesc}|*.image|{allFilesDesc}|*.*").Open();
 			if (filepath == null)
 			{
 				return;
@@ -378,7 +377,7 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 
 				// Each device gets its own task group, and all groups run at the same time.
 				// TaskGroupFinished waits for the shared buffer to empty.
-				TaskGroup taskGroup = ConfiguratorTasks.ProgramAndWriteSettings(curDeviceIdent, de.FirmwareVersion2, newDeviceIdent, _DfuImage, allSettings, new RebootDeviceInDfuView());
+				TaskGroup taskGroup = ConfiguratorTasks.ProgramAndWriteSettings(curDeviceIdent, de.DeviceFirmwareVersion, newDeviceIdent, _DfuImage, allSettings, new RebootDeviceInDfuView());
 				taskGroup.Finished += TaskGroupFinished;
 				taskGroup.Start();
 			}
@@ -461,9 +460,9 @@ namespace PelvaVio.GUI.ViewModels.FileManagement
 				Log.Logger.LogEvent(LogEventType.Information, 0, "QuickProgram>ReadyDevicePickerGui: No valid firmware in image file. A settings file.");
 
 				filt = new DeviceCollectionFilter();
-				foreach (string desc in _Host.ConfigInfo.DeviceKeys)
+				foreach (string key in _Host.ConfigInfo.DeviceKeys)
 				{
-					filt.AddDevice(desc);
+					filt.AddDevice(key);
 				}
 			}
 			else
