@@ -788,15 +788,15 @@ namespace customizerLib
             var buildIndex = text.IndexOf('+');
             if (buildIndex >= 0)
             {
-                var build1 = text.Substring(buildIndex + 1);
+                var buildText = text.Substring(buildIndex + 1);
                 text = text.Substring(0, buildIndex);
 
-                if (!IsValidBuild(build1))
+                if (!IsValidBuild(buildText))
                 {
                     return ComponentStatus.Invalid;
                 }
 
-                build = build1;
+                build = buildText;
             }
 
             if (!TryReadDigits(text, 0, out var end, out var majorText) ||
@@ -821,7 +821,7 @@ namespace customizerLib
             }
 
             end++;
-            if (!TryReadDigits(text, end, out var end1, out var minorText))
+            if (!TryReadDigits(text, end, out var minorEnd, out var minorText))
             {
                 if (end < text.Length && text[end] == '-')
                 {
@@ -837,12 +837,12 @@ namespace customizerLib
                 return status;
             }
 
-            end = end1;
+            end = minorEnd;
             // A dot after the minor must be followed by digits: "1.2." and "1.2.x" are invalid.
             if (end < text.Length && text[end] == '.')
             {
                 var revisionStart = end + 1;
-                if (TryReadDigits(text, revisionStart, out var end2, out var revisionText))
+                if (TryReadDigits(text, revisionStart, out var revisionEnd, out var revisionText))
                 {
                     status = ReadComponent(revisionText, out revision);
                     if (status != ComponentStatus.Ok)
@@ -851,7 +851,7 @@ namespace customizerLib
                     }
 
                     hasRevision = true;
-                    end = end2;
+                    end = revisionEnd;
                 }
                 else
                 {
@@ -964,16 +964,16 @@ namespace customizerLib
 
             // Empty identifiers are rejected, so "a..b", ".a" and "a." fail. Only ASCII letters,
             // digits and '-' are allowed.
-            var text1 = text.Split('.');
-            for (var i = 0; i < text1.Length; i++)
+            var identifiers = text.Split('.');
+            for (var i = 0; i < identifiers.Length; i++)
             {
-                if (text1[i].Length == 0 || !IsIdentifier(text1[i]))
+                if (identifiers[i].Length == 0 || !IsIdentifier(identifiers[i]))
                 {
                     return false;
                 }
             }
 
-            parts = text1;
+            parts = identifiers;
             return true;
         }
 
