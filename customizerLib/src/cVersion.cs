@@ -270,8 +270,7 @@ namespace customizerLib
                 return false;
             }
 
-            var other = obj as CVersion;
-            return IsEqual(other);
+            return IsEqual(obj as CVersion);
         }
 
         /// <summary>
