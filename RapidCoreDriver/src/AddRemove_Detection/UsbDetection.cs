@@ -158,7 +158,7 @@ namespace RapidCoreDriver.AddRemove_Detection
         {
             int size;
 
-            User32.DEV_BROADCAST_DEVICEINTERFACE_1 DevB = new User32.DEV_BROADCAST_DEVICEINTERFACE_1();
+            User32.DEV_BROADCAST_DEVICEINTERFACE_W DevB = new User32.DEV_BROADCAST_DEVICEINTERFACE_W();
             User32.DEV_BROADCAST_HDR DevBState = new User32.DEV_BROADCAST_HDR();
 
             Marshal.PtrToStructure(ptr, DevBState);

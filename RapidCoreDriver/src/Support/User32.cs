@@ -49,7 +49,7 @@ namespace RapidCoreDriver.Support
         /// An arrival or removal notice with the interface path (up to 255 characters).
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        public class DEV_BROADCAST_DEVICEINTERFACE_1
+        public class DEV_BROADCAST_DEVICEINTERFACE_W
         {
             public int dbcc_size;
             public int dbcc_devicetype;
