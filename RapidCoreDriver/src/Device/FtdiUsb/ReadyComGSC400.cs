@@ -20,7 +20,7 @@ namespace RapidCoreDriver.Device.FtdiUsb
         GSC400FtdiUsbDevice _FtdiGSC400Device;
 
         const int CONNECT_REATTEMP_DELAY = 2000;
-        const int HID_GET_DEVICE_INFO_DELAY = 4000;
+        const int GET_DEVICE_INFO_DELAY = 4000;
 
         Delay _ConnectErrorDelay;
 
@@ -113,7 +113,7 @@ namespace RapidCoreDriver.Device.FtdiUsb
 
             // The info read is sent at once and once more after 4000 ms unless stopped. The second
             // send runs on the thread pool.
-            Delay.Start(HID_GET_DEVICE_INFO_DELAY).ContinueWith(task => GetFtdiInfoCallback(), System.Threading.Tasks.TaskScheduler.Default);
+            Delay.Start(GET_DEVICE_INFO_DELAY).ContinueWith(task => GetFtdiInfoCallback(), System.Threading.Tasks.TaskScheduler.Default);
         }
 
         void GetFtdiInfoCallback()
