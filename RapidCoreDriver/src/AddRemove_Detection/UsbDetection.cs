@@ -167,7 +167,7 @@ namespace RapidCoreDriver.AddRemove_Detection
             if (DevBState.dbch_devicetype == (int)User32.DEV_TYPE.DBT_DEVTYP_DEVICEINTERFACE)
             {
                 // UID size is the size of the full structure minus size of the device type marker (size is size to each char of the UID)
-                size = Convert.ToInt32((DevBState.dbch_size - 32) / 2);
+                size = (DevBState.dbch_size - 32) / 2;
 
                 // UID holder (null terminate at point 0 of UID)
                 DevB.dbcc_name = new char[size + 1];
