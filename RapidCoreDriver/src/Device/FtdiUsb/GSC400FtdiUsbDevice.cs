@@ -68,8 +68,7 @@ namespace RapidCoreDriver.Device.FtdiUsb
 
         public void Sch_ProgressUpdate(object Sender, EventArgs e)
         {
-            Scheduler Sch = Sender as Scheduler;
-            SendProgressUpdateEvent(Sch);
+            SendProgressUpdateEvent(Sender as Scheduler);
         }
 
         public void SendMsg(DataRequest Rqst, CancellationToken CancelToken)
