@@ -158,7 +158,7 @@ namespace RapidCoreDriver.AddRemove_Detection
         {
             int size;
 
-            User32.DEV_BROADCAST_DEVICEINTERFACE_1 DevB = new User32.DEV_BROADCAST_DEVICEINTERFACE_1();
+            User32.DEV_BROADCAST_DEVICEINTERFACE_W DevB = new User32.DEV_BROADCAST_DEVICEINTERFACE_W();
             User32.DEV_BROADCAST_HDR DevBState = new User32.DEV_BROADCAST_HDR();
 
             Marshal.PtrToStructure(ptr, DevBState);
@@ -167,7 +167,7 @@ namespace RapidCoreDriver.AddRemove_Detection
             if (DevBState.dbch_devicetype == (int)User32.DEV_TYPE.DBT_DEVTYP_DEVICEINTERFACE)
             {
                 // UID size is the size of the full structure minus size of the device type marker (size is size to each char of the UID)
-                size = Convert.ToInt32((DevBState.dbch_size - 32) / 2);
+                size = (DevBState.dbch_size - 32) / 2;
 
                 // UID holder (null terminate at point 0 of UID)
                 DevB.dbcc_name = new char[size + 1];
