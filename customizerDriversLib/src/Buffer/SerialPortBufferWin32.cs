@@ -251,7 +251,7 @@ namespace customizerDriversLib.Buffer
         {
             // Share mode 0 opens the port exclusively. Overlapped is required for the asynchronous
             // FileStream.
-            return Kernal32.CreateFile(DevicePath, Kernal32.GenericRead|Kernal32.GenericWrite, 0, IntPtr.Zero, Kernal32.OpenExisting, Kernal32.FileFlagOverlapped, IntPtr.Zero);
+            return Kernel32.CreateFile(DevicePath, Kernel32.GenericRead|Kernel32.GenericWrite, 0, IntPtr.Zero, Kernel32.OpenExisting, Kernel32.FileFlagOverlapped, IntPtr.Zero);
         }
     }
 }

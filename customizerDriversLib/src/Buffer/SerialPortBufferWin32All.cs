@@ -222,10 +222,10 @@ namespace customizerDriversLib.Buffer
             {
                 using var done = new ManualResetEvent(false);
                 NativeOverlapped overlap = new NativeOverlapped { EventHandle = done.SafeWaitHandle.DangerousGetHandle() };
-                if (!Kernal32.WriteFile(this._handle!, data, (UInt32)data.Length, out UInt32 numberOfBytesWritten, ref overlap))
+                if (!Kernel32.WriteFile(this._handle!, data, (UInt32)data.Length, out UInt32 numberOfBytesWritten, ref overlap))
                 {
                     var errorCode = Marshal.GetLastWin32Error();
-                    if (errorCode != Kernal32.ErrorIoPending || !Kernal32.GetOverlappedResult(this._handle!, ref overlap, out numberOfBytesWritten, true))
+                    if (errorCode != Kernel32.ErrorIoPending || !Kernel32.GetOverlappedResult(this._handle!, ref overlap, out numberOfBytesWritten, true))
                     {
                         throw new IOException("Write to " + this._port + " failed with error " + Marshal.GetLastWin32Error() + ".");
                     }
@@ -242,7 +242,7 @@ namespace customizerDriversLib.Buffer
         {
             if (DevicePath == null) { throw new ArgumentNullException(nameof(DevicePath)); }
 
-            return Kernal32.CreateFile(DevicePath, Kernal32.GenericRead | Kernal32.GenericWrite, 0, IntPtr.Zero, Kernal32.OpenExisting, Kernal32.FileFlagOverlapped, IntPtr.Zero);
+            return Kernel32.CreateFile(DevicePath, Kernel32.GenericRead | Kernel32.GenericWrite, 0, IntPtr.Zero, Kernel32.OpenExisting, Kernel32.FileFlagOverlapped, IntPtr.Zero);
         }
 
 
@@ -273,24 +273,24 @@ namespace customizerDriversLib.Buffer
             {
                 // The mask is set again on every pass. Any failure other than ERROR_IO_PENDING
                 // falls through to the error branch below.
-                if (!Kernal32_Comms.SetCommMask(this._handle, Kernal32_Comms.CommMaskOptions.EV_RxChar))
+                if (!Kernel32_Comms.SetCommMask(this._handle, Kernel32_Comms.CommMaskOptions.EV_RxChar))
                 {
                     errorCode = Marshal.GetLastWin32Error();
                 }
                 else
                 {
-                    if (!Kernal32_Comms.WaitCommEvent(this._handle, out var dwEventMask, ref overlap))
+                    if (!Kernel32_Comms.WaitCommEvent(this._handle, out var dwEventMask, ref overlap))
                     {
                         errorCode = Marshal.GetLastWin32Error();
 
-                        if (errorCode == Kernal32.ErrorIoPending) // ERROR_IO_PENDING
+                        if (errorCode == Kernel32.ErrorIoPending) // ERROR_IO_PENDING
                         {
                             errorCode = 0;
                             hEvent.WaitOne();
                         }
                     }
 
-                    if (errorCode == 0 && dwEventMask.HasFlag(Kernal32_Comms.CommMaskOptions.EV_RxChar))
+                    if (errorCode == 0 && dwEventMask.HasFlag(Kernel32_Comms.CommMaskOptions.EV_RxChar))
                     {
                         buffer = ReadData();
 
@@ -328,16 +328,16 @@ namespace customizerDriversLib.Buffer
             {
                 do
                 {
-                    bool opSuccessful = Kernal32.ReadFile(this._handle, buffer, (UInt32)buffer.Length, out numberOfBytesRead, ref overlap);
+                    bool opSuccessful = Kernel32.ReadFile(this._handle, buffer, (UInt32)buffer.Length, out numberOfBytesRead, ref overlap);
                     if (opSuccessful == false)
                     {
                         // A read that goes pending is cancelled and the bytes gathered so far are
                         // kept, with the byte the read still got if one came before the cancel.
                         // Any other failure discards them and returns an empty array.
-                        if (Marshal.GetLastWin32Error() == Kernal32.ErrorIoPending)
+                        if (Marshal.GetLastWin32Error() == Kernel32.ErrorIoPending)
                         {
-                            Kernal32.CancelIo(this._handle);
-                            if (Kernal32.GetOverlappedResult(this._handle, ref overlap, out numberOfBytesRead, true) && numberOfBytesRead > 0)
+                            Kernel32.CancelIo(this._handle);
+                            if (Kernel32.GetOverlappedResult(this._handle, ref overlap, out numberOfBytesRead, true) && numberOfBytesRead > 0)
                             {
                                 ms.Write(buffer, 0, (int)numberOfBytesRead);
                             }

@@ -8,7 +8,7 @@ namespace customizerDriversLib.Interop.Windows.Win32
     /// <summary>
     /// kernel32 file functions used to open, read and write a serial port handle.
     /// </summary>
-    internal static class Kernal32
+    internal static class Kernel32
     {
         internal const uint GenericRead = 0x80000000;
         internal const uint GenericWrite = 0x40000000;

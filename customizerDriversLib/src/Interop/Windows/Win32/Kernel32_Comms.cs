@@ -8,7 +8,7 @@ namespace customizerDriversLib.Interop.Windows.Win32
     /// <summary>
     /// kernel32 communication-event functions of a serial port handle.
     /// </summary>
-    internal static class Kernal32_Comms
+    internal static class Kernel32_Comms
     {
         [Flags]
         internal enum CommMaskOptions : uint
