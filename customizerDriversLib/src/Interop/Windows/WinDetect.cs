@@ -63,14 +63,14 @@ namespace customizerDriversLib.Interop.Windows
                 var wpInt = wParam.ToInt64();
                 if (wpInt == Win32Defs.DBT_DEVICEARRIVAL || wpInt == Win32Defs.DBT_DEVICEREMOVECOMPLETE)
                 {
-                    Win32.Dpt.DEV_BROADCAST_HDR hdr = new Win32.Dpt.DEV_BROADCAST_HDR();
+                    Win32.Dbt.DEV_BROADCAST_HDR hdr = new Win32.Dbt.DEV_BROADCAST_HDR();
                     // Only the common header is read first. The device type decides whether lParam
                     // can be read as the larger device-interface struct.
                     Marshal.PtrToStructure(lParam, hdr);
 
-                    if (hdr.dbch_devicetype == Win32.Dpt.DBT_DEVTYP_DEVICEINTERFACE)
+                    if (hdr.dbch_devicetype == Win32.Dbt.DBT_DEVTYP_DEVICEINTERFACE)
                     {
-                        Win32.Dpt.DEV_BROADCAST_DEVICEINTERFACE devIntf = new Win32.Dpt.DEV_BROADCAST_DEVICEINTERFACE();
+                        Win32.Dbt.DEV_BROADCAST_DEVICEINTERFACE devIntf = new Win32.Dbt.DEV_BROADCAST_DEVICEINTERFACE();
                         Marshal.PtrToStructure(lParam, devIntf);
                         // Paths are upper-cased so that enumeration results and notification names
                         // give the same dictionary keys downstream.

@@ -49,7 +49,7 @@ namespace customizerDriversLib.Interop.Windows
         /// </summary>
         private static bool RegisterForDeviceNotifications(IntPtr formHandle, Guid deviceInterfaceGuid, out IntPtr deviceNotificationHandle)
         {
-            Win32.Dpt.DEV_BROADCAST_DEVICEINTERFACE devBroadcastDeviceInterface = new Win32.Dpt.DEV_BROADCAST_DEVICEINTERFACE();
+            Win32.Dbt.DEV_BROADCAST_DEVICEINTERFACE devBroadcastDeviceInterface = new Win32.Dbt.DEV_BROADCAST_DEVICEINTERFACE();
             IntPtr ptrDevBroadcastDeviceInterface = IntPtr.Zero;
             try
             {
@@ -58,7 +58,7 @@ namespace customizerDriversLib.Interop.Windows
                 // dbcc_size must be the marshalled struct size, and the type must be device
                 // interface, so that notifications are filtered to dbcc_classguid.
                 devBroadcastDeviceInterface.dbcc_size = devBroadcastDeviceInterfaceSize;
-                devBroadcastDeviceInterface.dbcc_devicetype = Win32.Dpt.DBT_DEVTYP_DEVICEINTERFACE;
+                devBroadcastDeviceInterface.dbcc_devicetype = Win32.Dbt.DBT_DEVTYP_DEVICEINTERFACE;
                 devBroadcastDeviceInterface.dbcc_reserved = 0;
                 devBroadcastDeviceInterface.dbcc_classguid = deviceInterfaceGuid;
                 ptrDevBroadcastDeviceInterface = Marshal.AllocHGlobal(devBroadcastDeviceInterfaceSize);

@@ -6,7 +6,7 @@ namespace customizerDriversLib.Interop.Windows.Win32
     //https://www.pinvoke.net/default.aspx/user32/RegisterDeviceNotification.html
     //https://learn.microsoft.com/en-us/windows/win32/api/dbt/
 
-    internal static class Dpt
+    internal static class Dbt
     {
         /// <summary>
         /// dbch_devicetype values that tell which DEV_BROADCAST_* structure follows the common
