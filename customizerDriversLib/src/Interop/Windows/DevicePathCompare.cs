@@ -18,13 +18,13 @@ namespace customizerDriversLib.Interop.Windows
                 throw new ArgumentNullException(nameof(deviceInterfacePath));
             }
             var match = false;
-            string[] di = deviceInterfacePath.Split('#');
-            string[] did = di[1].Split('&');
-            string[] idd = deviceInstanceId.Split('\\');
-            string[] idid = idd[1].Split('&');
-            if (string.Equals(idid[0], did[0], StringComparison.OrdinalIgnoreCase) &&
-                string.Equals(idid[1], did[1], StringComparison.OrdinalIgnoreCase) &&
-                string.Equals(idd[2], di[2], StringComparison.OrdinalIgnoreCase))
+            string[] pathParts = deviceInterfacePath.Split('#');
+            string[] pathIds = pathParts[1].Split('&');
+            string[] instanceParts = deviceInstanceId.Split('\\');
+            string[] instanceIds = instanceParts[1].Split('&');
+            if (string.Equals(instanceIds[0], pathIds[0], StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(instanceIds[1], pathIds[1], StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(instanceParts[2], pathParts[2], StringComparison.OrdinalIgnoreCase))
             {
                 match = true;
             }

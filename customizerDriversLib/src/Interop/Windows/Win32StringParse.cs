@@ -31,12 +31,12 @@ namespace customizerDriversLib.Interop.Windows
                         // Serial is set only when both IDs parse as hex, so the three values are
                         // either all set or all null.
                         if (int.TryParse(vidString, NumberStyles.HexNumber,
-                           CultureInfo.InvariantCulture, out var vvProp)
+                           CultureInfo.InvariantCulture, out var parsedVid)
                            && int.TryParse(pidString, NumberStyles.HexNumber,
-                           CultureInfo.InvariantCulture, out var ppProp))
+                           CultureInfo.InvariantCulture, out var parsedPid))
                         {
-                            vid = vvProp;
-                            pid = ppProp;
+                            vid = parsedVid;
+                            pid = parsedPid;
                             serial = parts[2];
                         }
                     }

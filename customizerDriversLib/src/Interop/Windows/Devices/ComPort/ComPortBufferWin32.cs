@@ -19,11 +19,11 @@ namespace customizerDriversLib.Interop.Windows.Devices.ComPort
         /// a re-plugged port reuses them.
         /// </summary>
         readonly List<(object id, IUsbDeviceFinderWin Device)> _filters;
-        readonly Dictionary<string, (IBuffer a, int id)> _buffers;
+        readonly Dictionary<string, (IBuffer buffer, int id)> _buffers;
         public ComPortBufferWin32()
         {
             _filters = new List<(object id, IUsbDeviceFinderWin Device)>();
-            _buffers = new Dictionary<string, (IBuffer a, int id)>();
+            _buffers = new Dictionary<string, (IBuffer buffer, int id)>();
         }
         public void AddFilter(object id, int vid, int pid)
         {
@@ -61,10 +61,10 @@ namespace customizerDriversLib.Interop.Windows.Devices.ComPort
         {
             IBuffer buffer = null;
             int uniqueId;
-            if (_buffers.TryGetValue(evnt.DevicePath, out var down))
+            if (_buffers.TryGetValue(evnt.DevicePath, out var known))
             {
-                buffer = down.a;
-                uniqueId = down.id;
+                buffer = known.buffer;
+                uniqueId = known.id;
             }
             else
                 uniqueId = deviceIdGenerator.GenerateUniqueId();

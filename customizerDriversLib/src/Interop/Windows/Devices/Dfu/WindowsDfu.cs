@@ -55,11 +55,11 @@ namespace customizerDriversLib.Interop.Windows.Devices.Dfu
     public class DfuDeviceHwFactory : IHardwareFactory
     {
         readonly List<(object id, IUsbDeviceFinderWin Device)> _filters;
-        readonly Dictionary<string, (DfuDevice a, int id)> _devices;
+        readonly Dictionary<string, (DfuDevice device, int id)> _devices;
         public DfuDeviceHwFactory()
         {
             _filters = new List<(object id, IUsbDeviceFinderWin Device)>();
-            _devices = new Dictionary<string, (DfuDevice a, int id)>();
+            _devices = new Dictionary<string, (DfuDevice device, int id)>();
         }
         public void AddFilter(object id, int vid, int pid)
         {
@@ -99,10 +99,10 @@ namespace customizerDriversLib.Interop.Windows.Devices.Dfu
             int uniqueId;
             // A known path reuses its device and ID, so removal and re-arrival reach the same
             // object. Entries are never removed.
-            if (_devices.TryGetValue(evnt.DevicePath, out var down))
+            if (_devices.TryGetValue(evnt.DevicePath, out var known))
             {
-                device = down.a;
-                uniqueId = down.id;
+                device = known.device;
+                uniqueId = known.id;
             }
             else
                 uniqueId = deviceIdGenerator.GenerateUniqueId();
