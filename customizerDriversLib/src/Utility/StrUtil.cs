@@ -111,7 +111,7 @@ namespace customizerDriversLib.Utility
                 }
                 else if (obj.Value is List<object> innerObjList)
                 {
-                    var innerRet = Create(innerObjList);
+                    var innerRet = CborObjListToString(innerObjList);
                     ret += "\"" + obj.Key + "\": " + innerRet;
                 }
                 else if (obj.Value is byte[] objByte)
@@ -140,23 +140,23 @@ namespace customizerDriversLib.Utility
         /// List items are not quoted. Only maps inside a list are expanded, and other items use
         /// ToString.
         /// </summary>
-        private static string Create(List<object> msg)
+        private static string CborObjListToString(List<object> msg)
         {
             var ret = "[";
             for (int i = 0; i < msg.Count; i++)
             {
                 var obj = msg.ElementAt(i);
-                string tmp;
+                string itemText;
                 if (obj is Dictionary<string, object> cborDict)
                 {
-                    tmp = CborObjTreeToString(cborDict);
+                    itemText = CborObjTreeToString(cborDict);
                 }
                 else
                 {
-                    tmp = obj.ToString();
+                    itemText = obj.ToString();
                 }
 
-                ret += tmp;
+                ret += itemText;
                 if (i != msg.Count - 1)
                 {
                     ret += ",";
