@@ -138,9 +138,7 @@ namespace customizerDriversLib.Tasks
                             this._progress?.Report(DeviceTaskProgress.DeviceResponseRecieved);
                         }
 
-                        var ret = this._cmd.GetResult();
-
-                        return ret;
+                        return this._cmd.GetResult();
                     }, this._scheduler)
                 .Publish();
         }

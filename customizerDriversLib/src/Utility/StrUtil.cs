@@ -33,8 +33,7 @@ namespace customizerDriversLib.Utility
 
                 // The writer emits only brackets, commas and digits, so decoding its UTF-8 output
                 // as ASCII is exact.
-                var dataBytes = memoryStream.ToArray();
-                ret = Encoding.ASCII.GetString(dataBytes);
+                ret = Encoding.ASCII.GetString(memoryStream.ToArray());
             }
 
             return ret;
@@ -106,13 +105,11 @@ namespace customizerDriversLib.Utility
                 var obj = msg.ElementAt(i);
                 if (obj.Value is Dictionary<string, object> innerObjs)
                 {
-                    var innerRet = CborObjTreeToString(innerObjs);
-                    ret += "\"" + obj.Key + "\": " + innerRet;
+                    ret += "\"" + obj.Key + "\": " + CborObjTreeToString(innerObjs);
                 }
                 else if (obj.Value is List<object> innerObjList)
                 {
-                    var innerRet = CborObjListToString(innerObjList);
-                    ret += "\"" + obj.Key + "\": " + innerRet;
+                    ret += "\"" + obj.Key + "\": " + CborObjListToString(innerObjList);
                 }
                 else if (obj.Value is byte[] objByte)
                 {

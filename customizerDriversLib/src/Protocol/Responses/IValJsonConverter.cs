@@ -21,8 +21,7 @@ namespace customizerDriversLib.Protocol.Responses
 
             // Serializing by runtime type writes the concrete class's "id" and "data". That type
             // is not IVal, so this converter is not entered again.
-            var valueType = value.GetType();
-            JsonSerializer.Serialize(writer, value, valueType, options);
+            JsonSerializer.Serialize(writer, value, value.GetType(), options);
         }
     }
 }

@@ -103,12 +103,11 @@ namespace customizerDriversLib.Protocol.Responses
         public IReadOnlyCollection<MetadataPageId> GetAllPages()
         {
             // construct the list of metadata pages
-            var pages = new List<MetadataPageId>()
+            return new List<MetadataPageId>()
             {
                 new MetadataPageId(typeof(IDeviceInfo), null),
                 new MetadataPageId(typeof(IAppMetadata), null)
             };
-            return pages;
         }
 
         #endregion

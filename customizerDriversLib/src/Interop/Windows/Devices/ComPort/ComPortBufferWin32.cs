@@ -81,8 +81,7 @@ namespace customizerDriversLib.Interop.Windows.Devices.ComPort
                    config
                 );
                 _buffers.Add(evnt.DevicePath, (buffer, uniqueId));
-                var holder = new ServiceIBufferHolder(searchId, buffer);
-                output.TryWrite(holder);
+                output.TryWrite(new ServiceIBufferHolder(searchId, buffer));
             }
             if (connInfo != null)
             {

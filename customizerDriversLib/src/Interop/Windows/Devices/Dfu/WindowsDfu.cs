@@ -114,8 +114,7 @@ namespace customizerDriversLib.Interop.Windows.Devices.Dfu
                 output.TryWrite(new UsbDeviceUpdateHolder(searchId, evnt));
                 device = new DfuDevice();
                 _devices.Add(evnt.DevicePath, (device, uniqueId));
-                var holder = new DfuDeviceUpdateHolder(searchId, device);
-                output.TryWrite(holder);
+                output.TryWrite(new DfuDeviceUpdateHolder(searchId, device));
             }
             if (connInfo != null)
             {

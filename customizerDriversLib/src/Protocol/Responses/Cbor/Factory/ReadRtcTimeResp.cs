@@ -115,7 +115,7 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Factory
 
                         if(lhr is not null)
                         {
-                            response = new ReadRtcTimeResp((int)time, (int)lhr, (int)lmin, rawData);
+                            response = new ReadRtcTimeResp((int)time, (int)lhr, lmin, rawData);
                         }
                     }
                 }
