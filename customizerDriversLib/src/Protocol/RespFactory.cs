@@ -110,32 +110,32 @@ namespace customizerDriversLib.Protocol
             {
                 // Only cmd 0 substitutes its own error response for a null result. A null from any
                 // other branch becomes DebugUnexpectedResponseErrorResp in the caller.
-                case 0:
+                case (int)CmdMap.ReadData:
                     response = ReadDatabaseResp.Process(rawData);
                     response ??= new Responses.Errors.ReadDatabaseErrorResp(rawData);
                     break;
-                case 1:
+                case (int)CmdMap.ReadProperties:
                     response = ReadDatabasePropertiesResp.Process(rawData);
                     break;
-                case 3:
+                case (int)CmdMap.ReadRtcTime:
                     response = ReadRtcTimeResp.Create(rawData);
                     break;
-                case 4:
+                case (int)CmdMap.ReadManufacturerInfo:
                     response = ReadManufacturerInfoResp.Create(rawData);
                     break;
-                case 16:
+                case (int)CmdMap.SetData:
                     response = new WriteDatabaseResp(rawData);
                     break;
                 case 8:
                     response = HeaderRespFactory.Create(rawData);
                     break;
-                case 19:
+                case (int)CmdMap.SetRtcTime:
                     response = WriteRtcTimeResp.Create(rawData);
                     break;
-                case 20:
+                case (int)CmdMap.ProgrammingMode:
                     response = WriteManufacturerInfoResp.Create(rawData);
                     break;
-                case 151:
+                case (int)CmdMap.Unsecure:
                     response = new UnsecureResp(rawData);
                     break;
                 case 152:

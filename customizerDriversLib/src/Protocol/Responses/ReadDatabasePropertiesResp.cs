@@ -22,7 +22,7 @@ namespace customizerDriversLib.Protocol.Responses
         [JsonPropertyOrder(2)]
         public IReadOnlyCollection<DataItemPropsVal> Data => _data;
         [JsonIgnore]
-        public override int? CmdId => 0x01;
+        public override int? CmdId => (int)CmdMap.ReadProperties;
 
         private ReadDatabasePropertiesResp(List<DataItemPropsVal> Data, Dictionary<string, object> msg) : base(msg)
         {

@@ -22,7 +22,7 @@ namespace customizerDriversLib.Protocol.Responses
         [JsonPropertyOrder(2)]
         public IReadOnlyCollection<IVal> Data => _data;
         [JsonIgnore]
-        public override int? CmdId => 0x00;
+        public override int? CmdId => (int)CmdMap.ReadData;
 
         /// <summary>
         /// Wraps the given list without copying it, so later changes to that list show through

@@ -24,7 +24,7 @@ namespace customizerDriversLib.Protocol.Responses
         [JsonPropertyName("cmd")]
         public int Cmd => CmdId.Value;
         [JsonIgnore]
-        public override int? CmdId => 0x10;
+        public override int? CmdId => (int)CmdMap.SetData;
 
         public override string ToString()
         {

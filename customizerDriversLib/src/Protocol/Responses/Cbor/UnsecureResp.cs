@@ -18,7 +18,7 @@ namespace customizerDriversLib.Protocol.Responses.Cbor
         /// </summary>
         public UnsecureResp(Dictionary<string, object> msg) : base(msg) { }
 
-        public override int? CmdId => 151;
+        public override int? CmdId => (int)CmdMap.Unsecure;
         public override string Result => $"{{\"error\": {Error.ToInt()}, \"cmd\": {CmdId.Value}}}";
     }
 }

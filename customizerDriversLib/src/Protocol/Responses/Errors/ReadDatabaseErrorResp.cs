@@ -15,7 +15,7 @@ namespace customizerDriversLib.Protocol.Responses.Errors
 
 		public ResponseType RType => ResponseType.CBOR;
 
-		public int? CmdId => 0;
+		public int? CmdId => (int)CmdMap.ReadData;
 
 		public ResponseError Error => ResponseError.ReadDatabaseFormat;
 

@@ -68,7 +68,7 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Factory
 
         /// <inheritdoc/>
         [JsonIgnore]
-        public override int? CmdId => 4;
+        public override int? CmdId => (int)CmdMap.ReadManufacturerInfo;
 
         /// <inheritdoc/>
         [JsonIgnore]

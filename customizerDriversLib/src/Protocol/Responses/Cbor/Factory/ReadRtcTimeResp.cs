@@ -58,7 +58,7 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Factory
 
         /// <inheritdoc/>
         [JsonIgnore]
-        public override int? CmdId => 3;
+        public override int? CmdId => (int)CmdMap.ReadRtcTime;
 
         /// <inheritdoc/>
         [JsonIgnore]

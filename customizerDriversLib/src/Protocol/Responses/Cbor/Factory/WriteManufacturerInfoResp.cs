@@ -26,7 +26,7 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Factory
 
         /// <inheritdoc/>
         [JsonIgnore]
-        public override int? CmdId => 20;
+        public override int? CmdId => (int)CmdMap.ProgrammingMode;
 
         /// <inheritdoc/>
         public override string ToString()

@@ -23,7 +23,7 @@ namespace customizerDriversLib.Protocol.Responses.Cbor.Factory
         public int Cmd => CmdId.Value;
 
         [JsonIgnore]
-        public override int? CmdId => 19;
+        public override int? CmdId => (int)CmdMap.SetRtcTime;
 
 
         public override string ToString()
