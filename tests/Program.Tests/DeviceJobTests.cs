@@ -232,7 +232,7 @@ namespace Program.Tests
                 _scheduler = scheduler ?? Scheduler.Default;
                 Sim = new SimulatedDevice(7, _scheduler);
                 var mode = new DeviceModeObservable(DeviceMode.ASCII);
-                var responses = new CBorProt(mode.Observer, _scheduler).Start(Sim);
+                var responses = new CBorProt(mode.Modes, _scheduler).Start(Sim);
                 Device = new Device(Sim, responses, mode, DeviceConfig.Default(), _scheduler);
                 var ready = Device.EventObservable.FirstAsync(e => e.Info.UsbVersion.HasValue).ToTask();
                 Sim.Plug();

@@ -78,9 +78,9 @@ namespace Program.Tests
         public void DeviceMode_ChangedAfterAReaderLeft_ReachesTheNextReader()
         {
             var mode = new DeviceModeObservable(DeviceMode.ASCII);
-            Assert.Equal(DeviceMode.ASCII, mode.Observer.FirstAsync().Wait());
+            Assert.Equal(DeviceMode.ASCII, mode.Modes.FirstAsync().Wait());
             mode.ChangeMode(DeviceMode.CBOR);
-            Assert.Equal(DeviceMode.CBOR, mode.Observer.FirstAsync(m => m == DeviceMode.CBOR).Timeout(TimeSpan.FromSeconds(5)).Wait());
+            Assert.Equal(DeviceMode.CBOR, mode.Modes.FirstAsync(m => m == DeviceMode.CBOR).Timeout(TimeSpan.FromSeconds(5)).Wait());
         }
 
         [Fact]

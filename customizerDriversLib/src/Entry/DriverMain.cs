@@ -164,7 +164,7 @@ namespace customizerDriversLib.Entry
         {
             var inBuf = deviceChange.GetService<IBuffer>();
             var conInput = new DeviceModeObservable(DeviceMode.ASCII);
-            var cborProt = new CBorProt(conInput.Observer, Scheduler.Default);
+            var cborProt = new CBorProt(conInput.Modes, Scheduler.Default);
             var respObs = cborProt.Start(inBuf);
             var device = new Device(inBuf, respObs, conInput, _deviceConfig, Scheduler.Default);
 

@@ -49,6 +49,6 @@ namespace customizerDriversLib.Tasks
             this._channel.Writer.TryWrite(mode);
         }
 
-        public IObservable<DeviceMode> Observer => this._deviceModeObservable;
+        public IObservable<DeviceMode> Modes => this._deviceModeObservable;
     }
 }

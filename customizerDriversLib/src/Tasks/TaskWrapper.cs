@@ -82,7 +82,7 @@ namespace customizerDriversLib.Tasks
                             var sendCommand = true;
                             // Blocks until the current mode is read. The replayed latest mode
                             // makes this immediate.
-                            var currentDeviceMode = this._desiredDeviceMode.Observer.FirstAsync().Wait();
+                            var currentDeviceMode = this._desiredDeviceMode.Modes.FirstAsync().Wait();
                             // Moving from CBOR to ASCII sends an IDN query first, unless the
                             // command is that query itself.
                             if (this._command.Mode == DeviceMode.ASCII && currentDeviceMode == DeviceMode.CBOR)
