@@ -74,12 +74,12 @@ namespace customizerDriversLib.Interop.Windows
                         Marshal.PtrToStructure(lParam, devIntf);
                         // Paths are upper-cased so that enumeration results and notification names
                         // give the same dictionary keys downstream.
-                        var m = new DeviceChange(
+                        var change = new DeviceChange(
                            devIntf.dbcc_name.ToUpperInvariant(),
                            (wParam.ToInt64() == Win32Defs.DBT_DEVICEARRIVAL) ? DeviceChangeType.Added : DeviceChangeType.Removed,
                            _nextChangeMsgId
                         );
-                        _callback(m);
+                        _callback(change);
                         _nextChangeMsgId++;
                     }
                 }
