@@ -13,25 +13,25 @@ namespace customizerDriversLib.Interop
 
         public static uint ClearAndSetBits(int startingBit, int clearBitMask, int value, uint flags)
         {
-            uint flags2 = ClearBits(startingBit, clearBitMask, flags);
+            uint newFlags = ClearBits(startingBit, clearBitMask, flags);
             // Masking value with the field mask keeps it from spilling into the neighbouring bits.
-            flags2 = SetBits(startingBit, value & clearBitMask, flags2);
-            return flags2;
+            newFlags = SetBits(startingBit, value & clearBitMask, newFlags);
+            return newFlags;
         }
 
         public static uint SetClearBit(bool set, int bit, uint flags)
         {
-            uint flags2;
+            uint newFlags;
             if (set)
             {
-                flags2 = SetBits(bit, 1, flags);
+                newFlags = SetBits(bit, 1, flags);
             }
             else
             {
-                flags2 = ClearBits(bit, 1, flags);
+                newFlags = ClearBits(bit, 1, flags);
             }
             
-            return flags2;
+            return newFlags;
         }
 
         public static uint SetBits(int startingBit, int onesBitMask, uint flags)
