@@ -99,13 +99,13 @@ namespace customizerDriversLib.Protocol
                     {
                         //parse bytes as CBOR, that will give main dictionary with one entry containing dictionary with labels defined by the removeCustomizerProt document
                         var parsingWasSuccessful = true;
-                        var iCbor = new CborLib();
+                        var cborLib = new CborLib();
                         Dictionary<string, object> matchTree = null;
                         try
                         {
                             // Any exception from the decoder is taken to mean the bytes are not
                             // CBOR.
-                            matchTree = iCbor.Process(bytesFromDevice);
+                            matchTree = cborLib.Process(bytesFromDevice);
                         }
                         catch (Exception e)
                         {
@@ -121,7 +121,7 @@ namespace customizerDriversLib.Protocol
                         else
                         {
                             //parsing was successful
-                            if (iCbor.Error)
+                            if (cborLib.Error)
                             {
                                 //error happened while parsing the cbor message
                                 response = new Responses.Errors.InvalidCborRxErrorResp(matchTree);
