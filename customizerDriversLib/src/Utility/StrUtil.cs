@@ -33,8 +33,7 @@ namespace customizerDriversLib.Utility
 
                 // The writer emits only brackets, commas and digits, so decoding its UTF-8 output
                 // as ASCII is exact.
-                var dataBytes = memoryStream.ToArray();
-                ret = Encoding.ASCII.GetString(dataBytes);
+                ret = Encoding.ASCII.GetString(memoryStream.ToArray());
             }
 
             return ret;
@@ -106,13 +105,11 @@ namespace customizerDriversLib.Utility
                 var obj = msg.ElementAt(i);
                 if (obj.Value is Dictionary<string, object> innerObjs)
                 {
-                    var innerRet = CborObjTreeToString(innerObjs);
-                    ret += "\"" + obj.Key + "\": " + innerRet;
+                    ret += "\"" + obj.Key + "\": " + CborObjTreeToString(innerObjs);
                 }
                 else if (obj.Value is List<object> innerObjList)
                 {
-                    var innerRet = Create(innerObjList);
-                    ret += "\"" + obj.Key + "\": " + innerRet;
+                    ret += "\"" + obj.Key + "\": " + CborObjListToString(innerObjList);
                 }
                 else if (obj.Value is byte[] objByte)
                 {
@@ -140,23 +137,23 @@ namespace customizerDriversLib.Utility
         /// List items are not quoted. Only maps inside a list are expanded, and other items use
         /// ToString.
         /// </summary>
-        private static string Create(List<object> msg)
+        private static string CborObjListToString(List<object> msg)
         {
             var ret = "[";
             for (int i = 0; i < msg.Count; i++)
             {
                 var obj = msg.ElementAt(i);
-                string tmp;
+                string itemText;
                 if (obj is Dictionary<string, object> cborDict)
                 {
-                    tmp = CborObjTreeToString(cborDict);
+                    itemText = CborObjTreeToString(cborDict);
                 }
                 else
                 {
-                    tmp = obj.ToString();
+                    itemText = obj.ToString();
                 }
 
-                ret += tmp;
+                ret += itemText;
                 if (i != msg.Count - 1)
                 {
                     ret += ",";
