@@ -21,8 +21,8 @@ namespace customizerDriversLib.Dfu
     {
         private readonly IDfuDeviceConnection _connection;
         private readonly IScheduler _scheduler;
-        private readonly DfuDeviceListParameters _dfuParams;
-        private readonly GeneralInfoParameters _genParams;
+        private readonly DfuDeviceListParameters _deviceParams;
+        private readonly GeneralInfoParameters _dfuParams;
         private readonly StorageStructureHi _storageStructure;
 
         private bool _isDisposed = false;
@@ -41,14 +41,14 @@ namespace customizerDriversLib.Dfu
             _connection = connection ?? throw new ArgumentNullException(nameof(connection));
             _scheduler = scheduler ?? throw new ArgumentNullException(nameof(scheduler));
 
-            _dfuParams = deviceParams;
-            _genParams = dfuParams;
+            _deviceParams = deviceParams;
+            _dfuParams = dfuParams;
             _storageStructure = storageStructure;
         }
 
-        public DfuDeviceListParameters DeviceInfo => _dfuParams;
+        public DfuDeviceListParameters DeviceInfo => _deviceParams;
 
-        public GeneralInfoParameters DfuParams => _genParams;
+        public GeneralInfoParameters DfuParams => _dfuParams;
         /// <summary>
         /// Programs the device with a valid DFU file.
         /// </summary>
@@ -92,12 +92,12 @@ namespace customizerDriversLib.Dfu
                 // Read progress: size weighted by 0.25
                 // Write progress: size weighted by 1.0
                 // Verify progress: size weighted by 0.25
-                var sizesDouble = new List<int>();
+                var sizes = new List<int>();
                 // One size list per phase, in the same order as GetNextOp is called below: all
                 // reads, then all writes, then all verifies.
-                sizesDouble.AddRange(translatedFile.Data.Select(r => r.Size));
-                sizesDouble.AddRange(translatedFile.Data.Select(r => r.Size));
-                sizesDouble.AddRange(translatedFile.Data.Select(r => r.Size));
+                sizes.AddRange(translatedFile.Data.Select(r => r.Size));
+                sizes.AddRange(translatedFile.Data.Select(r => r.Size));
+                sizes.AddRange(translatedFile.Data.Select(r => r.Size));
 
                 // Example: one 1000-byte segment gives weighted sizes 250, 1000 and 250 out of
                 // 1500. Reading therefore ends at about 16.7% and writing at about 83.3%.
@@ -106,7 +106,7 @@ namespace customizerDriversLib.Dfu
                 weights.AddRange(translatedFile.Data.Select(r => 1.0));   // Write
                 weights.AddRange(translatedFile.Data.Select(r => 0.25)); // Verify
 
-                var internalProgress = new DfuProgrammerProgress(sizesDouble, weights, progress);
+                var internalProgress = new DfuProgrammerProgress(sizes, weights, progress);
 
                 //
                 // Do Read: Prepares the original image for writing differences.
