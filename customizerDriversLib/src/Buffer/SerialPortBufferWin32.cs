@@ -93,8 +93,8 @@ namespace customizerDriversLib.Buffer
                             buffer = new byte[10];
                             // Returns 0 to 10 bytes. The array is trimmed to that count, so 3
                             // bytes read gives a 3-byte array. Empty reads are dropped.
-                            int data = await this._file!.ReadAsync(buffer, 0, buffer.Length, token);
-                            Array.Resize(ref buffer, data);
+                            int bytesRead = await this._file!.ReadAsync(buffer, 0, buffer.Length, token);
+                            Array.Resize(ref buffer, bytesRead);
                             if (buffer.Length > 0) {
                                 Console.WriteLine($">>>>>>>>>>>>>> protocol has data of size {buffer.Length}");
 

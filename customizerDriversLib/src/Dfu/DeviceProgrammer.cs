@@ -209,10 +209,9 @@ namespace customizerDriversLib.Dfu
                                     retList = new List<DfuImage>();
                                 }
 
-                                var tempList = new List<DfuImageData> { data };
                                 // Every spec must carry a header address and size. A header that
                                 // cannot be found or decoded leaves the header null.
-                                var header = GetHeader(tempList, imageSpec.HeaderAddress.Value, imageSpec.HeaderSize.Value);
+                                var header = GetHeader(new List<DfuImageData> { data }, imageSpec.HeaderAddress.Value, imageSpec.HeaderSize.Value);
                                 retList.Add(DfuImageHelpers.Create(new List<DfuImageData> { data }, header, imageSpec));
                             }
                             else
@@ -294,9 +293,9 @@ namespace customizerDriversLib.Dfu
             // A true result from PutInNormalMode is reported as an error.
             if (await prog.PutInNormalMode().ToTask())
             {
-                var normalEx = new PutDfuDeviceInNormalModeErr();
+                var normalModeErr = new PutDfuDeviceInNormalModeErr();
                 progressHandler.Finished();
-                return normalEx;
+                return normalModeErr;
             }
 
             progressHandler.Finished();

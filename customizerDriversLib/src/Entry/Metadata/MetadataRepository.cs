@@ -79,13 +79,13 @@ namespace customizerDriversLib.Entry.Metadata
                         }
                         else if(pageId.PType == typeof(IOsDriverMetadata))
                         {
-                            var newIDeviceInfo = new OsDriverMetadata(val as IOsDriverMetadata);
+                            var newOsDriverMetadata = new OsDriverMetadata(val as IOsDriverMetadata);
                             var update = metaData as IOsDriverMetadata;
 
-                            if (newIDeviceInfo.IsThereAnUpdate(update))
+                            if (newOsDriverMetadata.IsThereAnUpdate(update))
                             {
                                 dic.Remove(pageId);
-                                dic.Add(pageId, newIDeviceInfo.Update(update));
+                                dic.Add(pageId, newOsDriverMetadata.Update(update));
                             }
                         }
                         else

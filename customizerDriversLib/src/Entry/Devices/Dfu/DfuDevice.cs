@@ -73,15 +73,14 @@ namespace customizerDriversLib.Entry.Devices.Dfu
         {
             // Waits at most 10 ms. If no metadata has arrived yet, the caller gets an empty
             // repository.
-            var long1TimeTask = _metadataObserver.FirstAsync().ToTask();
+            var task = _metadataObserver.FirstAsync().ToTask();
 
-            if (!long1TimeTask.Wait(10))
+            if (!task.Wait(10))
             {
-                var x = new MetadataRepository() as IMetadataProvider;
-                return x;
+                return new MetadataRepository();
             }
 
-            return long1TimeTask.Result;
+            return task.Result;
         }
 
         public void ConnectionUpdate(IConnectionResp resp)
