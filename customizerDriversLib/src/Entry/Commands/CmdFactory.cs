@@ -17,7 +17,7 @@ namespace customizerDriversLib.Entry.Commands
 
             // The full JSON goes to each command so it can read its own fields. EnterDfuCmd takes
             // none.
-            ICmd c = cmd switch
+            return cmd switch
             {
                 0x0 => new ReadCmd(jsonStr),
                 0x1 => new ReadDatabasePropertiesCmd(jsonStr),
@@ -26,8 +26,6 @@ namespace customizerDriversLib.Entry.Commands
 
                 _ => throw new ArgumentException("Unknown cmd in JSON")
             };
-
-            return c;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace customizerDriversLib.Entry.Commands
                     writer.WriteStartArray(tokenBuf!.Length);
                     foreach (byte b in tokenBuf)
                     {
-                        writer.WriteUInt32((uint)b);
+                        writer.WriteUInt32(b);
                     }
                     writer.WriteEndArray();
                 }

@@ -79,8 +79,7 @@ namespace customizerDriversLib.Entry.Commands
                                 tokenWriter.WriteUInt32(b);
                             }
                             tokenWriter.WriteEndArray();
-                            byte[] tmpTok = tokenWriter.Encode();
-                            _data = BufferUtil.Combine(_data, tmpTok);
+                            _data = BufferUtil.Combine(_data, tokenWriter.Encode());
                         }
                     }
                 }

@@ -23,8 +23,7 @@ namespace customizerDriversLib.Entry.Commands.Ascii
         public DeviceMode Mode => DeviceMode.ASCII;
         public IEnumerable<(byte[], IObservable<IResponse>)> Execute(IObservable<IResponse> deviceObs)
         {
-            var _1 = _msg;
-            yield return (_1, deviceObs.Where(r =>
+            yield return (_msg, deviceObs.Where(r =>
             {
                 // Disconnects pass the filter too, so the wait ends; the stored result may then be
                 // a connection response instead of EnterCborModeResp.
