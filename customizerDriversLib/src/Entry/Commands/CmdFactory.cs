@@ -1,5 +1,6 @@
 using System;
 using System.Text.Json;
+using customizerDriversLib.Protocol.Responses;
 
 namespace customizerDriversLib.Entry.Commands
 {
@@ -19,9 +20,9 @@ namespace customizerDriversLib.Entry.Commands
             // none.
             return cmd switch
             {
-                0x0 => new ReadCmd(jsonStr),
-                0x1 => new ReadDatabasePropertiesCmd(jsonStr),
-                0x10 => new WriteCmd(jsonStr),
+                (int)CmdMap.ReadData => new ReadCmd(jsonStr),
+                (int)CmdMap.ReadProperties => new ReadDatabasePropertiesCmd(jsonStr),
+                (int)CmdMap.SetData => new WriteCmd(jsonStr),
                 0x98 => new EnterDfuCmd(),
 
                 _ => throw new ArgumentException("Unknown cmd in JSON")
