@@ -134,7 +134,7 @@ namespace customizerDriversLib.Entry.Metadata
 
                 if (info.FirmwareVersion.HasValue)
                 {
-                    _firmwareVersion = info.FirmwareVersion; ;
+                    _firmwareVersion = info.FirmwareVersion;
                 }
 
                 if (info.Status.HasValue)
