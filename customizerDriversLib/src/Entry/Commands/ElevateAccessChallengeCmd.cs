@@ -40,8 +40,7 @@ namespace customizerDriversLib.Entry.Commands
 
             byte[] cbor = writer.Encode();
 
-            var obs = CmdRespFilter.Create(deviceObs, CmdId);
-            yield return (cbor, obs);
+            yield return (cbor, CmdRespFilter.Create(deviceObs, CmdId));
         }
 
         public void SetResponse(IResponse response) => _msgResp = response ?? throw new ArgumentNullException(nameof(response));

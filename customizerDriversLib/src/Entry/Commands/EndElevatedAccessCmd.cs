@@ -54,8 +54,7 @@ namespace customizerDriversLib.Entry.Commands
         /// </summary>
         public IEnumerable<(byte[] cmdData, IObservable<IResponse> response)> Execute(IObservable<IResponse> deviceObs)
         {
-            var obs = CmdRespFilter.Create(deviceObs, CmdId);
-            yield return (_cbor, obs);
+            yield return (_cbor, CmdRespFilter.Create(deviceObs, CmdId));
         }
 
         public void SetResponse(IResponse response) => _msgResp = response ?? throw new ArgumentNullException(nameof(response));

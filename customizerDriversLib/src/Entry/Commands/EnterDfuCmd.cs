@@ -59,8 +59,7 @@ namespace customizerDriversLib.Entry.Commands
 
                 // Unlike the other commands, this matches only CmdId, so Detached and Terminate
                 // responses do not reach this observable.
-                var obs = deviceObs.Where(r => r.CmdId == CmdId);
-                yield return (buffer, obs);
+                yield return (buffer, deviceObs.Where(r => r.CmdId == CmdId));
             }
         }
 

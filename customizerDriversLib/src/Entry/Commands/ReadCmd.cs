@@ -97,8 +97,7 @@ namespace customizerDriversLib.Entry.Commands
             var idsEle = doc.RootElement.GetProperty("ids");
             foreach(JsonElement id in idsEle.EnumerateArray())
             {
-                int idVal = id.GetInt32();
-                list.Add(idVal);
+                list.Add(id.GetInt32());
             }
             return list;
         }

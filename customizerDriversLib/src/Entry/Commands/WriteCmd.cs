@@ -263,9 +263,7 @@ namespace customizerDriversLib.Entry.Commands
             }
 
             writer.WriteEndMap();
-            byte[] cbor = writer.Encode();
-
-            return cbor;
+            return writer.Encode();
         }
 
         public void UpdateSecurity(ISecurityAccess auth)
