@@ -57,7 +57,7 @@ namespace customizerDriversLib.Entry
 
     private Version _usbVersion;
 
-    private readonly IObservable<IMetadataProvider> _metadataObserver;
+    private readonly IObservable<IMetadataProvider> _metadataObservable;
 
     private bool _isDisposed;
 
@@ -109,14 +109,14 @@ namespace customizerDriversLib.Entry
       // Folds each provider into one repository. DistinctUntilChanged compares by reference, so it
       // emits only when Update returns a different instance. Replay(1) gives late subscribers the
       // latest one.
-      _metadataObserver = _response
+      _metadataObservable = _response
         .Where(r => r is IConnectionResp)
         .OfType<IConnectionResp>()
         .Select(r => r.MetadataProvider)
         .Scan(new MetadataRepository(), (acc, element) => acc.Update(element))
         .DistinctUntilChanged<MetadataRepository>(Utility.ReferenceEqualityComparer.Default)
         .Replay(1);
-      _subscriptions.Add(((IConnectableObservable<IMetadataProvider>)_metadataObserver).Connect());
+      _subscriptions.Add(((IConnectableObservable<IMetadataProvider>)_metadataObservable).Connect());
 
       _deviceInfoObservable = _response
         .Where(r => r is IConnectionResp)
@@ -244,7 +244,7 @@ namespace customizerDriversLib.Entry
       _deviceInfoObservable;
 
     public IObservable<IMetadataProvider> MetadataObservable =>
-      _metadataObserver;
+      _metadataObservable;
 
     public IObservable<DeviceEvent> EventObservable =>
       _deviceEventObservable;
@@ -265,7 +265,7 @@ namespace customizerDriversLib.Entry
 
     public IMetadataProvider GetMetadata()
     {
-      var task = _metadataObserver
+      var task = _metadataObservable
         .Amb(Observable.Return(new MetadataRepository()))
         .FirstAsync()
         .ToTask();

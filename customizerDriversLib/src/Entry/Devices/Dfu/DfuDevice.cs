@@ -16,7 +16,7 @@ namespace customizerDriversLib.Entry.Devices.Dfu
 
         private readonly IConnectableObservable<IResponse> _respObs;
 
-        private readonly IObservable<IMetadataProvider> _metadataObserver;
+        private readonly IObservable<IMetadataProvider> _metadataObservable;
 
         /// <summary>
         /// Responses flow from the channel into one shared published stream. The metadata stream
@@ -57,7 +57,7 @@ namespace customizerDriversLib.Entry.Devices.Dfu
                     }
                 }).Publish();
 
-            _metadataObserver = _respObs
+            _metadataObservable = _respObs
                 .Where(r => r is IConnectionResp)
                 .OfType<IConnectionResp>()
                 .Select(r => r.MetadataProvider)
@@ -66,14 +66,14 @@ namespace customizerDriversLib.Entry.Devices.Dfu
                 .Replay(1);
 
             _respObs.Connect();
-            ((IConnectableObservable<IMetadataProvider>)_metadataObserver).Connect();
+            ((IConnectableObservable<IMetadataProvider>)_metadataObservable).Connect();
         }
 
         public IMetadataProvider GetMetadata()
         {
             // Waits at most 10 ms. If no metadata has arrived yet, the caller gets an empty
             // repository.
-            var task = _metadataObserver.FirstAsync().ToTask();
+            var task = _metadataObservable.FirstAsync().ToTask();
 
             if (!task.Wait(10))
             {
