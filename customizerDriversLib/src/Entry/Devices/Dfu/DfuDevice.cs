@@ -16,7 +16,7 @@ namespace customizerDriversLib.Entry.Devices.Dfu
 
         private readonly IConnectableObservable<IResponse> _respObs;
 
-        private readonly IObservable<IMetadataProvider> _metadataObserver;
+        private readonly IObservable<IMetadataProvider> _metadataObservable;
 
         /// <summary>
         /// Responses flow from the channel into one shared published stream. The metadata stream
@@ -57,7 +57,7 @@ namespace customizerDriversLib.Entry.Devices.Dfu
                     }
                 }).Publish();
 
-            _metadataObserver = _respObs
+            _metadataObservable = _respObs
                 .Where(r => r is IConnectionResp)
                 .OfType<IConnectionResp>()
                 .Select(r => r.MetadataProvider)
@@ -66,22 +66,21 @@ namespace customizerDriversLib.Entry.Devices.Dfu
                 .Replay(1);
 
             _respObs.Connect();
-            ((IConnectableObservable<IMetadataProvider>)_metadataObserver).Connect();
+            ((IConnectableObservable<IMetadataProvider>)_metadataObservable).Connect();
         }
 
         public IMetadataProvider GetMetadata()
         {
             // Waits at most 10 ms. If no metadata has arrived yet, the caller gets an empty
             // repository.
-            var long1TimeTask = _metadataObserver.FirstAsync().ToTask();
+            var task = _metadataObservable.FirstAsync().ToTask();
 
-            if (!long1TimeTask.Wait(10))
+            if (!task.Wait(10))
             {
-                var x = new MetadataRepository() as IMetadataProvider;
-                return x;
+                return new MetadataRepository();
             }
 
-            return long1TimeTask.Result;
+            return task.Result;
         }
 
         public void ConnectionUpdate(IConnectionResp resp)
