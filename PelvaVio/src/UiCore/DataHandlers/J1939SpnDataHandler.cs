@@ -144,8 +144,8 @@ namespace PelvaVio.UiCore.DataHandlers
                 return 4;
             }
 
-            var DataValFactory2 = new DataHandlerFactory(new List<XElement>(_ConfigInfo.Element("ConversionMethodValue").Elements()));
-            var Value = DataValFactory2.Convert(RemoteData, RemoteHost, new ByteArrayVal(Data));
+            var MethodValFactory = new DataHandlerFactory(new List<XElement>(_ConfigInfo.Element("ConversionMethodValue").Elements()));
+            var Value = MethodValFactory.Convert(RemoteData, RemoteHost, new ByteArrayVal(Data));
             int ConversionMethod = 4;
             ConversionMethod = ValConvert.ToInt(Value);
             if (ConversionMethod < 0 || ConversionMethod > 2)
