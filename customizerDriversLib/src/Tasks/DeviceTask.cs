@@ -97,16 +97,16 @@ namespace customizerDriversLib.Tasks
                             return new DeviceNotPresentErrorResp();
                         }
 
-                        var observers = this._cmd.Execute(this._deviceResponseObservable);
+                        var exchanges = this._cmd.Execute(this._deviceResponseObservable);
 
-                        foreach (var observer in observers)
+                        foreach (var exchange in exchanges)
                         {
-                            var buffer = observer.cmdData;
+                            var buffer = exchange.cmdData;
                             // The reply wait is set up before the write so a fast reply is not
                             // lost. Buffer closes after one reply or after ReplyTimeout
                             // milliseconds, whichever comes first, and an empty window becomes a
                             // TimeoutResp.
-                            var replyObservable = observer.response
+                            var replyObservable = exchange.response
                                 .Buffer(TimeSpan.FromMilliseconds(this._config.ReplyTimeout), 1, this._scheduler)
                                 .Select(result =>
                                     {

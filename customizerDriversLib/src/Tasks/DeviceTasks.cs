@@ -35,9 +35,9 @@ namespace customizerDriversLib.Tasks
 
             // Subscribes before the task is queued, because the task's observable is published and
             // a result produced before subscribing would be lost.
-            var obs = task.GetObservable().ToTask(scheduler);
+            var resultTask = task.GetObservable().ToTask(scheduler);
             this.KickOff(task);
-            return obs;
+            return resultTask;
         }
 
         private void KickOff(IDeviceTask task)
