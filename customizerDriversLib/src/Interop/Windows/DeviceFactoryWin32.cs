@@ -120,7 +120,7 @@ namespace customizerDriversLib.Interop.Windows
                 .SelectMany(r =>
                 {
                     return r.Delay(TimeSpan.FromSeconds(2))
-                        .Select(r2 => DateTimeOffset.Now)
+                        .Select(_ => DateTimeOffset.Now)
                         .WithLatestFrom(r.Select(sel => new { data = sel, time = DateTimeOffset.Now }))
                         .Where(fin => fin.Item1 - fin.Item2.time > TimeSpan.FromSeconds(1))
                         .Select(last => last.Item2.data)
