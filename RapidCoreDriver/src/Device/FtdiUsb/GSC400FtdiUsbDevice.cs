@@ -79,8 +79,7 @@ namespace RapidCoreDriver.Device.FtdiUsb
                 Rqst.Data.Format(Rqst.Type == RequestTypeEnum.ReadMem ? true : false);
             }
 
-            Tracker t = new Tracker(Rqst, _RwAttemps, _VerAttemps, CancelToken);
-            _Sch.AddNewMessage(t);
+            _Sch.AddNewMessage(new Tracker(Rqst, _RwAttemps, _VerAttemps, CancelToken));
         }
 
         /// <summary>
