@@ -254,7 +254,7 @@ namespace RapidCoreDriver.Device.FtdiUsb
                 // at 16352, as requested by ReadyComGSC400. Bytes 0-1 give the hardware version,
                 // bytes 2-3 the firmware major and minor, bytes 10-16 the serial, and the extra
                 // byte the firmware revision.
-                Device.DeviceFirmwareVersion = CreateDeviceFwVerStr(Dr.Data[0].Data.Bytes[2], Dr.Data[0].Data.Bytes[3], Dr.Data[1].Data.Bytes[0]);
+                Device.DeviceFirmwareVersion = CreateDeviceFwVersion(Dr.Data[0].Data.Bytes[2], Dr.Data[0].Data.Bytes[3], Dr.Data[1].Data.Bytes[0]);
                 Device.HidFirmwareVersion = Device.DeviceFirmwareVersion;
 
                 Device.DeviceHardwareVersion = CreateDeviceHwVerStr(Dr.Data[0].Data.Bytes[0], Dr.Data[0].Data.Bytes[1]);
@@ -265,7 +265,7 @@ namespace RapidCoreDriver.Device.FtdiUsb
             }
         }
 
-        CVersion CreateDeviceFwVerStr(byte major, byte minor, byte revision)
+        CVersion CreateDeviceFwVersion(byte major, byte minor, byte revision)
         {
             // A 255 in major or minor means no version and gives null. A revision of 255 yields a
             // two-part version, so (3, 1, 255) becomes major 3, minor 1.
