@@ -41,8 +41,8 @@ namespace ZenteVel.ConfigSettings.Settings.Repeat
         public bool Check(int Index, byte[] Slot)
         {
             int position = (Index - 1) / _Util.ItemDataSize() + 1;
-            byte[] slot = GetDefaultImage(position);
-            bool isDefault = Slot.Take(slot.Length).SequenceEqual(slot.Take(Slot.Length));
+            byte[] defaultImage = GetDefaultImage(position);
+            bool isDefault = Slot.Take(defaultImage.Length).SequenceEqual(defaultImage.Take(Slot.Length));
             return isDefault || (_Fallback != null && _Fallback.Check(Index, Slot));
         }
 
