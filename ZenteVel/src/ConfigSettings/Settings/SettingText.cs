@@ -89,8 +89,8 @@ namespace ZenteVel.ConfigSettings.Settings
             // text AB give A, B and six spaces.
             byte[] data = new byte[this._MaxLength];
 
-            //Zeroed entries at the beginning of data array
-            int zeroSpots = 0;
+            //Entries at the beginning of data array taken by the text
+            int textLength = 0;
 
             //String has at least one character
             if (!String.IsNullOrEmpty(this._CleanText))
@@ -105,13 +105,13 @@ namespace ZenteVel.ConfigSettings.Settings
                     // throws IndexOutOfRangeException here.
                     data[i] = rawValue[i];
                 }
-                zeroSpots = rawValue.Length;
+                textLength = rawValue.Length;
             }
 
             //Untouched entries in data array = Fill with space characters (32) until max length is reached.
-            if (zeroSpots < data.Length)
+            if (textLength < data.Length)
             {
-                for (int x = zeroSpots; x < data.Length; x++)
+                for (int x = textLength; x < data.Length; x++)
                 {
                     data[x] = 32;
                 }
