@@ -362,8 +362,7 @@ namespace ZenteVel.ConfigSettings.Settings
             // Any other id leaves the count at 0 and the group empty.
             if (Data.IsEmpty)
             {
-                string shimType = this.Util.GetCompatibilityShimId();
-                switch(shimType)
+                switch(this.Util.GetCompatibilityShimId())
                 {
                     case "TgDM1Msg":
                         totalKids = 30;

@@ -227,8 +227,7 @@ namespace ZenteVel.ConfigSettings.Settings
 
             // Encoding.ASCII already turns characters above 127 into question marks. The loop
             // below handles the remaining out-of-range bytes.
-            byte[] encodedAscii = System.Text.Encoding.ASCII.GetBytes(RawString);
-            return ReplaceUnsupportedCharacters(encodedAscii);
+            return ReplaceUnsupportedCharacters(System.Text.Encoding.ASCII.GetBytes(RawString));
         }
 
         /// <summary>
