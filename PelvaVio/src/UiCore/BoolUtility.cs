@@ -39,18 +39,18 @@ namespace PelvaVio.UiCore
             return OptionKey;
         }
 
-        public string GetBoolStoreValue(bool last)
+        public string GetBoolStoreValue(bool option)
         {
             string StoreVal = null;
             XElement element = base.Source.GetDisplayXml(base.Key, DisplayIndex);
             if (element != null)
             {
-                // last false reads Option1Val and last true reads Option2Val.
-                StoreVal = (!last) ? ConfigSource.GetAttribute(element, "Option1Val") : ConfigSource.GetAttribute(element, "Option2Val");
+                // option false reads Option1Val and option true reads Option2Val.
+                StoreVal = (!option) ? ConfigSource.GetAttribute(element, "Option1Val") : ConfigSource.GetAttribute(element, "Option2Val");
                 if (StoreVal == null)
                 {
                     // A missing Option2Val falls back to "1". A missing Option1Val stays null.
-                    StoreVal = last ? "1" : null;
+                    StoreVal = option ? "1" : null;
                 }
             }
             return StoreVal;

@@ -482,12 +482,12 @@ namespace PelvaVio.UiCore
         {
 
             // Get the Key element from the xml file
-            XElement ListItem = _KeySrc.GetKeyXml(Key);
-            if (ListItem == null) { return null; }
+            XElement KeyXml = _KeySrc.GetKeyXml(Key);
+            if (KeyXml == null) { return null; }
 
             // Every Pair must carry a Key attribute. The match is ordinal and case-sensitive, and
             // the first match in document order wins.
-            List<XElement> Pair = ListItem.Element("SelectionList").Element("Pairs").Descendants("Pair").Where
+            List<XElement> Pair = KeyXml.Element("SelectionList").Element("Pairs").Descendants("Pair").Where
             (
                 c => c.Attribute("Key").Value.Equals(PairKey, StringComparison.Ordinal)
             ).ToList();

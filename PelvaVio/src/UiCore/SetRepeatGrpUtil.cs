@@ -39,14 +39,14 @@ namespace PelvaVio.UiCore
         /// </summary>
         public bool ChangeNotification(ICfgUiHostCons child)
         {
-            bool foundGroup = false;
+            bool changed = false;
             ConfigUiHost host = child as ConfigUiHost;
             if (host != null)
             {
 
-                foundGroup = host.ChangeNotification(host.Settings);
+                changed = host.ChangeNotification(host.Settings);
             }
-            return foundGroup;
+            return changed;
         }
 
         /// <summary>

@@ -63,12 +63,12 @@ namespace PelvaVio.UiCore
         /// </summary>
         internal void SetUsabilityExpand()
         {
-            List<SettingGroupUiItem> Setting = GetChildSettingGroups();
+            List<SettingGroupUiItem> ChildGroups = GetChildSettingGroups();
 
             // Verify there are no groups within the groups...
             // There is only one layer of groups to collapse
             bool Collapsable = true;
-            foreach (SettingGroupUiItem Item in Setting)
+            foreach (SettingGroupUiItem Item in ChildGroups)
             {
                 if (Item.ContainsChildGroups() == true)
                 {
@@ -81,7 +81,7 @@ namespace PelvaVio.UiCore
             // Expand the groups if they contain fewer than seven visible items
             if (Collapsable == true)
             {
-                foreach (SettingGroupUiItem Item in Setting)
+                foreach (SettingGroupUiItem Item in ChildGroups)
                 {
                     if (Item.GetNumOfVisibleChildren() < 7)
                     {

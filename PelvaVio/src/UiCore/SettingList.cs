@@ -429,8 +429,8 @@ namespace PelvaVio.UiCore
 
         private void EmptySelections(ICollection<string> CurrentSelections)
         {
-            IList<string> LonerSel = _SelLst.GetEmptySelection();
-            foreach (string s in LonerSel)
+            IList<string> EmptySel = _SelLst.GetEmptySelection();
+            foreach (string s in EmptySel)
             {
                 CurrentSelections.Add(s);
             }
@@ -860,7 +860,7 @@ namespace PelvaVio.UiCore
             _SelectionChanged = Notifier;
         }
 
-        private void DummyAction(string dummy1, bool dummy2)
+        private void DummyAction(string itemKey, bool isSelected)
         {
         }
 

@@ -233,22 +233,22 @@ namespace PelvaVio.UiCore.Settings
         /// </summary>
         private List<XElement> GetChecksumDataMemElements()
         {
-            List<XElement> SettingList = new List<XElement>();
+            List<XElement> ChecksumDataElements = new List<XElement>();
 
             XElement SettingElement = Source.GetDisplayXml(Key, DisplayIndex);
             if (SettingElement == null)
             {
-                return SettingList;
+                return ChecksumDataElements;
             }
 
             XElement SourceChecksumData = SettingElement.Element("ChecksumData");
             if (SourceChecksumData == null || !SourceChecksumData.HasElements)
             {
-                return SettingList;
+                return ChecksumDataElements;
             }
 
-            SettingList = new List<XElement>(SourceChecksumData.Elements());
-            return SettingList;
+            ChecksumDataElements = new List<XElement>(SourceChecksumData.Elements());
+            return ChecksumDataElements;
         }
 
         private XElement GetChecksumElement()
