@@ -34,8 +34,7 @@ namespace PelvaVio.UiCore
 
         public SettingMenuHooks GetSettingMenuHooks()
         {
-            XElement SettingMenuHooksElement = _ConfigXml.Element("SettingMenuHooks");
-            return new SettingMenuHooks(SettingMenuHooksElement);
+            return new SettingMenuHooks(_ConfigXml.Element("SettingMenuHooks"));
         }
 
         public XElement GetSettingObjectTreeXml()

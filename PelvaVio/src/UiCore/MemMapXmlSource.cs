@@ -192,8 +192,7 @@ namespace PelvaVio.UiCore
             // Both checksum types need a Location child. Without it, the Elements call below
             // throws.
             var Locations = ChecksumElement.Element("Location");
-            var LocationMems = Locations.Elements("Mem");
-            return GetMemElementData(LocationMems.ToList());
+            return GetMemElementData(Locations.Elements("Mem").ToList());
         }
 
         static List<sMem> GetDataLocation(XElement ChecksumElement)
@@ -203,8 +202,7 @@ namespace PelvaVio.UiCore
             var Datas = ChecksumElement.Element("Data");
             if (Datas != null)
             {
-                var DataMems = Datas.Elements("Mem");
-                MemList = GetMemElementData(DataMems.ToList());
+                MemList = GetMemElementData(Datas.Elements("Mem").ToList());
             }
             return MemList;
         }

@@ -727,8 +727,7 @@ namespace PelvaVio.UiCore
                 case PropertyId.SettingsListCollectionValue:
                     if (value != null && value.ValueType == ValType.Key)
                     {
-                        List<String> Vals = new List<string>(((KeyVal)value).Value);
-                        return CommitSelection(Vals);
+                        return CommitSelection(new List<string>(((KeyVal)value).Value));
                     }
                     return false;
                 case PropertyId.InternalCheckDisabled:

@@ -390,7 +390,6 @@ namespace PelvaVio.UiCore
                     GetValueOfTheNextTick()),
                     _Host.UiCulture?.CultureSource,
                     SetSrc.GetFormatString());
-                ;
             }
             else
             {
