@@ -429,8 +429,8 @@ namespace PelvaVio.UiCore
 
         private void EmptySelections(ICollection<string> CurrentSelections)
         {
-            IList<string> LonerSel = _SelLst.GetEmptySelection();
-            foreach (string s in LonerSel)
+            IList<string> EmptySel = _SelLst.GetEmptySelection();
+            foreach (string s in EmptySel)
             {
                 CurrentSelections.Add(s);
             }
@@ -727,8 +727,7 @@ namespace PelvaVio.UiCore
                 case PropertyId.SettingsListCollectionValue:
                     if (value != null && value.ValueType == ValType.Key)
                     {
-                        List<String> Vals = new List<string>(((KeyVal)value).Value);
-                        return CommitSelection(Vals);
+                        return CommitSelection(new List<string>(((KeyVal)value).Value));
                     }
                     return false;
                 case PropertyId.InternalCheckDisabled:
@@ -860,7 +859,7 @@ namespace PelvaVio.UiCore
             _SelectionChanged = Notifier;
         }
 
-        private void DummyAction(string dummy1, bool dummy2)
+        private void DummyAction(string itemKey, bool isSelected)
         {
         }
 
