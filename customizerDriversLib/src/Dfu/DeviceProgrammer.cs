@@ -90,8 +90,8 @@ namespace customizerDriversLib.Dfu
 
                 // The current spec must list an Application image, because its header location is
                 // passed to the DFU connect.
-                var defaultImage = currentSpec.FirstOrDefault(s => s.Type == DfuImageType.Application);
-                if (defaultImage == null)
+                var currentAppSpec = currentSpec.FirstOrDefault(s => s.Type == DfuImageType.Application);
+                if (currentAppSpec == null)
                 {
                     return new DeviceProgrammerErrResp(DeviceProgrammerError.NoAppInCurrentSpec);
                 }
@@ -126,7 +126,7 @@ namespace customizerDriversLib.Dfu
 
                 // Platform, firmware version and header location are taken from the running device
                 // before it leaves normal mode, then passed to the DFU connect.
-                if(await ExecuteDfu(header.Platform, header.FirmwareVersion, defaultImage.HeaderAddress, defaultImage.HeaderSize, (p) => DfuProgHelper(p, file, mask, progress, token)).ToTask() is var res && res.Error != ResponseError.NoError)
+                if(await ExecuteDfu(header.Platform, header.FirmwareVersion, currentAppSpec.HeaderAddress, currentAppSpec.HeaderSize, (p) => DfuProgHelper(p, file, mask, progress, token)).ToTask() is var res && res.Error != ResponseError.NoError)
                 {
                     return res;
                 }
@@ -256,15 +256,15 @@ namespace customizerDriversLib.Dfu
         private static async Task<IResponse> DfuProgHelper(DfuProgrammer prog, DfuImageSet file, ICollection<DfuImageType> mask, IProgress<double>? progress, CancellationToken token)
         {
             var byteSize = new List<int>();
-            var percentCompletion = new List<double>();
+            var weights = new List<double>();
             // Every image in the set gets an entry with weight 1.0, including images the mask
             // leaves out.
             for(int i=0;i<file.Images.Count;i++)
             {
                 byteSize.Add(file.Images[i].GetSize());
-                percentCompletion.Add(1.0f);
+                weights.Add(1.0f);
             }
-            var progressHandler = new DfuProgrammerProgress(byteSize, percentCompletion, progress);
+            var progressHandler = new DfuProgrammerProgress(byteSize, weights, progress);
 
             token.ThrowIfCancellationRequested();
             foreach (var imageType in mask)
@@ -309,7 +309,7 @@ namespace customizerDriversLib.Dfu
             // false if all tries fail.
             return Observable.Concat(Observable.Select(Observable.Interval(TimeSpan.FromMilliseconds(interval), this._scheduler), (r) =>
             {
-                return Observable.FromAsync(async (r2) => {
+                return Observable.FromAsync(async (_) => {
                     var resp = await this._deviceLink.ExecuteCommand(new IdnAsciiCmd(), CancellationToken.None);
                     return resp.Error == ResponseError.NoError;
                 }, this._scheduler);
