@@ -177,7 +177,7 @@ namespace customizerDriversLib.Buffer
         public bool Open()
         {
             bool isSuccessful = true;
-            this._handle = SerialPortBufferWin32.OpenHidForReadWrite(this._port);
+            this._handle = SerialPortBufferWin32.OpenPortForReadWrite(this._port);
             if (this._handle.IsInvalid)
             {
                 Marshal.GetLastWin32Error();
@@ -247,7 +247,7 @@ namespace customizerDriversLib.Buffer
             }
         }
 
-        private static SafeFileHandle OpenHidForReadWrite(string DevicePath)
+        private static SafeFileHandle OpenPortForReadWrite(string DevicePath)
         {
             // Share mode 0 opens the port exclusively. Overlapped is required for the asynchronous
             // FileStream.

@@ -165,7 +165,7 @@ namespace customizerDriversLib.Buffer
         private bool Open()
         {
             bool isSuccessful = true;
-            this._handle = SerialPortBufferWin32All.OpenHidForReadWrite(this._port);
+            this._handle = SerialPortBufferWin32All.OpenPortForReadWrite(this._port);
             if (this._handle.IsInvalid)
             {
                 Marshal.GetLastWin32Error();
@@ -238,7 +238,7 @@ namespace customizerDriversLib.Buffer
             await Task.Delay(0);
         }
 
-        private static SafeFileHandle OpenHidForReadWrite(string DevicePath)
+        private static SafeFileHandle OpenPortForReadWrite(string DevicePath)
         {
             if (DevicePath == null) { throw new ArgumentNullException(nameof(DevicePath)); }
 
