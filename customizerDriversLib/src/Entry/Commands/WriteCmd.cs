@@ -99,20 +99,20 @@ namespace customizerDriversLib.Entry.Commands
                 JsonElement idEle = val.GetProperty("id");
                 int id = idEle.GetInt32();
 
-                int? tmpt = null;
+                int? t = null;
                 if (val.TryGetProperty("t", out JsonElement tEle))
-                    tmpt = tEle.GetInt32();
+                    t = tEle.GetInt32();
 
-                int? tmpp = null;
+                int? p = null;
                 if (val.TryGetProperty("p", out JsonElement pEle))
-                    tmpp = pEle.GetInt32();
+                    p = pEle.GetInt32();
 
                 JsonElement valE = val.GetProperty("v");
                 // Booleans, null and objects fall to the default branch and throw.
                 switch (valE.ValueKind)
                 {
                     case JsonValueKind.Number:
-                        byte[] tmp;
+                        byte[] cborMap;
                         try
                         {
                             // GetInt64 throws FormatException for fractions and for integers
@@ -135,38 +135,37 @@ namespace customizerDriversLib.Entry.Commands
                             // signed one. After clamping, both conversions stay in range.
                             if (num >= 0)
                             {
-                                tmp = CreateCborForPositiveInt(id, tmpt, tmpp, Convert.ToUInt32(num));
+                                cborMap = CreateCborForPositiveInt(id, t, p, Convert.ToUInt32(num));
                             }
                             else
                             {
-                                tmp = CreateCborForNegativeInt(id, tmpt, tmpp, Convert.ToInt32(num));
+                                cborMap = CreateCborForNegativeInt(id, t, p, Convert.ToInt32(num));
                             }
 
-                            list.Add(tmp);
+                            list.Add(cborMap);
                         }
                         catch (FormatException)
                         {
                             // The value is narrowed to a 32-bit float, so precision is lost. For
                             // example, 0.1 goes out as the nearest single, about 0.100000001.
                             double dbl = valE.GetDouble();
-                            tmp = CreateCborForDouble(id, tmpt, tmpp, dbl);
-                            list.Add(tmp);
+                            cborMap = CreateCborForDouble(id, t, p, dbl);
+                            list.Add(cborMap);
                         }
                         break;
 
                     case JsonValueKind.String:
-                        string tempstr = valE.GetString()!;
-                        tmp = CreateCborForString(id, tmpt, tmpp, tempstr);
-                        list.Add(tmp);
+                        cborMap = CreateCborForString(id, t, p, valE.GetString()!);
+                        list.Add(cborMap);
                         break;
 
                     case JsonValueKind.Array:
                         // True means failure. An array holding a value outside 0–255 or a fraction
                         // is left out of "data", while the other entries are still sent.
-                        if (!GetByteArrayFromJsonArray(valE, out byte[] tmpba))
+                        if (!GetByteArrayFromJsonArray(valE, out byte[] bytes))
                         {
-                            tmp = CreateCborForByteArray(id, tmpt, tmpp, tmpba);
-                            list.Add(tmp);
+                            cborMap = CreateCborForByteArray(id, t, p, bytes);
+                            list.Add(cborMap);
                         }
                         break;
 
