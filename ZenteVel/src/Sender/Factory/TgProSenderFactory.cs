@@ -5,7 +5,6 @@ using ZenteVel.Sender.Table;
 using ZenteVel.Units;
 using ZenteVel.Utility;
 using ZenteVel.Sender.YvalSpec;
-using System.Globalization;
 using System.Linq;
 using ZenteVel.Sender.InputType;
 using ZenteVel.Memory.Checksum;
@@ -205,7 +204,7 @@ namespace ZenteVel.Sender.Factory
             {
                 for (int j = 0; j < data.Length; j++)
                 {
-                    UnitConverter.ConvertUnits(Convert.ToDouble(data[j], new CultureInfo("")), proYUnit, userYUnit, out double newvalue);
+                    UnitConverter.ConvertUnits(data[j], proYUnit, userYUnit, out double newvalue);
                     data[j] = newvalue;
                 }
             }

@@ -4,7 +4,6 @@ using ZenteVel.Sender.Table;
 using ZenteVel.Units;
 using ZenteVel.Utility;
 using ZenteVel.Sender.YvalSpec;
-using System.Globalization;
 using System.Linq;
 using ZenteVel.Sender.InputType;
 using ZenteVel.Memory.Checksum;
@@ -184,7 +183,7 @@ namespace ZenteVel.Sender.Factory
             {
                 for (int j = 0; j < data.Length; j++)
                 {
-                    UnitConverter.ConvertUnits(Convert.ToDouble(data[j], new CultureInfo("")), EepromYUnit, userYUnit, out double newvalue);
+                    UnitConverter.ConvertUnits(data[j], EepromYUnit, userYUnit, out double newvalue);
                     data[j] = newvalue;
                 }
             }
