@@ -162,14 +162,14 @@ namespace ZenteVel.Sender.Factory
             double[] inputs = new double[15];
             // For example, bytes 0x10 and 0x02 give 16 + 2 * 256 = 528 before the input type
             // converts it.
-            double xOffset = Convert.ToDouble(SenderData[52]) + ((Convert.ToDouble(SenderData[53]) * 256));
-            inputs[0] = inputtype.CalculateValue(xOffset);
+            double rawX = Convert.ToDouble(SenderData[52]) + ((Convert.ToDouble(SenderData[53]) * 256));
+            inputs[0] = inputtype.CalculateValue(rawX);
 
             int x;
             for (x = 1; x < 15; x++)
             {
-                xOffset = Convert.ToDouble(SenderData[52 + (2 * x)]) + ((Convert.ToDouble(SenderData[53 + (x * 2)]) * 256));
-                inputs[x] = inputtype.CalculateValue(xOffset);
+                rawX = Convert.ToDouble(SenderData[52 + (2 * x)]) + ((Convert.ToDouble(SenderData[53 + (x * 2)]) * 256));
+                inputs[x] = inputtype.CalculateValue(rawX);
                 // The table ends at the first repeated x value, and the repeat is dropped. A
                 // repeat at x == 1 still keeps two points. With no repeat, all 15 points are used.
                 if (inputs[x] == inputs[x - 1])//When Relationship is checked, it'll be enough.
@@ -265,16 +265,16 @@ namespace ZenteVel.Sender.Factory
                 data[i + 7] = _Name[i];
             }
 
-            double[] sbytes = _Table.BaseData;
+            double[] baseData = _Table.BaseData;
             // BaseData holds the y values followed by the x values starting at index 15. The
             // 84-byte layout fits only 15 points.
-            double[] newDataBytes = new double[_Table.MAX_TABLE_SIZE];
-            for (int i = 0; i < newDataBytes.Length; i++)
+            double[] rawYValues = new double[_Table.MAX_TABLE_SIZE];
+            for (int i = 0; i < rawYValues.Length; i++)
             {
-                UnitConverter.ConvertUnits(sbytes[i], _Table.YUnit, yspec.Unit, out double newvalue);
-                newDataBytes[i] = (newvalue - yspec.Offset) / yspec.Gain;
+                UnitConverter.ConvertUnits(baseData[i], _Table.YUnit, yspec.Unit, out double newvalue);
+                rawYValues[i] = (newvalue - yspec.Offset) / yspec.Gain;
             }
-            double minValue = newDataBytes.Min();
+            double minValue = rawYValues.Min();
             // The device words are unsigned, so every point is raised until the minimum is zero.
             // For example, a minimum of -12.5 gives an offset of 12.5, which CreateTable subtracts
             // again.
@@ -285,13 +285,13 @@ namespace ZenteVel.Sender.Factory
 
             for (int i = 0; i < _Table.MAX_TABLE_SIZE; i++)
             {
-                double datapoint = newDataBytes[i] + yOffsetValue;
+                double datapoint = rawYValues[i] + yOffsetValue;
 
                 data[22 + i * 2] = Numbers.GetLowByte(datapoint);
                 data[23 + i * 2] = Numbers.GetHighByte(datapoint);
 
-                data[52 + i * 2] = Numbers.GetLowByte(sbytes[i + 15]);
-                data[53 + i * 2] = Numbers.GetHighByte(sbytes[i + 15]);
+                data[52 + i * 2] = Numbers.GetLowByte(baseData[i + 15]);
+                data[53 + i * 2] = Numbers.GetHighByte(baseData[i + 15]);
             }
 
             data[82] = Convert.ToByte(_Table.sDeviceKey);
@@ -320,8 +320,8 @@ namespace ZenteVel.Sender.Factory
                 return false;
 
             //validate checksum
-            byte[] byteTemplate = ArrayRead.Skip(7).Take(13).ToArray();
-            if (!byteTemplate.IsTgCheckSumOk(ArrayRead[6]))
+            byte[] nameBytes = ArrayRead.Skip(7).Take(13).ToArray();
+            if (!nameBytes.IsTgCheckSumOk(ArrayRead[6]))
                 return false;
 
             return true;

@@ -143,17 +143,17 @@ namespace ZenteVel.Sender.Factory
             }
 
             double[] inputs;
-            double xOffset = Convert.ToDouble(SenderData[46]) + ((Convert.ToDouble(SenderData[47]) * 256));
+            double rawX = Convert.ToDouble(SenderData[46]) + ((Convert.ToDouble(SenderData[47]) * 256));
             inputs = new double[15];
-            inputs[0] = inputtype.CalculateValue(xOffset);
+            inputs[0] = inputtype.CalculateValue(rawX);
 
             int x;
             // The table ends at the first repeated x value, and the repeat is dropped. A repeat at
             // x == 1 still keeps two points.
             for (x = 1; x < 15; x++)
             {
-                xOffset = Convert.ToDouble(SenderData[46 + (2 * x)]) + ((Convert.ToDouble(SenderData[47 + (x * 2)]) * 256));
-                inputs[x] = inputtype.CalculateValue(xOffset);
+                rawX = Convert.ToDouble(SenderData[46 + (2 * x)]) + ((Convert.ToDouble(SenderData[47 + (x * 2)]) * 256));
+                inputs[x] = inputtype.CalculateValue(rawX);
                 if (inputs[x] == inputs[x - 1])//When Relationship is checked, it'll be enough.
                 {
                     if (x == 1)
@@ -224,14 +224,14 @@ namespace ZenteVel.Sender.Factory
             // The values are converted to the fixed unit for the type below, so the spec is looked
             // up by that unit, as CreateTable does when reading.
             var yspec = _YvalSpecs.GetYValueSpec(_Table.YUnitType, rGetEepromYUnit(_Table.YUnitType));
-            double[] sbytes = _Table.BaseData;
+            double[] baseData = _Table.BaseData;
             for (int i = 0; i < _Table.MAX_TABLE_SIZE; i++)
             {
-                double newvalue = (SenderFactoryLib.ConvertUnits(sbytes[i], _Table.YUnitType, _Table.YUnit) - yspec.Offset) / yspec.Gain;
+                double newvalue = (SenderFactoryLib.ConvertUnits(baseData[i], _Table.YUnitType, _Table.YUnit) - yspec.Offset) / yspec.Gain;
                 cdata[16 + i * 2] = Numbers.GetLowByte(newvalue);
                 cdata[17 + i * 2] = Numbers.GetHighByte(newvalue);
-                cdata[46 + i * 2] = Numbers.GetLowByte(sbytes[i + 15]);
-                cdata[47 + i * 2] = Numbers.GetHighByte(sbytes[i + 15]);
+                cdata[46 + i * 2] = Numbers.GetLowByte(baseData[i + 15]);
+                cdata[47 + i * 2] = Numbers.GetHighByte(baseData[i + 15]);
             }
 
             cdata[76] = Convert.ToByte(_Table.sDeviceKey);
@@ -264,8 +264,8 @@ namespace ZenteVel.Sender.Factory
                 return false;
 
             //validate checksum
-            byte[] byteTemplate = ArrayRead.Skip(3).Take(13).ToArray();
-            if (!byteTemplate.IsTgCheckSumOk(ArrayRead[2]))
+            byte[] nameBytes = ArrayRead.Skip(3).Take(13).ToArray();
+            if (!nameBytes.IsTgCheckSumOk(ArrayRead[2]))
                 return false;
 
             return true;
