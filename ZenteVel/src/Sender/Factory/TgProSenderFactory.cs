@@ -290,8 +290,8 @@ namespace ZenteVel.Sender.Factory
                 data[22 + i * 2] = Numbers.GetLowByte(datapoint);
                 data[23 + i * 2] = Numbers.GetHighByte(datapoint);
 
-                data[52 + i * 2] = Numbers.GetLowByte(baseData[i + 15]);
-                data[53 + i * 2] = Numbers.GetHighByte(baseData[i + 15]);
+                data[52 + i * 2] = Numbers.GetLowByte(baseData[i + _Table.MAX_TABLE_SIZE]);
+                data[53 + i * 2] = Numbers.GetHighByte(baseData[i + _Table.MAX_TABLE_SIZE]);
             }
 
             data[82] = Convert.ToByte(_Table.sDeviceKey);

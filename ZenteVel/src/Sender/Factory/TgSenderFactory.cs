@@ -230,8 +230,8 @@ namespace ZenteVel.Sender.Factory
                 double newvalue = (SenderFactoryLib.ConvertUnits(baseData[i], _Table.YUnitType, _Table.YUnit) - yspec.Offset) / yspec.Gain;
                 cdata[16 + i * 2] = Numbers.GetLowByte(newvalue);
                 cdata[17 + i * 2] = Numbers.GetHighByte(newvalue);
-                cdata[46 + i * 2] = Numbers.GetLowByte(baseData[i + 15]);
-                cdata[47 + i * 2] = Numbers.GetHighByte(baseData[i + 15]);
+                cdata[46 + i * 2] = Numbers.GetLowByte(baseData[i + _Table.MAX_TABLE_SIZE]);
+                cdata[47 + i * 2] = Numbers.GetHighByte(baseData[i + _Table.MAX_TABLE_SIZE]);
             }
 
             cdata[76] = Convert.ToByte(_Table.sDeviceKey);
