@@ -110,8 +110,7 @@ namespace ZenteVel.Package.Manifest
     /// </summary>
     public void Add(FwManifestDef Def)
     {
-      ZipEntryReadOnlyAccess file = new ZipEntryReadOnlyAccess(_File.Create(Def.PackageUrl), _Zip.Create(), Def.FilePathInPackage);
-      Def.AddFileAccess(file);
+      Def.AddFileAccess(new ZipEntryReadOnlyAccess(_File.Create(Def.PackageUrl), _Zip.Create(), Def.FilePathInPackage));
       FirmwareManager.Add(Def);
     }
 
