@@ -50,9 +50,9 @@ namespace ZenteVel.Package.Manifest
 
     public List<HidHwId> HwIds { get { return _HwIds; } }
 
-    public void Add(HidHwId HwIds)
+    public void Add(HidHwId HwId)
     {
-      _HwIds.Add(HwIds);
+      _HwIds.Add(HwId);
     }
 
     public void AddRange(List<HidHwId> HwIds)
