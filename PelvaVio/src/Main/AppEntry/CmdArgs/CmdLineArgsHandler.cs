@@ -19,11 +19,11 @@ namespace PelvaVio.Main.AppEntry.CmdArgs
         public static bool Regular(String[] args, out IGuiView View)
         {
             View = null;
-            bool OpenStartPage = true;
+            bool handled = true;
 
             if (args.Length == 0)
             {
-                OpenStartPage = false;
+                handled = false;
             }
             else if (args[0] == "/so")
             {
@@ -85,10 +85,10 @@ namespace PelvaVio.Main.AppEntry.CmdArgs
             }
             else
             {
-                OpenStartPage = false;
+                handled = false;
             }
 
-            return OpenStartPage;
+            return handled;
         }
 
         public static void FirstInstance(String[] args)
