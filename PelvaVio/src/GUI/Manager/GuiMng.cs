@@ -257,16 +257,16 @@ namespace PelvaVio.GUI.Manager
                 // Matching is a case-insensitive substring test checked in order BETA, PREVIEW,
                 // RC. For example, "2.1.0-rc.3" gets the release-candidate suffix, and a version
                 // containing both "beta" and "rc" gets the beta suffix.
-                string BetaTag = a.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
-                if (BetaTag.ToUpperInvariant().Contains("BETA"))
+                string version = a.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+                if (version.ToUpperInvariant().Contains("BETA"))
                 {
                     tag = " (" + cs.GetUserName("com.ralsanix.rapidcore.shell.gui.BetaPreReleaseSuffix") + ")";
                 }
-                else if (BetaTag.ToUpperInvariant().Contains("PREVIEW"))
+                else if (version.ToUpperInvariant().Contains("PREVIEW"))
                 {
                     tag = " (" + cs.GetUserName("com.ralsanix.rapidcore.shell.gui.PreviewPreReleaseSuffix") + ")";
                 }
-                else if (BetaTag.ToUpperInvariant().Contains("RC"))
+                else if (version.ToUpperInvariant().Contains("RC"))
                 {
                     tag = " (" + cs.GetUserName("com.ralsanix.rapidcore.shell.gui.ReleaseCandidatePreReleaseSuffix") + ")";
                 }
