@@ -470,11 +470,11 @@ namespace PelvaVio.Library.IO
         /// <summary>
         /// Only spaces are replaced; every other character passes through unchanged.
         /// </summary>
-        private string ConvertToValidName(string Uri)
+        private string ConvertToValidName(string PartName)
         {
-            StringBuilder sb = new StringBuilder(Uri.Length);
+            StringBuilder sb = new StringBuilder(PartName.Length);
 
-            foreach (char c in Uri)
+            foreach (char c in PartName)
             {
                 if (c == ' ')
                 {
@@ -661,15 +661,15 @@ namespace PelvaVio.Library.IO
 
             MemoryStream mainSettings = null;
             _MemStream.Seek(0, SeekOrigin.Begin);
-            PackageType myPackage;
+            PackageType packType;
             // leaveOpen keeps _MemStream usable for Package.Open. A plain ZIP's Settings.xml is
             // copied out here and re-added below as an OPC part.
             using (ZipArchive zip = new ZipArchive(_MemStream, ZipArchiveMode.Read, true))
             {
                 //Verify Serialized Package
-                myPackage = VerifyPackage(zip);
+                packType = VerifyPackage(zip);
 
-                switch (myPackage)
+                switch (packType)
                 {
                     case PackageType.ZIP:
                         mainSettings = GetSettingsFromZip(zip);
@@ -680,7 +680,7 @@ namespace PelvaVio.Library.IO
                         break;
                     default:
                         Log.Logger.LogEvent(LogEventType.Error, 0, "SettingsPackageIo>OpenExecSteam. Unknown package. Not Zip or OPC.");
-                        return myPackage;
+                        return packType;
                 }
             }
 
@@ -694,7 +694,7 @@ namespace PelvaVio.Library.IO
                 }
                 else
                 {
-                    if (myPackage == PackageType.ZIP)
+                    if (packType == PackageType.ZIP)
                     {
                         // Conversion runs before Action, so Action always sees the settings
                         // relationship.
@@ -707,7 +707,7 @@ namespace PelvaVio.Library.IO
                     }
                 }
             }
-            return myPackage;
+            return packType;
         }
 
         private void ConvertZip(Package Pack, MemoryStream Settings)
