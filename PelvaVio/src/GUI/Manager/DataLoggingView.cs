@@ -428,7 +428,7 @@ namespace PelvaVio.GUI.Manager
         }
 
 
-        #region IGuiTabView Members
+        #region IGuiTab Members
         public string GetTabName()
         {
             return "Data View";

@@ -179,7 +179,7 @@ namespace PelvaVio.GUI.Manager
             _EventLogViews.Remove(this);
         }
 
-        #region IGuiTabView Members
+        #region IGuiTab Members
         public string GetTabName()
         {
             return "Event History";
@@ -301,8 +301,7 @@ namespace PelvaVio.GUI.Manager
         {
             get
             {
-                var Culture = _ListItemData.ListTypeCulture;
-                var Kind = _EventLogView.CultureSrc.GetUserName(Culture);
+                var Kind = _EventLogView.CultureSrc.GetUserName(_ListItemData.ListTypeCulture);
                 string EventTitle = null;
 
                 // The "Title" data point fills EventTitle. A dynamic value is used as is; otherwise
