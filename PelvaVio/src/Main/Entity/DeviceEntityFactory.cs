@@ -6,7 +6,7 @@ namespace PelvaVio.Main.Entity
 {
     /// <summary>
     /// The driver's device factory as the program holds it, with the number of units in DFU mode
-    /// that the firmware programmer lists (the DFU connection 001's RawProgrammer programs through).
+    /// that the firmware programmer lists (the DFU connection ZenteVel's RawProgrammer programs through).
     /// </summary>
     public class DeviceEntityFactory : DeviceFactory
     {
